@@ -1,0 +1,464 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using PicMeFramework;
+
+namespace LocalFileProvider
+{
+    /// <summary>
+    /// Index of the included folders. _rootDirectories holds the top folders and _flatDirectories
+    /// maps every indexed path to its entry for lookup.
+    /// </summary>
+    class FileIndex : IFileProviderConfigClient
+    {
+        private FileProviderConfig _config;
+        private IFramework _framework;
+        private IContentProvider _provider;
+        private System.Threading.Thread _generateIndexThread;
+        bool _isClosing = false;
+
+        private SortedList<string, DirectoryEntry> _rootDirectories = new SortedList<string, DirectoryEntry>();
+        private SortedList<string, DirectoryEntry> _flatDirectories = new SortedList<string, DirectoryEntry>();
+
+        List<IFileConsumer> _consumers = new List<IFileConsumer>();
+
+        SortedList<string, FileSystemWatcher> _fileSystemWatchers = new SortedList<string, FileSystemWatcher>();
+
+
+        public FileIndex(FileProviderConfig config, IFramework framework, IContentProvider provider)
+        {
+            _config = config;
+            _framework = framework;
+            _provider = provider;
+        }
+
+        /// <summary>
+        /// The roots are set up here, before the thread starts, so AddPath can find the parents of
+        /// their subfolders.
+        /// </summary>
+        public void Initialize()
+        {
+            _config.RegisterClient(this);
+
+            lock (_rootDirectories)
+            {
+                _rootDirectories.Clear();
+                foreach (string path in _config.IncludedPaths)
+                {
+                    DirectoryEntry directoryEntry = new DirectoryEntry(_provider);
+                    directoryEntry.Path = path;
+                    _rootDirectories.Add(path, directoryEntry);
+                    // Add throws on a duplicate path, so IncludedPaths must hold no path twice.
+                    _flatDirectories.Add(path, directoryEntry);
+                }
+            } // lock _rootDirectories
+
+            GenerateIndex();
+        }
+
+        /// <summary>
+        /// Starts a new index thread only when none has run yet or the last one has stopped.
+        /// </summary>
+        private void GenerateIndex()
+        {
+            if (_generateIndexThread == null ||
+                _generateIndexThread.ThreadState == System.Threading.ThreadState.Stopped)
+            {
+                _generateIndexThread = new System.Threading.Thread(new System.Threading.ThreadStart(GenerateIndexThread));
+                _generateIndexThread.Name = "Generate FileIndex Thread";
+                _generateIndexThread.Start();
+            }
+        }
+
+        /// <summary>
+        /// Indexes the subfolders of each root, then attaches one recursive watcher per root.
+        /// Watchers are added only after the scan, so changes made during the scan are not seen.
+        /// </summary>
+        private void GenerateIndexThread()
+        {
+            DirectoryInfo dir;
+            DirectoryInfo[] dirs;
+            foreach (string path in _config.IncludedPaths)
+            {
+                if (_isClosing)
+                    return;
+
+                dir = new DirectoryInfo(path);
+                if (dir.Exists)
+                {
+                    dirs = dir.GetDirectories();
+                    if (dirs != null)
+                    {
+                        foreach (DirectoryInfo d in dirs)
+                        {
+                            // Passing null makes AddPath look up the parent, which is the root
+                            // entry made in Initialize.
+                            AddPath(d.FullName, null);
+                        }
+                    }
+                }
+            }
+
+            FileSystemWatcher watcher;
+            foreach (DirectoryEntry directoryEntry in _rootDirectories.Values)
+            {
+                watcher = null;
+                try
+                {
+                    watcher = new FileSystemWatcher(directoryEntry.Path);
+                    watcher.Created += new FileSystemEventHandler(watcher_Created);
+                    watcher.Renamed += new RenamedEventHandler(watcher_Renamed);
+                    watcher.Deleted += new FileSystemEventHandler(watcher_Deleted);
+                    watcher.Changed += new FileSystemEventHandler(watcher_Changed);
+
+                    watcher.IncludeSubdirectories = true;
+                    watcher.EnableRaisingEvents = true;
+
+                    // A root whose watcher cannot be made, such as a missing folder, is left
+                    // without one.
+                    _fileSystemWatchers.Add(directoryEntry.Path, watcher);
+                }
+                catch (Exception)
+                { }
+            }
+        }
+
+        void watcher_Changed(object sender, FileSystemEventArgs e)
+        {
+            FileInfo f = new FileInfo(e.FullPath);
+
+            FileEntry entry = GetFileEntry(e.FullPath);
+            if (entry != null)
+                _framework.ThumbnailCache.ItemUpdated(entry);
+        }
+
+        /// <summary>
+        /// The deleted path may be a folder or a file, so both removals are tried. Each does
+        /// nothing when the path is not indexed.
+        /// </summary>
+        void watcher_Deleted(object sender, FileSystemEventArgs e)
+        {
+            RemovePath(e.FullPath);
+            RemoveFile(e.FullPath);
+        }
+
+        void watcher_Renamed(object sender, RenamedEventArgs e)
+        {
+            if (e.ChangeType == WatcherChangeTypes.Renamed)
+            {
+                if (Directory.Exists(e.FullPath))
+                {
+                    PathRenamed(e.OldFullPath, e.FullPath);
+                }
+            }
+        }
+
+        void watcher_Created(object sender, FileSystemEventArgs e)
+        {
+            if (e.ChangeType == WatcherChangeTypes.Created)
+            {
+                if (Directory.Exists(e.FullPath))
+                {
+                    AddPath(e.FullPath, null);
+                }
+                else if (File.Exists(e.FullPath))
+                {
+                    // A file added later is indexed only if its folder is already in the index.
+                    if (e.FullPath.ToLower().EndsWith(".jpg"))
+                    {
+                        DirectoryInfo p = Directory.GetParent(e.FullPath);
+                        DirectoryEntry dirEntry = GetDirectoryEntry(p.FullName);
+
+                        if (dirEntry != null)
+                        {
+
+                            FileEntry fileEntry = new FileEntry(_provider);
+                            fileEntry.Name = e.FullPath;
+                            fileEntry.Type = "jpg";
+                            fileEntry.ParentCollection = dirEntry;
+
+                            dirEntry.Files.Add(fileEntry);
+                        }
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Linear search of the folder's files, matching the exact full path.
+        /// </summary>
+        internal FileEntry GetFileEntry(string filename)
+        {
+            FileInfo fi = new FileInfo(filename);
+            DirectoryEntry entry = GetDirectoryEntry(fi.DirectoryName);
+            if (entry != null)
+            {
+                foreach (FileEntry file in entry.Files)
+                {
+                    if (file.Name == filename)
+                        return file;
+                }
+            }
+
+            return null;
+        }
+
+        private void RemoveFile(string path)
+        {
+            DirectoryEntry entry = GetDirectoryEntry(Path.GetDirectoryName(path));
+            if (entry != null)
+            {
+                for (int i = entry.Files.Count - 1; i >= 0; i--)
+                {
+                    if (entry.Files[i].Name == path)
+                    {
+                        entry.Files.RemoveAt(i);
+                    }
+                }
+            }
+        }
+
+        private void PathRenamed(string oldPath, string newPath)
+        {
+            RemovePath(oldPath);
+            AddPath(newPath, null);
+        }
+
+        /// <summary>
+        /// Recursively indexes path and its subfolders. _isClosing is checked between steps so
+        /// Close can stop a long scan early.
+        /// </summary>
+        private void AddPath(string path, DirectoryEntry parent)
+        {                 
+            if (_isClosing)
+                return;
+
+            // Plain prefix match, so excluding "C:\A" also skips "C:\AB".
+            foreach (string p in _config.ExcludedPaths)
+            {
+                if (path.StartsWith(p))
+                    return;
+            }
+
+            if (!Directory.Exists(path))
+                return;
+
+            DirectoryEntry directoryEntry = new DirectoryEntry(_provider);
+            directoryEntry.Path = path;
+
+            if (parent == null)
+                parent = GetParentDirectoryEntry(path);
+
+            // A folder with no indexed parent becomes a root. A path already present as a root is
+            // kept and not replaced.
+            if (parent == null)
+            {
+                lock (_rootDirectories)
+                {
+                    if (!_rootDirectories.ContainsKey(path))
+                    {
+                        _rootDirectories.Add(path, directoryEntry);
+                        _flatDirectories.Add(path, directoryEntry);
+
+                        directoryEntry.Parent = null;
+                    }
+                }
+
+            }
+            else
+            {
+                lock (parent.Directories)
+                {
+                    // Add throws if the path is already a child, for example when a Created event
+                    // and the scan both reach the same folder.
+                    parent.Directories.Add(path, directoryEntry);
+                    _flatDirectories.Add(path, directoryEntry);
+                }
+
+                directoryEntry.Parent = parent;
+            }
+
+            if (_isClosing)
+                return;
+
+            // A folder that cannot be listed counts as empty, so indexing goes on.
+            string[] files = null;
+            try
+            {
+                files = Directory.GetFiles(directoryEntry.Path);
+            }
+            catch (Exception)
+            {
+                files = new string[0];
+            }
+
+            
+            List<FileEntry> fileEntries = new List<FileEntry>(files.Length);
+        
+            foreach (string file in files)
+            {
+                if (_isClosing)
+                    return;
+
+                if (file.EndsWith(".jpg", true, null))
+                {
+                    FileEntry fileEntry = new FileEntry(_provider);
+                    fileEntry.Name = file;
+                    fileEntry.Type = "jpg";
+                    fileEntry.ParentCollection = directoryEntry;
+                    fileEntries.Add(fileEntry);
+                }
+            }            
+
+            // The list is replaced in one step, after it is fully built.
+            directoryEntry.Files = fileEntries;
+
+            // Consumers are told before the subfolders are indexed, so at that moment the entry
+            // has no children yet.
+            DirectoryAdded(directoryEntry.Path);            
+
+            string[] dirs = null;
+            try
+            {
+                dirs = Directory.GetDirectories(directoryEntry.Path);
+            }
+            catch (Exception)
+            {
+                dirs = new string[0];
+            }
+
+            foreach (string dir in dirs)
+            {
+                AddPath(dir, directoryEntry);
+            }
+        }
+
+        internal void Close()
+        {
+            _isClosing = true;
+        }
+
+        /// <summary>
+        /// Removes only the given entry from its parent or the roots. Subfolders stay in
+        /// _flatDirectories.
+        /// </summary>
+        private void RemovePath(string path)
+        {
+
+            bool removed = false;
+
+            DirectoryEntry dirEntry = GetDirectoryEntry(path);
+            if (dirEntry != null)
+            {
+                if (dirEntry.Parent != null)
+                {
+                    lock (dirEntry.Parent.Directories)
+                    {
+                        removed = dirEntry.Parent.Directories.Remove(path);
+                    }
+                }
+                else
+                {
+                    lock (_rootDirectories)
+                    {
+                        removed = _rootDirectories.Remove(path);
+                    }
+                }
+
+                if (removed)
+                    DirectoryRemoved(dirEntry);
+            }
+
+            _flatDirectories.Remove(path);
+        }
+
+        /// <summary>
+        /// Counts path levels, with a drive root as 1, e.g. "C:\A\B" gives 3.
+        /// </summary>
+        private int GetPathDepth(string path)
+        {
+            DirectoryInfo dirInfo = new DirectoryInfo(path);
+            if (dirInfo.Parent == null)
+                return 1;
+
+            return 1 + GetPathDepth(dirInfo.Parent.FullName);
+        }
+
+        internal DirectoryEntry GetDirectoryEntry(string path)
+        {
+            if (path == null)
+                return null;
+
+            DirectoryEntry entry = null;
+            _flatDirectories.TryGetValue(path, out entry);
+            return entry;
+        }
+
+        /// <summary>
+        /// Lookup is by the containing folder. It gives null when the path no longer exists.
+        /// </summary>
+        internal DirectoryEntry GetParentDirectoryEntry(string path)
+        {
+            FileInfo f = new FileInfo(path);
+            if (f.Exists)
+            {
+                string pPath = f.Directory.FullName;
+                DirectoryEntry parent = GetDirectoryEntry(pPath);
+                return parent;
+            }
+
+            DirectoryInfo dir = new DirectoryInfo(path);
+            if (dir.Exists && dir.Parent != null)
+            {
+                DirectoryEntry parent = GetDirectoryEntry(dir.Parent.FullName);
+                return parent;
+            }
+
+            return null;
+        }
+
+        /// <summary>
+        /// Runs on the index thread or on a watcher thread, so consumers must handle calls off the
+        /// UI thread.
+        /// </summary>
+        private void DirectoryAdded(string path)
+        {
+            if (_isClosing)
+                return;
+
+            foreach (IFileConsumer consumer in _consumers)
+            {
+                consumer.DirectoryAdded(path);
+            }
+        }
+
+        private void DirectoryRemoved(DirectoryEntry entry)
+        {
+            foreach (IFileConsumer consumer in _consumers)
+            {
+                consumer.DirectoryRemoved(entry);
+            }
+        }
+
+        public void RegisterConsumer(IFileConsumer consumer)
+        {
+            if (!_consumers.Contains(consumer))
+                _consumers.Add(consumer);
+        }
+
+        #region IFileProviderConfigClient Members
+
+        void IFileProviderConfigClient.PathRemoved(string path)
+        {
+            RemovePath(path);
+        }
+
+        void IFileProviderConfigClient.PathAdded(string path)
+        {
+            AddPath(path, null);
+        }
+
+        #endregion
+    }
+}

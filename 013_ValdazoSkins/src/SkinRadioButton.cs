@@ -1,0 +1,93 @@
+namespace Valdazo.Skins
+{
+  using System;
+  using System.Drawing;
+  using System.Drawing.Drawing2D;
+  using System.Drawing.Text;
+  using System.Windows.Forms;
+  
+  public class SkinRadioButton : RadioButton
+  {
+    private State state = State.Normal;
+    
+    public SkinRadioButton()
+    {
+      // This must come before the Transparent BackColor, which WinForms rejects without this
+      // style.
+      this.SetStyle(ControlStyles.SupportsTransparentBackColor, true);
+      this.BackColor = System.Drawing.Color.Transparent;
+    }
+
+    protected override void OnMouseEnter(EventArgs e)
+    {
+      this.state = State.MouseOver;
+      this.Invalidate();
+      base.OnMouseEnter(e);
+    }
+
+    protected override void OnMouseLeave(EventArgs e)
+    {
+      this.state = State.Normal;
+      this.Invalidate();
+      base.OnMouseLeave(e);
+    }
+
+    protected override void OnMouseDown(MouseEventArgs e)
+    {
+      if((e.Button & MouseButtons.Left) != MouseButtons.Left)
+        return;
+      this.state = State.MouseDown;
+      this.Invalidate();
+      base.OnMouseDown(e);
+    }
+
+    protected override void OnMouseUp(MouseEventArgs e)
+    {
+      if((e.Button & MouseButtons.Left) == MouseButtons.Left)
+        this.state = State.Normal;
+      this.Invalidate();
+      base.OnMouseUp(e);
+    }
+
+    protected override void OnPaint(PaintEventArgs e)
+    {
+      #region Exception Guard
+      try
+      {
+      #endregion
+        if(SkinImage.radiobutton.img == null)
+        {
+          base.OnPaint(e);
+          return;
+        }
+        // Index 1-3 is normal, hover or pressed, and 4 is disabled. Checked adds 4, so the range
+        // is 1-8.
+        int i = (int) this.state;
+        if(!this.Enabled)
+          i = 4;
+        if(this.Checked == true)
+          i += 4;
+        Rectangle r = this.ClientRectangle;
+        Rectangle r2 = r;
+        Graphics gr = e.Graphics;
+        // Standard drawing goes first, and the skin glyph below covers its check area.
+        base.OnPaint(e);
+        int size = SystemInformation.MenuCheckSize.Width;
+        // The glyph is centred vertically on MenuCheckSize. Every alignment except MiddleLeft
+        // places it at the right edge.
+        if(this.CheckAlign == ContentAlignment.MiddleLeft)
+          r2 = Rectangle.FromLTRB(0, (r2.Height-size)/2, size, (r2.Height+size)/2);
+        else
+          r2 = Rectangle.FromLTRB(r2.Right-size-1, (r2.Height-size)/2, r2.Right, (r2.Height+size)/2);
+        SkinDraw.DrawRect1(gr, SkinImage.radiobutton, r2, i);
+      #region Exception Guard
+      }
+      catch(Exception exception)
+      {
+        Console.WriteLine(exception.Message);
+        base.OnPaint(e);
+      }
+      #endregion
+    }
+  }
+}
