@@ -1,6 +1,5 @@
 using System;
 using PicMeFramework;
-using PicMeFramework.ImageUtilities;
 using PicMeUtils;
 
 namespace LocalFileProvider

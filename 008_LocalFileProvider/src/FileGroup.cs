@@ -67,6 +67,8 @@ namespace LocalFileProvider
                     RemoveDirectory(ent);
                 }
             }
+
+            UpdateViews();
         }
 
         #region PicMeViewGroup Members

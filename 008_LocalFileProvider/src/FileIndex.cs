@@ -72,56 +72,48 @@ namespace LocalFileProvider
         }
 
         /// <summary>
-        /// Indexes the subfolders of each root, then attaches one recursive watcher per root.
+        /// Indexes each root and its subfolders, then attaches one recursive watcher per root.
         /// Watchers are added only after the scan, so changes made during the scan are not seen.
         /// </summary>
         private void GenerateIndexThread()
         {
-            DirectoryInfo dir;
-            DirectoryInfo[] dirs;
             foreach (string path in _config.IncludedPaths)
             {
                 if (_isClosing)
                     return;
 
-                dir = new DirectoryInfo(path);
-                if (dir.Exists)
-                {
-                    dirs = dir.GetDirectories();
-                    if (dirs != null)
-                    {
-                        foreach (DirectoryInfo d in dirs)
-                        {
-                            // Passing null makes AddPath look up the parent, which is the root
-                            // entry made in Initialize.
-                            AddPath(d.FullName, null);
-                        }
-                    }
-                }
+                // AddPath keeps the root entry made in Initialize and lists its own photos
+                // before its subfolders.
+                AddPath(path, null);
             }
 
-            FileSystemWatcher watcher;
             foreach (DirectoryEntry directoryEntry in _rootDirectories.Values)
             {
-                watcher = null;
-                try
-                {
-                    watcher = new FileSystemWatcher(directoryEntry.Path);
-                    watcher.Created += new FileSystemEventHandler(watcher_Created);
-                    watcher.Renamed += new RenamedEventHandler(watcher_Renamed);
-                    watcher.Deleted += new FileSystemEventHandler(watcher_Deleted);
-                    watcher.Changed += new FileSystemEventHandler(watcher_Changed);
-
-                    watcher.IncludeSubdirectories = true;
-                    watcher.EnableRaisingEvents = true;
-
-                    // A root whose watcher cannot be made, such as a missing folder, is left
-                    // without one.
-                    _fileSystemWatchers.Add(directoryEntry.Path, watcher);
-                }
-                catch (Exception)
-                { }
+                WatchPath(directoryEntry.Path);
             }
+        }
+
+        /// <summary>
+        /// One recursive watcher per root. A root already watched, or whose watcher cannot be made,
+        /// such as a missing folder, gets no new one.
+        /// </summary>
+        private void WatchPath(string path)
+        {
+            FileSystemWatcher watcher = null;
+            try
+            {
+                watcher = new FileSystemWatcher(path);
+                watcher.Created += new FileSystemEventHandler(watcher_Created);
+                watcher.Renamed += new RenamedEventHandler(watcher_Renamed);
+                watcher.Deleted += new FileSystemEventHandler(watcher_Deleted);
+                watcher.Changed += new FileSystemEventHandler(watcher_Changed);
+
+                watcher.IncludeSubdirectories = true;
+                _fileSystemWatchers.Add(path, watcher);
+                watcher.EnableRaisingEvents = true;
+            }
+            catch (Exception)
+            { }
         }
 
         void watcher_Changed(object sender, FileSystemEventArgs e)
@@ -251,7 +243,7 @@ namespace LocalFileProvider
                 parent = GetParentDirectoryEntry(path);
 
             // A folder with no indexed parent becomes a root. A path already present as a root is
-            // kept and not replaced.
+            // kept and not replaced; it is listed again.
             if (parent == null)
             {
                 lock (_rootDirectories)
@@ -262,6 +254,11 @@ namespace LocalFileProvider
                         _flatDirectories.Add(path, directoryEntry);
 
                         directoryEntry.Parent = null;
+                        WatchPath(path);
+                    }
+                    else
+                    {
+                        directoryEntry = _rootDirectories[path];
                     }
                 }
 
@@ -340,7 +337,7 @@ namespace LocalFileProvider
         }
 
         /// <summary>
-        /// Removes only the given entry from its parent or the roots. Subfolders stay in
+        /// Removes the given entry from its parent or the roots, and it and its subfolders from
         /// _flatDirectories.
         /// </summary>
         private void RemovePath(string path)
@@ -368,9 +365,18 @@ namespace LocalFileProvider
 
                 if (removed)
                     DirectoryRemoved(dirEntry);
+
+                RemoveFlat(dirEntry);
             }
 
             _flatDirectories.Remove(path);
+        }
+
+        private void RemoveFlat(DirectoryEntry dirEntry)
+        {
+            _flatDirectories.Remove(dirEntry.Path);
+            foreach (DirectoryEntry sub in dirEntry.Directories.Values)
+                RemoveFlat(sub);
         }
 
         /// <summary>

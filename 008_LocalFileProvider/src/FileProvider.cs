@@ -292,7 +292,7 @@ namespace LocalFileProvider
 		public PicMeCommand[] GetCommands()
 		{
 			PicMeCommand command = new PicMeCommand(ProviderID, _addPicturesCommand,
-				null, ViewMode.Unspecified, null, new Bitmap(typeof(FileProvider), "AddPictures.png"),
+				null, ViewMode.All, null, new Bitmap(typeof(FileProvider), "AddPictures.png"),
 				"&File~Add an existing folder of photos");
 			return new PicMeCommand[] { command };
 		}
@@ -371,7 +371,7 @@ namespace LocalFileProvider
 			{
 				return;
 			}
-			PicMeView view = new PicMeView(_framework.Viewer, ViewMode.Unspecified, node);
+			PicMeView view = new PicMeView(_framework.Viewer, ViewMode.CollectionBrowse, node);
 			if (node.Tag is string)
 			{
 				DirectoryEntry dirEntry = _index.GetDirectoryEntry(node.Tag as string);
@@ -503,11 +503,12 @@ namespace LocalFileProvider
 
 		private void RemovePath(string path)
 		{
-			TreeNode parent = GetParentNode(path);
-			// Removes the node only when the parent lookup returns the node for the path itself.
-			if (parent != null && parent.Tag is string && (string)parent.Tag == path)
+			TreeNode node;
+			// The node for the path itself comes from the lookup; the removal runs on the tree view's thread.
+			if (_sortedNodes.TryGetValue(path, out node))
 			{
-				parent.Remove();
+				_sortedNodes.Remove(path);
+				RemoveNode(node);
 			}
 		}
 
@@ -887,11 +888,11 @@ namespace LocalFileProvider
 			{
 				return false;
 			}
-			// The answer is true only if every requested field is Caption or Icon and the file is
+			// The answer is true only if every requested field is Caption or Image and the file is
 			// not read-only.
 			foreach (EditableField field in fields)
 			{
-				if (field != EditableField.Caption && field != EditableField.Icon)
+				if (field != EditableField.Caption && field != EditableField.Image)
 				{
 					return false;
 				}
@@ -911,7 +912,7 @@ namespace LocalFileProvider
 				string newName = (string)updatedData;
 				entry.SaveCaption(newName);
 			}
-			if (field == EditableField.Icon)
+			if (field == EditableField.Image)
 			{
 				// only edit actual images and in the images that exist
 				if (updatedData == null && encParm != null)
@@ -922,15 +923,23 @@ namespace LocalFileProvider
 						FileStream fileBrowserBytes = File.OpenRead(entry.Name);
 						Image srcImage = Image.FromStream(fileBrowserBytes, false, true);
 						System.Drawing.Imaging.ImageCodecInfo codec = GetEncoderInfo("image/jpeg");
+						string caption = ImageUtil.GetCaption(entry.Name);
 
+						// libgdiplus ignores the Transformation parameter: the bitmap is turned
+						// here and saved without it, and the caption is written back afterwards
 						string tempFile = Path.GetTempFileName();
-						srcImage.Save(tempFile, codec, encParm);
+						RotateFlip(srcImage, encParm);
+						srcImage.Save(tempFile, codec, null);
 
 						srcImage.Dispose();
 						fileBrowserBytes.Close();
 
 						File.Copy(tempFile, entry.Name, true);
 						File.Delete(tempFile);
+						if (caption != null)
+						{
+							ImageUtil.SaveCaption(entry.Name, caption);
+						}
 					}
 					catch (Exception)
 					{ }
@@ -942,6 +951,32 @@ namespace LocalFileProvider
 					{
 						Image image = (Image)updatedData;
 						image.Save(entry.Name);
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// Applies the Encoder.Transformation rotations; EncoderParameter keeps its value only in the
+		/// native memory its one IntPtr field points to.
+		/// </summary>
+		private static void RotateFlip(Image image, System.Drawing.Imaging.EncoderParameters encParm)
+		{
+			foreach (System.Drawing.Imaging.EncoderParameter p in encParm.Param)
+			{
+				if (p.Encoder.Guid != System.Drawing.Imaging.Encoder.Transformation.Guid)
+				{
+					continue;
+				}
+				foreach (System.Reflection.FieldInfo f in p.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic))
+				{
+					if (f.FieldType == typeof(IntPtr))
+					{
+						switch ((System.Drawing.Imaging.EncoderValue)Marshal.ReadInt32((IntPtr)f.GetValue(p)))
+						{
+							case System.Drawing.Imaging.EncoderValue.TransformRotate90: image.RotateFlip(RotateFlipType.Rotate90FlipNone); break;
+							case System.Drawing.Imaging.EncoderValue.TransformRotate270: image.RotateFlip(RotateFlipType.Rotate270FlipNone); break;
+						}
 					}
 				}
 			}
@@ -976,7 +1011,7 @@ namespace LocalFileProvider
 			}
 			string windowsDir = Environment.GetEnvironmentVariable("WINDIR");
 			System.Diagnostics.Process prc = new System.Diagnostics.Process();
-			prc.StartInfo.FileName = windowsDir + @"\explorer.exe";
+			prc.StartInfo.FileName = Path.Combine(windowsDir, "explorer.exe");
 			// The /select switch makes Explorer open the containing folder with the file
 			// highlighted. The path is quoted so spaces survive.
 			prc.StartInfo.Arguments = @"/select,""" + file.Name + @"""";

@@ -8,12 +8,6 @@ using PicMeFramework;
 
 namespace LocalFileProvider
 {
-	public interface IFileProviderConfigClient
-	{
-		void PathAdded(string pathAdded);
-		void PathRemoved(string path);
-	}
-
     /// <summary>
     /// Settings saved as XML: folders shown at the top level, and folders hidden from the tree.
     /// </summary>
@@ -121,7 +115,7 @@ namespace LocalFileProvider
 
 		/// <summary>
 		/// Re-adding an excluded path only lifts the exclusion and does not list it as included.
-		/// Paths under an excluded folder and paths already included are refused.
+		/// Paths under an excluded folder and paths already included, or inside an included one, are refused.
 		/// </summary>
 		public bool AddPath(string path)
 		{
@@ -135,7 +129,7 @@ namespace LocalFileProvider
 			{
 				success = false;
 			}
-			else if (_includedPaths.Contains(path))
+			else if (_includedPaths.Exists(p => path == p || path.StartsWith(p + Path.DirectorySeparatorChar)))
 			{
 				success = false;
 			}

@@ -395,7 +395,7 @@ namespace PicMeViewer
 			{
 				// Only Thumb and Preview sizes are accepted, and results for items no longer shown
 				// are dropped.
-				if (imageSize == ImageSize.Thumb || imageSize == ImageSize.Preview)
+				if (imageSize == ImageSize.THUMBNAIL || imageSize == ImageSize.SCREEN)
 					CurrentImage = img;			
 			}
 		}

@@ -7,7 +7,7 @@ using PicMeFramework;
 namespace PicMeViewer
 {
     /// <summary>
-    /// Keeps GDI bitmap handles for big thumbnails in least-recently-used order: the front of the
+    /// Keeps copies of the big thumbnails in least-recently-used order: the front of the
     /// list is the newest, the back is the eviction candidate. _items maps item hash codes to list
     /// nodes.
     /// </summary>
@@ -16,10 +16,10 @@ namespace PicMeViewer
         internal struct GDICacheItem
         {
             internal ViewCollectionItem _item;
-            internal IntPtr _handle;
+            internal Image _handle;
             internal Size _size;
 
-            internal GDICacheItem(ViewCollectionItem item, IntPtr handle, Size size)
+            internal GDICacheItem(ViewCollectionItem item, Image handle, Size size)
             {
                 _item = item;
                 _handle = handle;
@@ -32,21 +32,6 @@ namespace PicMeViewer
         private SortedList<object, LinkedListNode<GDICacheItem>> _items;
         private int _max = 10000;
 
-        /// <summary>
-        /// Each cached handle is a GDI object that must be freed with DeleteObject, because the
-        /// garbage collector does not release it.
-        /// </summary>
-        ~GDICache()
-        {
-            lock (_accessedItemList)
-            {
-                while (_accessedItemList.First != null)
-                {
-                    GDI.DeleteObject(_accessedItemList.First.Value._handle);
-                    _accessedItemList.RemoveFirst();
-                }
-            }
-        }
         internal GDICache (IFramework framework)
         {
             _framework = framework;
@@ -59,9 +44,9 @@ namespace PicMeViewer
 
         /// <summary>
         /// On a hit, the node moves to the front of the list. On a miss, a thumbnail is requested
-        /// once per item and IntPtr.Zero is returned until it arrives.
+        /// once per item and null is returned until it arrives.
         /// </summary>
-        internal IntPtr GetThumbnailHandle(ViewCollectionItem item, ref Size imageSize)
+        internal Image GetThumbnailHandle(ViewCollectionItem item, ref Size imageSize)
         {
             LinkedListNode<GDICacheItem> ret = null;
             if (_items.TryGetValue(item.GetHashCode(), out ret))
@@ -78,7 +63,7 @@ namespace PicMeViewer
                 {
                     _thumbnailCache.RequestThumbnail(item, this, true);
                 }
-                return IntPtr.Zero;
+                return null;
             }
         }
 
@@ -86,13 +71,10 @@ namespace PicMeViewer
         {
             try
             {
-                // GetHbitmap creates a new GDI handle owned by this cache. The cloned Bitmap is
-                // only the source for it.
+                // The clone is owned by this cache and drawn by the viewer.
                 Image i = img.Clone() as Image;
-                Bitmap surfaceBmp = i as Bitmap;
 
-                IntPtr ptr = surfaceBmp.GetHbitmap();
-                GDICacheItem gdiItem = new GDICacheItem(item, ptr, i.Size);
+                GDICacheItem gdiItem = new GDICacheItem(item, i, i.Size);
 
                 lock (_items)
                 {
@@ -101,11 +83,10 @@ namespace PicMeViewer
                     {
                         _items.Add(item.GetHashCode(), _accessedItemList.AddFirst(gdiItem));
                         // When the count reaches _max, the least recently used entry is evicted
-                        // and its handle deleted, keeping at most _max - 1 entries.
+                        // and its image dropped, keeping at most _max - 1 entries.
                         if (_items.Count == _max)
                         {
                             LinkedListNode<GDICacheItem> last = _accessedItemList.Last;
-                            GDI.DeleteObject(last.Value._handle);
                             _items.Remove(last.Value._item.GetHashCode());
                             _accessedItemList.Remove(last);
                         }
@@ -125,7 +106,7 @@ namespace PicMeViewer
         /// </summary>
         public void ThumbnailAvailable(ViewCollectionItem item, Image img, ImageSize size)
         {
-            if (size == ImageSize.Big)
+            if (size == ImageSize.THUMBNAIL)
             {
                 AddItemToCache(item, img);
             }

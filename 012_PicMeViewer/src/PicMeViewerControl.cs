@@ -15,7 +15,7 @@ namespace PicMeViewer
 {
     /// <summary>
     /// Owner-drawn viewer with three modes: StackView, ImageBrowse and OrderMode. Each frame is
-    /// built in GDI memory DCs and copied to the screen in one BitBlt. Mode changes are animated
+    /// built on a back-buffer bitmap and drawn to the screen at once. Mode changes are animated
     /// over _animationTickLength ticks, and scrolling eases _offset toward _targetOffset.
     /// </summary>
     public class PicMeViewerControl : UserControl, IPicMeViewer, IThumbnailConsumer, ICommandProvider
@@ -26,10 +26,6 @@ namespace PicMeViewer
         private Stack<PicMeView> _viewStack = new Stack<PicMeView>();
         private Timer _fpsTimer = new Timer();
 
-        /// <summary>
-        /// Screen DC taken once on first paint and reused for every frame.
-        /// </summary>
-        private IntPtr _hdcScreen = IntPtr.Zero;
         /// <summary>
         /// Painted and hit-tested area, in layout units; recomputed by AdjustBufferRect whenever
         /// offset, size, scale or vanishing point change.
@@ -48,14 +44,11 @@ namespace PicMeViewer
         private int _frameCounter;
         private float _currentFPS;
 
-        private Graphics _g;
-
         private GDICache _gdiCache;
 
         // This is the item the user is "mousing over"
         private ViewCollectionItem _hitItem;
         private Image _currentImage;
-        private IntPtr _currentHBmp = IntPtr.Zero;
 
         /// <summary>
         /// Transition state: ticks run from 1 to _animationTickLength, then reset to 0.
@@ -70,7 +63,7 @@ namespace PicMeViewer
         private bool _bScrollDraw;
 
         private Timer _animationTimer = new Timer();
-        private ViewMode _animatingToMode = ViewMode.StackView;
+        private ViewMode _animatingToMode = ViewMode.CollectionBrowse;
 
         private float[] _perspectives;
 
@@ -265,7 +258,7 @@ namespace PicMeViewer
         /// </summary>
         public void OrderMode(IOrderProvider orderProvider)
         {
-            if (_currentView == null || _currentView.Mode != ViewMode.ImageBrowse || _selectedCollection == null)
+            if (_currentView == null || _currentView.Mode != ViewMode.ItemBrowse || _selectedCollection == null)
             {
                 return;
             }
@@ -281,9 +274,10 @@ namespace PicMeViewer
 
             // Set before PositionCollection, which branches on it: order targets keep each item's
             // current Y.
-            _animatingToMode = ViewMode.OrderMode;
+            _animatingToMode = ViewMode.Order;
 
             PositionCollection(_selectedCollection, true);
+            _bAnimating = true;
             _animationTimer.Start();
         }
 
@@ -291,7 +285,7 @@ namespace PicMeViewer
         {
             _animationTicks++;
 
-            if (_animatingToMode == ViewMode.OrderMode)
+            if (_animatingToMode == ViewMode.Order)
             {
                 // Fades the large image from _maxAlpha toward _medAlpha over the transition. With
                 // 255, 51 and 60 ticks: tick 30 gives 255 - 102 = 153, and tick 60 gives 51. The
@@ -306,7 +300,7 @@ namespace PicMeViewer
                 _currentAlpha = (byte)(_maxAlpha - (byte)Math.Ceiling((((float)(_maxAlpha - _medAlpha) * (_animationTickLength - _animationTicks)) / _animationTickLength)));
             }
 
-            if (_animatingToMode == ViewMode.ImageBrowse || _animatingToMode == ViewMode.OrderMode)
+            if (_animatingToMode == ViewMode.ItemBrowse || _animatingToMode == ViewMode.Order)
             {
                 // Moves a fraction ticks/length of the remaining distance each tick, measured from
                 // the value already moved. That makes it ease out rather than run linearly. On the
@@ -315,7 +309,7 @@ namespace PicMeViewer
                 foreach (ViewCollectionItem item in _selectedCollection.Items)
                 {
                     Rectangle rect = item.TargetRect;
-                    if (_animatingToMode == ViewMode.ImageBrowse)
+                    if (_animatingToMode == ViewMode.ItemBrowse)
                     {
                         // Browse targets are in unscaled layout units and are scaled here to match
                         // the screen-space Rect. Order-mode targets are used as they are.
@@ -333,7 +327,7 @@ namespace PicMeViewer
                     item.Rect = previousRect;
                 }
             }
-            else if (_animatingToMode == ViewMode.StackView)
+            else if (_animatingToMode == ViewMode.CollectionBrowse)
             {
                 // Multiplies the already shrunken offset by the remaining fraction each tick, so
                 // stacks slide back faster than linearly. The factor is 0 on the last tick,
@@ -356,17 +350,21 @@ namespace PicMeViewer
 
 
             // Last tick: stop the timer and commit the mode. _previousOffset must be taken before
-            // _offset is replaced below; Back() returns the stack view to it.
+            // _offset is replaced below, and only when leaving the stack view; Back() returns the
+            // stack view to it.
             if (_animationTicks == _animationTickLength)
             {
                 _animationTimer.Enabled = false;
                 _bAnimating = false;
                 _animationTicks = 0;
-                _previousOffset = _offset;
+                if (_currentView.Mode == ViewMode.CollectionBrowse)
+                {
+                    _previousOffset = _offset;
+                }
 
                 _currentView.Mode = _animatingToMode;
 
-                if (_animatingToMode == ViewMode.ImageBrowse)
+                if (_animatingToMode == ViewMode.ItemBrowse)
                 {
                     _offset = _targetOffset;
                     _hiddenStacks = true;
@@ -512,7 +510,7 @@ namespace PicMeViewer
                     RepositionGroupsOfView(_currentView, false);
                 }
 
-                if (_currentView.Mode == ViewMode.StackView)
+                if (_currentView.Mode == ViewMode.CollectionBrowse)
                 {
                     ViewCollection col = GetLastCollection();
                     if (col == null)
@@ -526,7 +524,7 @@ namespace PicMeViewer
                         vScrollBar1.Maximum = col.Rect.Y + _config.ItemRegSize.Height;
                     }
                 }
-                else if (_currentView.Mode == ViewMode.ImageBrowse)
+                else if (_currentView.Mode == ViewMode.ItemBrowse)
                 {
                     PositionCollection(_selectedCollection, false);
                     if (_selectedCollection != null)
@@ -685,10 +683,10 @@ namespace PicMeViewer
             if (_currentView != null)
             {
                 _viewStack.Push(view);
-                if ((_currentView.Mode == ViewMode.OrderMode) && !_bAnimating)
+                if ((_currentView.Mode == ViewMode.Order) && !_bAnimating)
                 {
                     _currentView.Mode = view.Mode;
-                    _animatingToMode = ViewMode.ImageBrowse;
+                    _animatingToMode = ViewMode.ItemBrowse;
                     
                     PositionCollection(_selectedCollection, false);
                 }
@@ -837,7 +835,7 @@ namespace PicMeViewer
                 _hitItem = hit;
             }
 
-            if (hit != null && _currentView.Mode == ViewMode.StackView)
+            if (hit != null && _currentView.Mode == ViewMode.CollectionBrowse)
             {
                 if ((ModifierKeys & Keys.Control) == Keys.Control)
                 {
@@ -977,7 +975,7 @@ namespace PicMeViewer
         /// Draws one depth level of every stack. PaintStacks calls it from the deepest level
         /// forward, so nearer items overdraw farther ones.
         /// </summary>
-        protected void PaintLevel(IntPtr dc1, IntPtr dc2, int levelIdx)
+        protected void PaintLevel(Graphics g, int levelIdx)
         {
             for (int i = 0; i < _currentView.Groups.Length; i++)
             {
@@ -994,7 +992,7 @@ namespace PicMeViewer
                             Size thumbSize = new Size();
 
                             ViewCollectionItem item = col.Items[levelIdx];
-                            IntPtr hBmp = _gdiCache.GetThumbnailHandle(item, ref thumbSize);
+                            Image hBmp = _gdiCache.GetThumbnailHandle(item, ref thumbSize);
 
                             // Small (order fly-out) images are centered in their space
                             // The other methods do this too, but they also resize the space
@@ -1009,21 +1007,13 @@ namespace PicMeViewer
                             {
                                 if (_selectedCollection == col)
                                 {
-                                    if (hBmp != IntPtr.Zero)
+                                    if (hBmp != null)
                                     {
                                         // The selected collection is drawn where the animation has moved its items
-                                        IntPtr animDC = GDI.SelectObject(dc2, hBmp);
-
-                                        GDI.StretchBlt(dc1,
-                                            item.Rect.X, item.Rect.Y, item.Rect.Width, item.Rect.Height,
-                                            dc2,
-                                            0, 0, thumbSize.Width, thumbSize.Height,
-                                            GDI.TernaryRasterOperations.SRCCOPY);
-
-                                        GDI.SelectObject(dc2, animDC);
+                                        g.DrawImage(hBmp, item.Rect);
                                         continue;
                                     }
-                                    PaintMissingItem(item.Rect, dc1, dc2);
+                                    PaintMissingItem(item.Rect, g);
                                 }
                                 else
                                 {
@@ -1035,9 +1025,9 @@ namespace PicMeViewer
 
                             Rectangle r = GetItemStackedRect(rect, levelIdx);
 
-                            if (hBmp == IntPtr.Zero)
+                            if (hBmp == null)
                             {
-                                PaintMissingItem(r, dc1, dc2);
+                                PaintMissingItem(r, g);
                             }
                             else
                             {
@@ -1049,27 +1039,16 @@ namespace PicMeViewer
                                 r.Y += (r.Height - imgSize.Height) / 2;
                                 r.Size = imgSize;
 
-                                IntPtr lastDC = GDI.SelectObject(dc2, hBmp);
-
-                                GDI.StretchBlt(dc1,
-                                    r.X, r.Y, r.Width, r.Height,
-                                    dc2,
-                                    0, 0, thumbSize.Width, thumbSize.Height,
-                                    GDI.TernaryRasterOperations.SRCCOPY);
-
-                                
-                                GDI.SelectObject(dc2, lastDC);
+                                g.DrawImage(hBmp, r);
                             }
 
                             if (_hitItem != null && _hitItem.GetHashCode() == item.GetHashCode())
                             {
-                                Graphics g = Graphics.FromHdc(dc1, dc2);
                                 Pen pen = new Pen(Color.Blue, 3);
                                 // Inset by half the 3 px pen so the stroke stays inside the item:
                                 // 1.5 px in, and 3 px less wide and high.
                                 g.DrawRectangle(pen, r.X + pen.Width / 2, r.Y + pen.Width / 2, r.Width - pen.Width, r.Height - pen.Width);
                                 pen.Dispose();
-                                g.Dispose();
                             }
                         }
                     }
@@ -1077,7 +1056,7 @@ namespace PicMeViewer
             }
         }
 
-        private void PaintCollection(IntPtr dc1, IntPtr dc2, ViewCollection SharedCollection)
+        private void PaintCollection(Graphics g, ViewCollection SharedCollection)
         {
             foreach (ViewCollectionItem item in SharedCollection.Items)
             {
@@ -1087,11 +1066,11 @@ namespace PicMeViewer
 
                     Size thumbSize = new Size();
 
-                    IntPtr hBmp = _gdiCache.GetThumbnailHandle(item, ref thumbSize);
-                    if (hBmp == IntPtr.Zero)
+                    Image hBmp = _gdiCache.GetThumbnailHandle(item, ref thumbSize);
+                    if (hBmp == null)
                     {
                         rect = ApplyScale(ApplyOffset(item.Rect));
-                        PaintMissingItem(rect, dc1, dc2);
+                        PaintMissingItem(rect, g);
                     }
                     else
                     {
@@ -1106,42 +1085,29 @@ namespace PicMeViewer
                         }
                         rect = ApplyScale(ApplyOffset(item.Rect));
 
-                        IntPtr lastDC = GDI.SelectObject(dc2, hBmp);
-
-                        GDI.StretchBlt(dc1, 
-                            rect.X, rect.Y, rect.Width, rect.Height, 
-                            dc2, 
-                            0, 0, thumbSize.Width, thumbSize.Height, 
-                            GDI.TernaryRasterOperations.SRCCOPY);
-
-                        
-                        GDI.SelectObject(dc2, lastDC);
+                        g.DrawImage(hBmp, rect);
                     }
 
                     if (_hitItem != null && _hitItem.GetHashCode() == item.GetHashCode())
                     {
-                        Graphics g = Graphics.FromHdc(dc1, dc2);
                         Pen pen = new Pen(Color.Blue, 3);
                         g.DrawRectangle(pen, rect.X + pen.Width / 2, rect.Y + pen.Width / 2, rect.Width - pen.Width, rect.Height - pen.Width);
                         pen.Dispose();
-                        g.Dispose();
                     }
 
-                    if (_currentView.Mode == ViewMode.OrderMode)
+                    if (_currentView.Mode == ViewMode.Order)
                     {
-                        Graphics g = Graphics.FromHdc(dc1, dc2);
                         _orderRenderer.PaintOrder(g, _offset, _config.ItemSmallSize.Width + _config.ItemSmallMargin, item);
-                        g.Dispose();
                     }
                 }
             }
         }
 
-        protected void PaintStacks(IntPtr dc1, IntPtr dc2)
+        protected void PaintStacks(Graphics g)
         {
             for (int level = _config.MaxDepth - 1; level >= 0; level--)
             {
-                PaintLevel(dc1, dc2, level);
+                PaintLevel(g, level);
             }
         }
 
@@ -1185,55 +1151,40 @@ namespace PicMeViewer
             return caption;
         }
 
-        private void PaintSelectedItem(IntPtr dc1, IntPtr dc2, Rectangle clipRect)
+        private void PaintSelectedItem(Graphics g, Rectangle clipRect)
         {
             string caption = GetCaption();
             Rectangle captionRect = new Rectangle();  
             Rectangle rect = GetSingleImageAvailableSpace(ref captionRect);
 
 
-            Graphics g = Graphics.FromHdc(dc1, dc2);
-            // Drawing needs both the image and the HBITMAP that the CurrentImage setter makes from
-            // it.
-            if (_currentImage != null && _currentHBmp != IntPtr.Zero)
+            if (_currentImage != null)
             {
                 lock (_currentImage)
                 {
-                    IntPtr lastDC = GDI.SelectObject(dc2, _currentHBmp);
                     // Below full alpha the image is blended over the black background, which dims
                     // it for order mode.
                     if (_currentAlpha < 255)
                     {
-                        GDI.BLENDFUNCTION bf;
-                        bf.BlendOp = GDI.AC_SRC_OVER;
-                        bf.BlendFlags = 0;
-                        bf.SourceConstantAlpha = _currentAlpha;
-                        bf.AlphaFormat = GDI.AC_SRC_ALPHA;
-                        GDI.AlphaBlend(
-                                dc1,
-                                rect.X, rect.Y, rect.Width, rect.Height,
-                                dc2,
-                                0, 0, _currentImage.Width, _currentImage.Height,
-                                bf);
+                        System.Drawing.Imaging.ColorMatrix bf = new System.Drawing.Imaging.ColorMatrix();
+                        bf.Matrix33 = _currentAlpha / 255f;
+                        System.Drawing.Imaging.ImageAttributes ia = new System.Drawing.Imaging.ImageAttributes();
+                        ia.SetColorMatrix(bf);
+                        g.DrawImage(_currentImage, rect, 0, 0, _currentImage.Width, _currentImage.Height, GraphicsUnit.Pixel, ia);
+                        ia.Dispose();
                     }
                     else
                     {
-                        GDI.StretchBlt(
-                            dc1,
-                            rect.X, rect.Y, rect.Width, rect.Height,
-                            dc2,
-                            0, 0, _currentImage.Width, _currentImage.Height,
-                            GDI.TernaryRasterOperations.SRCCOPY);
+                        g.DrawImage(_currentImage, rect);
                     }
-                    GDI.SelectObject(dc2, lastDC);
                 }
             }
             else
             {
-                PaintMissingItem(rect, dc1, dc2); // we will be drawing twice sometimes... probably wont matter.
+                PaintMissingItem(rect, g); // we will be drawing twice sometimes... probably wont matter.
             }
 
-            if (_currentView.Mode != ViewMode.OrderMode)
+            if (_currentView.Mode != ViewMode.Order)
             {
                 if (caption != null && caption.Length > 0)
                 {
@@ -1267,12 +1218,9 @@ namespace PicMeViewer
                     }
                 }
             }
-
-            g.Flush();
-            g.Dispose();
         }
 
-        private void PaintGroupText(IntPtr dc1, IntPtr dc2)
+        private void PaintGroupText(Graphics g)
         {
             // Avoids creating a Graphics when no group has header text.
             bool bNeedsPaint = false;
@@ -1294,7 +1242,6 @@ namespace PicMeViewer
                 return;
             }
 
-            Graphics g = Graphics.FromHdc(dc1, dc2);
             foreach (PicMeViewGroup group in _currentView.Groups)
             {
                 if (group.GroupText != null && group.GroupText.Length > 0)
@@ -1313,11 +1260,9 @@ namespace PicMeViewer
                     g.DrawString(group.GroupText, f, Brushes.White, p);
                 }
             }
-            g.Flush();
-            g.Dispose();
         }
 
-        protected void PaintView(IntPtr dc1, IntPtr dc2, Rectangle clipRect)
+        protected void PaintView(Graphics g, Rectangle clipRect)
         {
             // Reentrancy guard; ReDraw queues any request made while this is set.
             if (_painting)
@@ -1330,27 +1275,25 @@ namespace PicMeViewer
             {
                 if (!_hiddenStacks)
                 {
-                    PaintStacks(dc1, dc2);
+                    PaintStacks(g);
                     // The plus/minus control shows only on a hovered stack of two or more items,
                     // and not during a transition.
                     if (!_bAnimating && _hitItem != null && _hitItem.ParentCollection.Items.Length > 1 )
                     {
                         Rectangle rect = ApplyScale(ApplyOffset(_hitItem.ParentCollection.Rect));
 
-                        Graphics g = Graphics.FromHdc(dc1, dc2);
                         _plusMinus.Draw(g, rect);
-                        g.Dispose();
                     }
                 }
 
-                if (_currentView.Mode == ViewMode.ImageBrowse || _currentView.Mode == ViewMode.OrderMode)
+                if (_currentView.Mode == ViewMode.ItemBrowse || _currentView.Mode == ViewMode.Order)
                 {
-                    PaintSelectedItem(dc1, dc2, clipRect);
-                    PaintCollection(dc1, dc2, _selectedCollection);
+                    PaintSelectedItem(g, clipRect);
+                    PaintCollection(g, _selectedCollection);
                 }
-                else if (_currentView.Mode == ViewMode.StackView)
+                else if (_currentView.Mode == ViewMode.CollectionBrowse)
                 {
-                    PaintGroupText(dc1, dc2);
+                    PaintGroupText(g);
                 }
             }
             _painting = false;
@@ -1467,8 +1410,9 @@ namespace PicMeViewer
         }
 
         /// <summary>
-        /// Moves the highlight (_hitItem), not the selection, by offset collections in stack view
-        /// or offset items in browse view. It scrolls only when the target is not fully visible.
+        /// Moves the highlight (_hitItem) by offset collections in stack view, or the highlight and
+        /// the selection by offset items in browse view. It scrolls only when the target is not
+        /// fully visible.
         /// </summary>
         private void KeyboardSelect(int offset)
         {
@@ -1487,7 +1431,7 @@ namespace PicMeViewer
                 ViewCollectionItem lastItem = _hitItem;
                 ViewCollectionItem nextItem = null;
 
-                if (_currentView.Mode == ViewMode.StackView)
+                if (_currentView.Mode == ViewMode.CollectionBrowse)
                 {
                     if (_hitItem != null)
                     {
@@ -1529,7 +1473,7 @@ namespace PicMeViewer
                         }
                     }
                 }
-                else if (_currentView.Mode == ViewMode.ImageBrowse)
+                else if (_currentView.Mode == ViewMode.ItemBrowse)
                 {
                     if (_selectedCollection != null && _hitItem != null)
                     {
@@ -1566,7 +1510,7 @@ namespace PicMeViewer
                 {
                     _hitItem = nextItem;
 
-                    if (_currentView.Mode == ViewMode.StackView)
+                    if (_currentView.Mode == ViewMode.CollectionBrowse)
                     {
                         if (!viewableRect.Contains(nextItem.ParentCollection.Rect))
                         {
@@ -1580,8 +1524,9 @@ namespace PicMeViewer
                             ReDraw();
                         }
                     }
-                    else if (_currentView.Mode == ViewMode.ImageBrowse)
+                    else if (_currentView.Mode == ViewMode.ItemBrowse)
                     {
+                        this.SelectedItem = nextItem;
                         if (!viewableRect.Contains(nextItem.Rect))
                         {
                             _targetOffset = nextItem.Rect.Y;
@@ -1615,7 +1560,7 @@ namespace PicMeViewer
             }
 
             KeyboardSelect(1);
-            if (_currentView.Mode == ViewMode.ImageBrowse)
+            if (_currentView.Mode == ViewMode.ItemBrowse)
             {
                 GoToImageBrowseMode();
             }
@@ -1629,7 +1574,7 @@ namespace PicMeViewer
             }
 
             KeyboardSelect(-1);
-            if (_currentView.Mode == ViewMode.ImageBrowse)
+            if (_currentView.Mode == ViewMode.ItemBrowse)
             {
                 GoToImageBrowseMode();
             }
@@ -1642,8 +1587,8 @@ namespace PicMeViewer
                 return;
             }
 
-            KeyboardSelect(_currentView.Mode == ViewMode.StackView ? -_columns : -1);
-            if (_currentView.Mode == ViewMode.ImageBrowse)
+            KeyboardSelect(_currentView.Mode == ViewMode.CollectionBrowse ? -_columns : -1);
+            if (_currentView.Mode == ViewMode.ItemBrowse)
             {
                 GoToImageBrowseMode();
             }
@@ -1656,8 +1601,8 @@ namespace PicMeViewer
                 return;
             }
 
-            KeyboardSelect(_currentView.Mode == ViewMode.StackView ? _columns : 1);
-            if (_currentView.Mode == ViewMode.ImageBrowse)
+            KeyboardSelect(_currentView.Mode == ViewMode.CollectionBrowse ? _columns : 1);
+            if (_currentView.Mode == ViewMode.ItemBrowse)
             {
                 GoToImageBrowseMode();
             }
@@ -1667,6 +1612,7 @@ namespace PicMeViewer
         {
             if (_currentView != null && _hitItem != null)
             {
+                this.SelectedItem = _hitItem;
                 GoToImageBrowseMode();
             }
         }
@@ -1681,30 +1627,31 @@ namespace PicMeViewer
 
             if (_currentView != null)
             {
-                if (_currentView.Mode == ViewMode.OrderMode && !_bAnimating)
+                if (_currentView.Mode == ViewMode.Order && !_bAnimating)
                 {
                     _orderRenderer.Hide();
                     SetControlPanel(null);
                     _scrollTimer.Enabled = false;
                     // The target mode is set before PositionCollection, which lays out the strip
                     // only when the target is not OrderMode.
-                    _animatingToMode = ViewMode.ImageBrowse;
-                    _currentView.Mode = ViewMode.ImageBrowse;
+                    _animatingToMode = ViewMode.ItemBrowse;
+                    _currentView.Mode = ViewMode.ItemBrowse;
                     PositionCollection(_selectedCollection, true);
                     _bAnimating = true;
                     _animationTimer.Enabled = true;
                     return;
                 }
-                else if (_currentView.Mode == ViewMode.ImageBrowse && !_bAnimating)
+                else if (_currentView.Mode == ViewMode.ItemBrowse && !_bAnimating)
                 {
                     _scrollTimer.Enabled = false;
-                    _animatingToMode = ViewMode.StackView;
-                    _currentView.Mode = ViewMode.StackView;
+                    _animatingToMode = ViewMode.CollectionBrowse;
+                    _currentView.Mode = ViewMode.CollectionBrowse;
                     _hiddenStacks = false;
                     // Targets are built at the stack view's scroll position, _previousOffset, so
                     // stacks return where they were; _offset is restored right after.
                     PositionItemsInStack(_selectedCollection, true, _previousOffset);
                     _offset = _previousOffset;
+                    _targetOffset = _offset;
                     AdjustBufferRect();
                     _bAnimating = true;
                     _animationTimer.Enabled = true;
@@ -1825,23 +1772,9 @@ namespace PicMeViewer
             {
                 return _currentImage;
             }
-            // Keeps a GDI bitmap copy for blitting and deletes the previous one. A non-null image
-            // must be a Bitmap, or the cast throws.
             set
             {
                 _currentImage = value;
-                if (IntPtr.Zero != _currentHBmp)
-                {
-                    GDI.DeleteObject(_currentHBmp);
-                    _currentHBmp = IntPtr.Zero;
-                }
-                if (_currentImage != null)
-                {
-                    lock (_currentImage)
-                    {
-                        _currentHBmp = ((Bitmap)_currentImage).GetHbitmap();
-                    }
-                }
             }
         }
 
@@ -1857,14 +1790,14 @@ namespace PicMeViewer
                     _framework.ThumbnailCache.RequestImage(_selectedItem, this, false);
                 }
 
-                if (_currentView.Mode == ViewMode.StackView)
+                if (_currentView.Mode == ViewMode.CollectionBrowse)
                 {
                     _selectedCollection = _selectedItem.ParentCollection;
                     // The current stack positions become the start rectangles, and the strip
                     // positions the targets; the animation moves between them.
                     PositionItemsInStack(_selectedCollection, false, _offset);
                     PositionCollection(_selectedCollection, true);
-                    _animatingToMode = ViewMode.ImageBrowse;
+                    _animatingToMode = ViewMode.ItemBrowse;
                     _bAnimating = true;
                     _animationTimer.Enabled = true;
                     // The strip opens scrolled to the top; the offset is applied when the
@@ -1920,7 +1853,7 @@ namespace PicMeViewer
                 if (_hitItem == null)
                 {
                     // check to see if they clicked the caption
-                    if (_selectedItem != null && _currentView.Mode != ViewMode.OrderMode)
+                    if (_selectedItem != null && _currentView.Mode != ViewMode.Order)
                     {
                         Rectangle rect = new Rectangle();
                         // Only the caption band is used here, to test the click.
@@ -1932,17 +1865,18 @@ namespace PicMeViewer
                             return;
                         }
                     }
-                    if (_currentView.Mode == ViewMode.OrderMode)
+                    if (_currentView.Mode == ViewMode.Order)
                     {
                         _orderRenderer.Click(e.Location, _offset, _config.ItemSmallSize.Width + _config.ItemSmallMargin);
                     }
                 }
                 else if (_hitItem != null && _hitItem.ParentCollection.Items.Length > 0)
                 {
-                    // Plus/minus buttons are tested before the click counts as opening the stack.
+                    // Plus/minus buttons are tested before the click counts as opening the stack,
+                    // where they are drawn: on shown stacks of two or more items.
                     Rectangle rect = ApplyScale(ApplyOffset(_hitItem.ParentCollection.Rect));
                     PlusMinus.HitResult res = _plusMinus.HitTest(rect, e.Location);
-                    if (res != PlusMinus.HitResult.None)
+                    if (res != PlusMinus.HitResult.None && !_hiddenStacks && _hitItem.ParentCollection.Items.Length > 1)
                     {
                         ScrollCollection(res == PlusMinus.HitResult.Plus, _hitItem.ParentCollection);
                         return;
@@ -2013,8 +1947,8 @@ namespace PicMeViewer
                 ViewCollectionItem item = SharedCollection.Items[i];
                 Rectangle r = GetItemStackedRect(rect, i);
                 Size size = new Size();
-                IntPtr hBmp = _gdiCache.GetThumbnailHandle(item, ref size);
-                if (hBmp != IntPtr.Zero)
+                Image hBmp = _gdiCache.GetThumbnailHandle(item, ref size);
+                if (hBmp != null)
                 {
                     size = ImageUtils.CompatibleSize(size, r.Size);
                     r.X += (r.Width - size.Width) / 2;
@@ -2046,7 +1980,7 @@ namespace PicMeViewer
                 ViewCollectionItem item = SharedCollection.Items[i];
 
                 // Order mode keeps the items' current vertical positions
-                if (_animatingToMode != ViewMode.OrderMode)
+                if (_animatingToMode != ViewMode.Order)
                 {
                     x = _virtualWidth - (_config.ItemSmallMargin / 2) - _config.ItemSmallSize.Width;
                     y = i * (_config.ItemSmallSize.Height + _config.ItemSmallMargin);
@@ -2057,7 +1991,7 @@ namespace PicMeViewer
                 }
 
                 Size size = _config.ItemSmallSize;
-                IntPtr hBmp = IntPtr.Zero;
+                Image hBmp = null;
                 Rectangle visibleViewPort = new Rectangle();
 
                 visibleViewPort.X = 0;
@@ -2069,7 +2003,7 @@ namespace PicMeViewer
                 // Small images begin offscreen. By adjusting the visibleViewPort 
                 // to account for the offset this solves a problem where the small images weren't
                 // being shown directly (instead they would appear on the second or third animation frame).
-                if (_currentView.Mode == ViewMode.ImageBrowse || _currentView.Mode == ViewMode.OrderMode)
+                if (_currentView.Mode == ViewMode.ItemBrowse || _currentView.Mode == ViewMode.Order)
                 {
                     visibleViewPort.Y = _offset;
                 }
@@ -2084,10 +2018,10 @@ namespace PicMeViewer
                     rect = new Rectangle(new Point(x, y), size);
                 }
 
-                if (hBmp != IntPtr.Zero)
+                if (hBmp != null)
                 {
                     rect.X += (_config.ItemSmallSize.Width - rect.Width) / 2;
-                    if (_animatingToMode != ViewMode.OrderMode)
+                    if (_animatingToMode != ViewMode.Order)
                     {
                         rect.Y += (_config.ItemSmallSize.Height - rect.Height) / 2;
                     }
@@ -2107,29 +2041,11 @@ namespace PicMeViewer
         /// <summary>
         /// Placeholder: a white rectangle blended at alpha 34 of 255 over what is already drawn.
         /// </summary>
-        private void PaintMissingItem(Rectangle rect, IntPtr dc1, IntPtr dc2)
+        private void PaintMissingItem(Rectangle rect, Graphics g)
         {
-            IntPtr hBrush = GDI.CreateSolidBrush(0xFFFFFF);
-            IntPtr hRegion = GDI.CreateRectRgn(0, 0, rect.Width, rect.Height);
-            IntPtr hOldBmp;
-            IntPtr hMemDC = GDI.CreateCompatibleBitmap(dc1, rect.Width, rect.Height);
-            hOldBmp = GDI.SelectObject(dc2, hMemDC);
-            GDI.FillRgn(dc2, hRegion, hBrush);
-            GDI.BLENDFUNCTION bf;
-            bf.BlendOp = GDI.AC_SRC_OVER;
-            bf.BlendFlags = 0;
-            bf.SourceConstantAlpha = 34;
-            bf.AlphaFormat = GDI.AC_SRC_ALPHA;
-
-            GDI.AlphaBlend(dc1,
-                rect.X, rect.Y, rect.Width, rect.Height,
-                dc2,
-                0, 0, rect.Width, rect.Height, bf);
-
-            GDI.DeleteObject(hMemDC);
-            GDI.SelectObject(dc2, hOldBmp);
-            GDI.DeleteObject(hRegion);
-            GDI.DeleteObject(hBrush);
+            SolidBrush hBrush = new SolidBrush(Color.FromArgb(34, 255, 255, 255));
+            g.FillRectangle(hBrush, rect);
+            hBrush.Dispose();
         }
 
         /// <summary>
@@ -2140,7 +2056,7 @@ namespace PicMeViewer
         {
             if (_currentView != null)
             {
-                if (_currentView.Mode == ViewMode.StackView)
+                if (_currentView.Mode == ViewMode.CollectionBrowse)
                 {
                     for (int i = 0; i < _config.MaxDepth; i++)
                     {
@@ -2151,7 +2067,7 @@ namespace PicMeViewer
                         }
                     }
                 }
-                else if (_currentView.Mode == ViewMode.ImageBrowse || _currentView.Mode == ViewMode.OrderMode)
+                else if (_currentView.Mode == ViewMode.ItemBrowse || _currentView.Mode == ViewMode.Order)
                 {
                     ViewCollectionItem hitItem = HitTestCollection(point);
                     if (hitItem != null)
@@ -2197,9 +2113,9 @@ namespace PicMeViewer
                             ViewCollectionItem item = col.Items[level];
 
                             Size size = new Size();
-                            IntPtr hBmp = _gdiCache.GetThumbnailHandle(item, ref size);
+                            Image hBmp = _gdiCache.GetThumbnailHandle(item, ref size);
 
-                            if (hBmp != IntPtr.Zero)
+                            if (hBmp != null)
                             {
                                 size = ImageUtils.CompatibleSize(size, r.Size);
                                 r.X += (r.Width - size.Width) / 2;
@@ -2347,46 +2263,27 @@ namespace PicMeViewer
                 return;
             }
 
-            // The Graphics is kept alive because the screen DC belongs to it.
-            if (_g == null)
-            {
-                _g = this.CreateGraphics();
-
-                _hdcScreen = _g.GetHdc();
-                // DELETESCANS drops rows and columns when shrinking: fast, with no smoothing.
-                GDI.SetStretchBltMode(_hdcScreen, GDI.StretchMode.STRETCH_DELETESCANS);
-            }
-
             // Each frame is composed in a memory bitmap the size of the control and copied to the
-            // screen in one blit.
-            IntPtr hdcPaint = GDI.CreateCompatibleDC(_hdcScreen);
-            IntPtr hdcSource = GDI.CreateCompatibleDC(_hdcScreen);
-            IntPtr hBmp = GDI.CreateCompatibleBitmap(_hdcScreen, Width, Height);
-
-            GDI.SelectObject(hdcPaint, hBmp);
-            GDI.SetStretchBltMode(hdcPaint, GDI.StretchMode.STRETCH_DELETESCANS);
+            // screen in one draw.
+            Bitmap hBmp = new Bitmap(Width, Height);
+            Graphics hdcPaint = Graphics.FromImage(hBmp);
+            // Nearest neighbour drops rows and columns when shrinking: fast, with no smoothing.
+            hdcPaint.InterpolationMode = InterpolationMode.NearestNeighbor;
 
             // Fill the background
-            IntPtr hRgn = GDI.CreateRectRgn(0, 0, this.Width, this.Height);
-            IntPtr hBrush = GDI.CreateSolidBrush(0x000000);
-            GDI.FillRgn(hdcPaint, hRgn, hBrush);
+            hdcPaint.Clear(Color.Black);
 
-            PaintView(hdcPaint, hdcSource, e.ClipRectangle);
+            PaintView(hdcPaint, e.ClipRectangle);
 
             if (_showFPS)
             {
-                Graphics g = Graphics.FromHdc(hdcPaint, hdcSource);
-                g.DrawString("FPS: " + _currentFPS.ToString(), this.Font, Brushes.White, 0, 0);
-                g.Dispose();
+                hdcPaint.DrawString("FPS: " + _currentFPS.ToString(), this.Font, Brushes.White, 0, 0);
             }
 
-            GDI.BitBlt(_hdcScreen, 0, 0, Width, Height, hdcPaint, 0, 0, 0xcc0020);
+            e.Graphics.DrawImageUnscaled(hBmp, 0, 0);
 
-            GDI.DeleteDC(hdcSource);
-            GDI.DeleteDC(hdcPaint);
-            GDI.DeleteObject(hBmp);
-            GDI.DeleteObject(hRgn);
-            GDI.DeleteObject(hBrush);
+            hdcPaint.Dispose();
+            hBmp.Dispose();
 
             // Counted for the FPS overlay, which is reset every second.
             _frameCounter++;
@@ -2422,8 +2319,8 @@ namespace PicMeViewer
 
         public void ThumbnailAvailable(ViewCollectionItem item, Image img, ImageSize imageSize /*unused*/)
         {
-            // Only the selected item's image is kept. It is scaled to the image area before its
-            // bitmap handle is made.
+            // Only the selected item's image is kept. It is scaled to the image area before it
+            // is shown.
             if (_selectedItem == item)
             {
                 Rectangle rect = new Rectangle();
@@ -2446,7 +2343,7 @@ namespace PicMeViewer
             }
             // Re-centres the item on its old centre at this mode's slot size. Example: 80x100 at x
             // 10 with a 100x100 slot moves x to 0.
-            Size size = _currentView.Mode == ViewMode.StackView ? _config.ItemRegSize : _config.ItemSmallSize;
+            Size size = _currentView.Mode == ViewMode.CollectionBrowse ? _config.ItemRegSize : _config.ItemSmallSize;
             
             Size previous = item.Rect.Size;
             if (!previous.IsEmpty)
@@ -2482,8 +2379,8 @@ namespace PicMeViewer
 
         PicMeCommand[] ICommandProvider.GetCommands()
         {
-            PicMeCommand viewFullSize = new PicMeCommand(_providerID, _fullScreenCommandID, "Full Screen", ViewMode.ImageBrowse, null, new System.Drawing.Bitmap(typeof(PicMeViewerControl), "UI.fullScreenIcon.png"), "View~Full Screen");
-            PicMeCommand editCaption = new PicMeCommand(_providerID, _editCaptionCommand, null, ViewMode.ImageBrowse, new EditableField[] { EditableField.Caption }, null, "&Tools~Edit &Caption");
+            PicMeCommand viewFullSize = new PicMeCommand(_providerID, _fullScreenCommandID, "Full Screen", ViewMode.ItemBrowse, null, new System.Drawing.Bitmap(typeof(PicMeViewerControl), "UI.fullScreenIcon.png"), "View~Full Screen");
+            PicMeCommand editCaption = new PicMeCommand(_providerID, _editCaptionCommand, null, ViewMode.ItemBrowse, new EditableField[] { EditableField.Caption }, null, "&Tools~Edit &Caption");
 
             return new PicMeCommand[] { editCaption, viewFullSize };
         }

@@ -135,7 +135,7 @@ namespace ThumbnailCache
 			}
 
 			bool orientChecked = false;
-			Image thumbnail = _framework.GetContentProvider(item.ProviderID).GetThumbnailImage(item, ref orientChecked);
+			Image thumbnail = _framework.GetContentProvider(item.ProviderID).GetThumbnailImage(item, out orientChecked);
 			
 			if (thumbnail != null)
 			{
@@ -193,7 +193,7 @@ namespace ThumbnailCache
 			{
 				Image foundImage = ImageUtils.ConvertToImage(_items[item.GetHashCode()]);
 				if (border) ImageUtils.AddBorder(ref foundImage);
-				requestor.ThumbnailAvailable(item, foundImage, ImageSize.Thumbnail);
+				requestor.ThumbnailAvailable(item, foundImage, ImageSize.THUMBNAIL);
 				return;
 			}
 
@@ -288,16 +288,14 @@ namespace ThumbnailCache
 				{
 					if (_imageRequestQueue.Count > 0)
 						tr = _imageRequestQueue.Dequeue();
+					else
+						_imageWaitHandle.Reset();
 				}
 
-				if (tr == null)
-				{
-					_imageWaitHandle.Reset();
-				}
-				else if (tr != null)
+				if (tr != null)
 				{
 					Image img = GetImage(tr.item, tr.border);
-					if (img != null) tr.consumer.ThumbnailAvailable(tr.item, img, ImageSize.FitsDisplay);
+					if (img != null) tr.consumer.ThumbnailAvailable(tr.item, img, ImageSize.SCREEN);
 				}
 			}
 		}
@@ -343,20 +341,21 @@ namespace ThumbnailCache
 						// made while it is being built is queued again.
 						_itemsInQueue.Remove(tr.item.GetHashCode());
 					}
+					else
+					{
+						// Both handles are manual-reset: a Set wakes every waiting worker, and a
+						// worker that finds the queue empty resets the handle so that all workers
+						// block again. The reset is made under the queue's lock, so a request
+						// queued after the check still sets the handle afterwards.
+						_waitHandle.Reset();
+					}
 				}
 
-				if (tr == null) 
-				{
-					// Both handles are manual-reset: a Set wakes every waiting worker, and a
-					// worker that finds the queue empty resets the handle so that all workers
-					// block again.
-					_waitHandle.Reset();
-				}
-				else if (tr != null)
+				if (tr != null)
 				{
 					Image thumbnail = GetThumbnail(tr.item, tr.border);
 					if (thumbnail != null)
-						tr.consumer.ThumbnailAvailable(tr.item, thumbnail, ImageSize.Thumbnail);
+						tr.consumer.ThumbnailAvailable(tr.item, thumbnail, ImageSize.THUMBNAIL);
 				}
 			}
 		}

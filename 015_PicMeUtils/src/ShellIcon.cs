@@ -1,0 +1,28 @@
+using System;
+using System.Drawing;
+
+namespace PicMeUtils
+{
+    /// <summary>
+    /// Icons for folders and drives. There is no shell to ask here, so every path gets the
+    /// system's plain icon, at the small or large size.
+    /// </summary>
+    public static class ShellIcon
+    {
+        public static Icon GetSmallIcon(string path)
+        {
+            return MakeIcon(16);
+        }
+
+        public static Icon GetLargeIcon(string path)
+        {
+            return MakeIcon(32);
+        }
+
+        private static Icon MakeIcon(int size)
+        {
+            using (Bitmap bmp = new Bitmap(SystemIcons.WinLogo.ToBitmap(), size, size))
+                return Icon.FromHandle(bmp.GetHicon());
+        }
+    }
+}
