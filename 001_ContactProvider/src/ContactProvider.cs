@@ -403,6 +403,7 @@ namespace ContactProvider
 				}
 				else
 				{
+					_contacts.Add(newGroup);
 					AddContactNode(newGroup);
 					return newGroup;
 				}
@@ -958,10 +959,6 @@ namespace ContactProvider
 
 			AddMenuItems();
 
-			Thread initializationThread = new Thread(new ThreadStart(InitializationThread));
-			initializationThread.Name = "Contact Provider Initialization Thread";
-			initializationThread.Start();
-
 			_rootNode = rootNode;
 			_rootNode.Expand();
 
@@ -974,6 +971,9 @@ namespace ContactProvider
 			_rootNode.TreeView.ImageList.Images.Add(groupIcon);
 			_defaultGroupIconIdx = _rootNode.TreeView.ImageList.Images.Count - 1;
 
+			Thread initializationThread = new Thread(new ThreadStart(InitializationThread));
+			initializationThread.Name = "Contact Provider Initialization Thread";
+			initializationThread.Start();
 		}
 
 		public void NodeSelected(TreeNode node)
@@ -984,7 +984,7 @@ namespace ContactProvider
 				return;
 			}
 
-			PicMeView view = new PicMeView(_framework.Viewer, ViewMode.Contents, node);
+			PicMeView view = new PicMeView(_framework.Viewer, ViewMode.CollectionBrowse, node);
 			view.Tag = user;
 			user.NewContent = false;
 			view.Tag = user;
@@ -1158,7 +1158,7 @@ namespace ContactProvider
 				removeContact.Click += new EventHandler(removeContact_Click);
 				menu.Items.Add(removeContact);
 			}
-			menu.Items.Add(_seperator1);
+			menu.Items.Add(new ToolStripSeparator());
 			menu.Items.Add("Cancel");
 			menu.Show(_rootNode.TreeView, point);
 		}
@@ -1228,6 +1228,7 @@ namespace ContactProvider
 					if (node != null)
 					{
 						node.Tag = updatedGroup;
+						node.Text = updatedGroup.ToString();
 					}
 				}
 			}
@@ -1316,7 +1317,7 @@ namespace ContactProvider
 				}
 			}
 
-			RemoteURL URL = contactItem.GetURL(ImageSize.Thumbnail);
+			RemoteURL URL = contactItem.GetURL(ImageSize.THUMBNAIL);
 			if (URL == null)
 			{
 				return null;
@@ -1353,10 +1354,10 @@ namespace ContactProvider
 				}
 			}
 
-			string filename = GetCacheFilename(contactItem, PicMeFramework.ImageSize.Original);
+			string filename = GetCacheFilename(contactItem, PicMeFramework.ImageSize.ORIGINAL);
 			if (!File.Exists(filename))
 			{
-				filename = GetCacheFilename(contactItem, PicMeFramework.ImageSize.Screen);
+				filename = GetCacheFilename(contactItem, PicMeFramework.ImageSize.SCREEN);
 			}
 
 			if (File.Exists(filename))
@@ -1374,7 +1375,7 @@ namespace ContactProvider
 			}
 
 			//Download the image
-			filename = DownloadFile(contactItem, PicMeFramework.ImageSize.Screen);
+			filename = DownloadFile(contactItem, PicMeFramework.ImageSize.SCREEN);
 			if (filename != null)
 			{
 				try
@@ -1393,11 +1394,11 @@ namespace ContactProvider
 			if (contactItem == null)
 				return null;
 
-			string returnFile = GetCacheFilename(contactItem, PicMeFramework.ImageSize.Original);
+			string returnFile = GetCacheFilename(contactItem, PicMeFramework.ImageSize.ORIGINAL);
 			if (File.Exists(returnFile))
 				return returnFile;
 
-			return DownloadFile(contactItem, PicMeFramework.ImageSize.Original);
+			return DownloadFile(contactItem, PicMeFramework.ImageSize.ORIGINAL);
 		}
 
 		public DataObject GetDataObject(ViewCollectionItem item)
@@ -1493,17 +1494,17 @@ namespace ContactProvider
 		public PicMeCommand[] GetCommands()
 		{
 			PicMeCommand helpAccountInfo = new PicMeCommand(_providerID, _accountInfoCommand, null, ViewMode.All, null, null, "&Help~&Account Info");
-			PicMeCommand newContactButton = new PicMeCommand(this.ProviderID, _newContactCommand, "New Contact", ViewMode.Contents, null, null, null);
+			PicMeCommand newContactButton = new PicMeCommand(this.ProviderID, _newContactCommand, "New Contact", ViewMode.CollectionBrowse, null, null, null);
 			PicMeCommand newContactMenu = new PicMeCommand(this.ProviderID, _newContactCommand, null, ViewMode.All, null, null, "&File~New Contact");
-			PicMeCommand newGroupButton = new PicMeCommand(this.ProviderID, _newGroupCommand, "New Group", ViewMode.Contents, null, null, null);
-			PicMeCommand upgradeAccount = new PicMeCommand(this.ProviderID, Guid.NewGuid(), "Upgrade", ViewMode.Contents, null, 
+			PicMeCommand newGroupButton = new PicMeCommand(this.ProviderID, _newGroupCommand, "New Group", ViewMode.CollectionBrowse, null, null, null);
+			PicMeCommand upgradeAccount = new PicMeCommand(this.ProviderID, Guid.NewGuid(), "Upgrade", ViewMode.CollectionBrowse, null, 
 				new Bitmap(typeof(ContactProvider), "UI.Upgrade.png"), null);
 			upgradeAccount.IsVisible = false;
 
 			_upgradeButton = upgradeAccount;
 
 			PicMeCommand newGroupMenu = new PicMeCommand(this.ProviderID, _newGroupCommand, null, ViewMode.All, null, null, "&File~New Group");
-			PicMeCommand orderPrints = new PicMeCommand(this.ProviderID, _orderPrintsCommand, "Order Prints", ViewMode.Item,
+			PicMeCommand orderPrints = new PicMeCommand(this.ProviderID, _orderPrintsCommand, "Order Prints", ViewMode.ItemBrowse,
 				null, new Bitmap(typeof(ContactProvider), "UI.Print.png"), "&File~Order Prints");
 
 			return new PicMeCommand[] { 
@@ -1609,7 +1610,7 @@ namespace ContactProvider
 
 			menu.Items.Add(shareOne);
 			menu.Items.Add(shareStack);
-			menu.Items.Add(_seperator1);
+			menu.Items.Add(new ToolStripSeparator());
 			menu.Items.Add("Cancel");
 			menu.Show(_rootNode.TreeView, point);
 		}
@@ -1941,9 +1942,9 @@ namespace ContactProvider
 		private string GetCacheFilename(SharedCollectionItem sharedItem, ImageSize size)
 		{
 			string file = _receivedCache + Path.DirectorySeparatorChar + sharedItem.ItemID.ToString();
-			if (ImageSize.Original == size)
+			if (ImageSize.ORIGINAL == size)
 				file += "-o";
-			else if (ImageSize.Screen == size)
+			else if (ImageSize.SCREEN == size)
 				file += "-s";
 
 			return file;
@@ -1969,13 +1970,13 @@ namespace ContactProvider
 				{
 					if (optimize)
 					{
-						if (size == ImageSize.Original)
+						if (size == ImageSize.ORIGINAL)
 						{
-							remoteUrl = sharedItem.GetURL(ImageSize.Screen);
+							remoteUrl = sharedItem.GetURL(ImageSize.SCREEN);
 						}
-						else if (size == ImageSize.Screen)
+						else if (size == ImageSize.SCREEN)
 						{
-							remoteUrl = sharedItem.GetURL(ImageSize.Original);
+							remoteUrl = sharedItem.GetURL(ImageSize.ORIGINAL);
 						}
 
 						if (remoteUrl == null)
@@ -2002,11 +2003,11 @@ namespace ContactProvider
 			}
 			catch (Exception e)
 			{
-				if (remoteUrl != null && remoteUrl.size == ImageSize.Original)
+				if (remoteUrl != null && remoteUrl.size == ImageSize.ORIGINAL)
 				{
 					if (optimize)
 					{
-						return DownloadFile(sharedItem, ImageSize.Screen, false);
+						return DownloadFile(sharedItem, ImageSize.SCREEN, false);
 					}
 				}
 				return null;

@@ -36,12 +36,18 @@ namespace ContactProvider
 		}
 
 		/// <summary>
-		/// Hashing uses only UID, so records with the same UID share a hash code whatever their
-		/// other fields hold.
+		/// Hashing and equality use only UID, so records with the same UID are the same contact
+		/// whatever their other fields hold.
 		/// </summary>
 		public override int GetHashCode()
 		{
 			return UID.GetHashCode();
+		}
+
+		public override bool Equals(object obj)
+		{
+			User user = obj as User;
+			return user != null && user.UID == UID;
 		}
 
 		public DateTime LastUpdate;
@@ -184,5 +190,15 @@ namespace ContactProvider
 			}
 		}
 		#endregion
+	}
+
+	/// <summary>
+	/// A named group of contacts; its name is kept in FirstName.
+	/// </summary>
+	[Serializable]
+	public class Group : User
+	{
+		public User[] Users;
+		public Guid GroupOwner;
 	}
 }

@@ -1465,13 +1465,13 @@ namespace ContactProvider
             // An ImageSize value not listed here sends an empty size.
             switch (reqSize)
             {
-                case ImageSize.Thumbnail:
+                case ImageSize.THUMBNAIL:
                     size = "thumbnail";
                     break;
-                case ImageSize.Screen:
+                case ImageSize.SCREEN:
                     size = "screen";
                     break;
-                case ImageSize.Original:
+                case ImageSize.ORIGINAL:
                     size = "original";
                     break;
             }
@@ -1564,11 +1564,11 @@ namespace ContactProvider
             switch (strSize)
             {
                 case "t":
-                    return ImageSize.Thumbnail;
+                    return ImageSize.THUMBNAIL;
                 case "s":
-                    return ImageSize.Screen;
+                    return ImageSize.SCREEN;
                 case "o":
-                    return ImageSize.Original;
+                    return ImageSize.ORIGINAL;
                 default:
                     return (ImageSize)(-10);
             }

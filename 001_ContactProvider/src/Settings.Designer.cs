@@ -32,7 +32,7 @@ namespace ContactProvider {
             "string>\r\n  <string>CYM,Cayman Islands</string>\r\n  <string>CAF,Central African Repub" +
             "lic</string>\r\n  <string>TCD,Chad</string>\r\n  <string>CHL,Chile</string>\r\n  <string>CH" +
             "N,China</string>\r\n  <string>COL,Colombia</string>\r\n  <string>COK,Cook Islands</strin" +
-            "g>\r\n  <string>CRI,Costa Rica</string>\r\n  <string>CIV,Cote D&amp;apos;Ivoire</string>\r" +
+            "g>\r\n  <string>CRI,Costa Rica</string>\r\n  <string>CIV,Cote D&apos;Ivoire</string>\r" +
             "\n  <string>HRV,Croatia (Hrvatska)</string>\r\n  <string>CYP,Cyprus</string>\r\n  <string>C" +
             "ZE,Czech Republic</string>\r\n  <string>DNK,Denmark</string>\r\n  <string>DJI,Djibouti</" +
             "string>\r\n  <string>DMA,Dominica</string>\r\n  <string>DOM,Dominican Republic</string>" +

@@ -63,6 +63,45 @@ namespace ContactProvider
         public string shareQuality;
     }
 
+    /// <summary>
+    /// Account types the service reports in AccountType.
+    /// </summary>
+    public static class AccountType
+    {
+        public const int Basic = 0;
+    }
+
+    public class CreateAccountResult
+    {
+        public bool bSuccess;
+        public string error;
+    }
+
+    #endregion
+
+    #region Sharing
+
+    /// <summary>
+    /// A file the service accepted for sharing, with the addresses to upload each size to.
+    /// </summary>
+    public class SharedFile
+    {
+        public Guid fileID;
+        public Guid[] UserIDs;
+        public string thumbnailURL;
+        public string screenURL;
+        public string originalURL;
+        public int attempts;
+    }
+
+    [Serializable()]
+    public class RemoteURL
+    {
+        public ImageSize size;
+        public DateTime expiration;
+        public string URL;
+    }
+
     #endregion
     [XmlType(Namespace = "http://picme.example/")]
     [Serializable()]

@@ -16,8 +16,7 @@ namespace DeviceProvider
         private WIADeviceInfoWrapper _deviceWrapper;
         private string _retrievalString;
         /// <summary>
-        /// Set by a cancel request and never reset here, so after one cancel later listings on this
-        /// instance stop before the first item.
+        /// Set by a cancel request and cleared at the start of each listing.
         /// </summary>
         private bool _cancelling;
 
@@ -47,6 +46,7 @@ namespace DeviceProvider
 
         internal override void GetItemsIntoGroup(ref DeviceViewGroup group, IStatusManager statusManager)
         {
+            _cancelling = false;
             if (_deviceWrapper != null)
             {
                 try

@@ -28,6 +28,23 @@ namespace DeviceProvider
 		
         public event DeviceRemovedEvent DeviceRemoved;
 
+        public DeviceManager(IFramework framework)
+        {
+            _framework = framework;
+            try
+            {
+                _devMan = new DeviceManagerClass();
+                _devMan.RegisterEvent(DeviceConnectedEventID, "*");
+                _devMan.RegisterEvent(DeviceDisconnectedEventID, "*");
+                _devMan.OnEvent += new _IDeviceManagerEvents_OnEventEventHandler(_devMan_OnEvent);
+            }
+            catch (Exception)
+            {
+                _devMan = null;
+            }
+            framework.DriveNotifier.RegisterClient(this);
+        }
+
         private void _devMan_OnEvent(string EventID, string DeviceID, string ItemID)
         {
             if (DeviceConnectedEventID == EventID)
@@ -75,7 +92,7 @@ namespace DeviceProvider
             DriveInfo[] all = DriveInfo.GetDrives();
             foreach(DriveInfo info in all)
             {
-                if (info.DriveType == DriveType.Removable || info.DriveType == DriveType.CDRom)
+                if (IsRemovable(info) || info.DriveType == DriveType.CDRom)
                 {
                     // Drive names containing "A:" or "B:" are skipped, and drives without media
                     // are left out until ready.
@@ -104,10 +121,19 @@ namespace DeviceProvider
 
         private IFramework _framework;
 
+        /// <summary>
+        /// Mono reports no drive as Removable on Linux: there, drives mounted where the desktop mounts
+        /// removable media (/media, /run/media) count as removable.
+        /// </summary>
+        internal static bool IsRemovable(DriveInfo info)
+        {
+            return info.DriveType == DriveType.Removable || info.Name.StartsWith("/media/") || info.Name.StartsWith("/run/media/");
+        }
+
         public void DriveAdded(DriveInfo info)
         {
             // Unlike GetConnectedDevices, readiness and A:/B: are not checked here.
-            if (info.DriveType == DriveType.Removable || info.DriveType == DriveType.CDRom)
+            if (IsRemovable(info) || info.DriveType == DriveType.CDRom)
             {
                 RemovableMediaDevice drive = new RemovableMediaDevice(info, _framework);
                 if (DeviceConnected != null)

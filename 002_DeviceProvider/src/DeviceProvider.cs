@@ -313,7 +313,7 @@ namespace DeviceProvider
             Cursor currentCursor = Cursor.Current;
             Cursor.Current = Cursors.WaitCursor;
 
-            PicMeView deviceView = new PicMeView(_framework.Viewer, ViewMode.Library, node);
+            PicMeView deviceView = new PicMeView(_framework.Viewer, ViewMode.CollectionBrowse, node);
             deviceView.Tag = device;
             _views.Add(deviceView);
             DeviceViewGroup deviceViewGroup = new DeviceViewGroup();
@@ -334,7 +334,7 @@ namespace DeviceProvider
             }
 
             if (addImportControl)
-                deviceView.SetControlPanel(new ImportControl(deviceView, _framework), ViewMode.Library);
+                deviceView.SetControlPanel(new ImportControl(deviceView, _framework), ViewMode.CollectionBrowse);
 
 
             _framework.Viewer.ShowView(deviceView);
@@ -702,15 +702,15 @@ namespace DeviceProvider
                         string destinationFile = null;
                         // A name that is a path keeps only its last segment, for example a card
                         // item whose name ends in IMG_1.JPG becomes drive root plus IMG_1.JPG.
-                        // Other names get "." and the item type appended.
+                        // Other names get "." and the item type appended unless they end with it.
                         int index = item.Name.LastIndexOf(Path.DirectorySeparatorChar);
                         if (index >= 0)
                         {
-                            destinationFile = device.DriveInfo.Name + item.Name.Substring(index + 1);
+                            destinationFile = Path.Combine(device.DriveInfo.RootDirectory.FullName, item.Name.Substring(index + 1));
                         }
                         else
                         {
-                            destinationFile = device.DriveInfo.Name + item.Name + "." + item.Type;
+                            destinationFile = Path.Combine(device.DriveInfo.RootDirectory.FullName, item.Name.EndsWith("." + item.Type, StringComparison.OrdinalIgnoreCase) ? item.Name : item.Name + "." + item.Type);
                         }
 
                         // Without an overwrite flag, File.Copy throws if the file already exists,

@@ -170,7 +170,7 @@ namespace DeviceProvider
 		private void buttonCancel_Click(object sender, System.EventArgs e)
 		{
 			_framework.PicMeControlPanel.Controls.Remove(this);
-            _view.SetControlPanel(null, ViewMode.MonitorMenu);
+            _view.SetControlPanel(null, ViewMode.None);
 		}
 
 		public PicMeView View

@@ -43,7 +43,7 @@ namespace DeviceProvider
             bool bLoadedInfo = false;
             // A picMeDevice.xml in the drive root supplies the display name and icon; without one,
             // shell icons and a name from the drive type are used.
-            string picmeDeviceFile = driveInfo.Name + "picMeDevice.xml";
+            string picmeDeviceFile = Path.Combine(driveInfo.RootDirectory.FullName, "picMeDevice.xml");
             if (File.Exists(picmeDeviceFile))
             {
                 _device = PicMeDevice.OpenFrom(picmeDeviceFile);
@@ -64,7 +64,7 @@ namespace DeviceProvider
                 icon = ShellIcon.GetSmallIcon(_driveInfo.RootDirectory.FullName);
                 _smallIcon = icon;
 
-                if (driveInfo.DriveType == DriveType.Removable)
+                if (DeviceManager.IsRemovable(driveInfo))
                 {
                     this._deviceName = "Removable Memory (" + _driveInfo.Name + ")";
                 }
@@ -127,8 +127,8 @@ namespace DeviceProvider
             this._bCancelling = false;
             try
             {
-                // Every JPEG under the root, in any folder, is listed.
-                string[] fileNames = Directory.GetFiles(_driveInfo.RootDirectory.FullName, "*.jpg", SearchOption.AllDirectories);
+                // Every JPEG under the root, in any folder, is listed, whatever the case of ".jpg".
+                string[] fileNames = Array.FindAll(Directory.GetFiles(_driveInfo.RootDirectory.FullName, "*", SearchOption.AllDirectories), f => f.EndsWith(".jpg", StringComparison.OrdinalIgnoreCase));
                 if (fileNames.Length > 0)
                 {
                     statusManager.AddStatusItems(this, _retrievalString, fileNames.Length);

@@ -88,7 +88,6 @@ namespace PicMe
 			statusPanel.Visible = false;
 			statusPanel.Height = 0;
 			controlPanel.Visible = false;
-			picMeViewerControl1.Height = picMeViewerControl1.Height + controlPanel.Height;
 			treeButton.Top = treeViewContent.Bottom;
 			_thumbnailCache = new ThumbnailCache.ThumbnailCache(this);
 			_thumbnailCache.Initialize();
@@ -147,7 +146,7 @@ namespace PicMe
 				{
 					provider.Closing();
 				}
-				Process.Start(_updateNotifier.UpdateTarget);
+				Process.Start(updateURL);
 				Application.Exit();
 			}
 		}
@@ -750,9 +749,9 @@ namespace PicMe
 
 		PicMeCommand[] ICommandProvider.GetCommands()
 		{
-			PicMeCommand backCmd = new PicMeCommand(ProviderID, _backCommandID, "Back", ViewMode.Zoom | ViewMode.View, null, new Bitmap(typeof(PicMeForm),"UI.Back.png"), null);
-			PicMeCommand copyCommand = new PicMeCommand(ProviderID, _copyCommandID, "Copy", ViewMode.Zoom, null, new Bitmap(typeof(PicMeForm), "UI.copy.png"), "&Tools~&Import Photos");
-			PicMeCommand shareCommand = new PicMeCommand(ProviderID, _shareCommandID, "Share", ViewMode.Zoom, null, new Bitmap(typeof(PicMeForm), "UI.Share.png"), "&Tools~Share Photo");
+			PicMeCommand backCmd = new PicMeCommand(ProviderID, _backCommandID, "Back", ViewMode.ItemBrowse | ViewMode.Order, null, new Bitmap(typeof(PicMeForm),"UI.Back.png"), null);
+			PicMeCommand copyCommand = new PicMeCommand(ProviderID, _copyCommandID, "Copy", ViewMode.ItemBrowse, null, new Bitmap(typeof(PicMeForm), "UI.copy.png"), "&Tools~&Import Photos");
+			PicMeCommand shareCommand = new PicMeCommand(ProviderID, _shareCommandID, "Share", ViewMode.ItemBrowse, null, new Bitmap(typeof(PicMeForm), "UI.Share.png"), "&Tools~Share Photo");
 			PicMeCommand aboutCommand = new PicMeCommand(ProviderID, _aboutPicMeCommand, null, ViewMode.All, null, null, "&Help~About &PicMe Photo Sharing");
             return new PicMeCommand[] { backCmd, shareCommand, copyCommand, aboutCommand };
 		}

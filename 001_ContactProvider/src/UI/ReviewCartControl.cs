@@ -30,7 +30,7 @@ namespace ContactProvider.UI {
     private void ReviewCartControl_Load(object sender, EventArgs e) {
       _objectList = new VirtualList();
       _objectList.Width = this.Width;
-      _objectList.Height = this.Height;
+      _objectList.Height = this.Height - linkLabel1.Bottom - 5;
       _objectList.Location = new Point(0, linkLabel1.Bottom + 5);
       _objectList.Anchor = AnchorStyles.Left | AnchorStyles.Right | AnchorStyles.Top;
       _objectList.GetVirtualItem += new VirtualList.GetVirtualItemDelegate(_objectList_GetVirtualItem);

@@ -250,7 +250,7 @@ namespace PicMe.UI
             // Signalling the node already shown in full mode goes back instead of reselecting it,
             // so a second click toggles out of the full view.
             if ((_framework.Viewer != null) && (_framework.Viewer.CurrentView != null) && 
-                (node == _framework.Viewer.CurrentView.Node) && (_framework.Viewer.CurrentView.Mode == ViewMode.Full))
+                (node == _framework.Viewer.CurrentView.Node) && (_framework.Viewer.CurrentView.Mode == ViewMode.ItemBrowse))
             {
                 _framework.Viewer.Back();
             }
