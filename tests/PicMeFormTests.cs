@@ -10,25 +10,32 @@ using Xunit;
 
 namespace PicMe.Tests
 {
-  public class PicMeFormTests : IDisposable
+  public class PicMeFormTests : IClassFixture<PicMeFormTests.UI>, IDisposable
   {
     PicMeForm form;
 
-    // Mono's X11 driver wants one UI thread: each test's form is made there as Program.Main makes it and left open,
-    // with the config folder and My Pictures (holding Holiday with two photos) in a fresh folder. The sign-in that
-    // Friends and Groups asks for at start is cancelled.
-    static readonly Control ui = UIThread();
-
-    static Control UIThread()
+    // Mono's X11 driver wants one UI thread pumping at a time: each test's form is made on the class's UI thread as
+    // Program.Main makes it, with the config folder and My Pictures (holding Holiday with two photos) in a fresh
+    // folder, and the sign-in that Friends and Groups asks for at start is cancelled. The thread ends with the class.
+    public class UI : IDisposable
     {
-      Control control = new Control();
-      ManualResetEvent ready = new ManualResetEvent(false);
-      Thread thread = new Thread(() => { control.CreateControl(); ready.Set(); Application.Run(); });
-      thread.IsBackground = true;
-      thread.Start();
-      ready.WaitOne();
-      return control;
+      public Control Control = new Control();
+
+      public UI()
+      {
+        ManualResetEvent ready = new ManualResetEvent(false);
+        Thread thread = new Thread(() => { Control.CreateControl(); ready.Set(); Application.Run(); });
+        thread.IsBackground = true;
+        thread.Start();
+        ready.WaitOne();
+      }
+
+      public void Dispose() { Control.Invoke(new MethodInvoker(Application.ExitThread)); }
     }
+
+    Control ui;
+
+    public PicMeFormTests(UI thread) { ui = thread.Control; }
 
     void Start(Action<string> setUp = null)
     {
