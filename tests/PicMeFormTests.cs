@@ -10,32 +10,25 @@ using Xunit;
 
 namespace PicMe.Tests
 {
-  public class PicMeFormTests : IClassFixture<PicMeFormTests.UI>, IDisposable
+  public class PicMeFormTests : IDisposable
   {
+    // Mono's X11 driver wants one UI thread pumping: the forms are made on this one as Program.Main makes them, with
+    // the config folder and My Pictures (holding Holiday with two photos) in a fresh folder, and the sign-in that
+    // Friends and Groups asks for at start is cancelled. The thread lives on; each test stops its form's thumbnail
+    // threads, which would keep the test run from ending.
+    static readonly Control UI = UIThread();
     PicMeForm form;
 
-    // Mono's X11 driver wants one UI thread pumping at a time: each test's form is made on the class's UI thread as
-    // Program.Main makes it, with the config folder and My Pictures (holding Holiday with two photos) in a fresh
-    // folder, and the sign-in that Friends and Groups asks for at start is cancelled. The thread ends with the class.
-    public class UI : IDisposable
+    static Control UIThread()
     {
-      public Control Control = new Control();
-
-      public UI()
-      {
-        ManualResetEvent ready = new ManualResetEvent(false);
-        Thread thread = new Thread(() => { Control.CreateControl(); ready.Set(); Application.Run(); });
-        thread.IsBackground = true;
-        thread.Start();
-        ready.WaitOne();
-      }
-
-      public void Dispose() { Control.Invoke(new MethodInvoker(Application.ExitThread)); }
+      Control control = new Control();
+      ManualResetEvent ready = new ManualResetEvent(false);
+      Thread thread = new Thread(() => { control.CreateControl(); ready.Set(); Application.Run(); });
+      thread.IsBackground = true;
+      thread.Start();
+      ready.WaitOne();
+      return control;
     }
-
-    Control ui;
-
-    public PicMeFormTests(UI thread) { ui = thread.Control; }
 
     void Start(Action<string> setUp = null)
     {
@@ -46,17 +39,16 @@ namespace PicMe.Tests
       Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(home, "data"));
       Environment.SetEnvironmentVariable("XDG_PICTURES_DIR", pictures);
       if (setUp != null) setUp(home);
-      form = On(ui, () => { PicMeForm f = new PicMeForm(); f.Show(); return f; });
+      form = On(UI, () => { PicMeForm f = new PicMeForm(); f.Show(); return f; });
       Form login = null;
       Assert.True(Until(() => (login = Dialog(form)) != null));
       login.Invoke(new MethodInvoker(((Button)login.CancelButton).PerformClick));
     }
 
+    public void Dispose() { if (form != null) ((ThumbnailCache.ThumbnailCache)form.ThumbnailCache).Close(); }
+
     // The sign-in at start, or the dialog a command opens
     static Form Dialog(PicMeForm form) { return On(form, () => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Owner == form && f.Visible)); }
-
-    // Stops the thumbnail threads, which would keep the test run from ending.
-    public void Dispose() { if (form != null) ((ThumbnailCache.ThumbnailCache)form.ThumbnailCache).Close(); }
 
     static T On<T>(Control c, Func<T> f) { return (T)c.Invoke(f); }
 
