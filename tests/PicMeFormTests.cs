@@ -10,7 +10,7 @@ using Xunit;
 
 namespace PicMe.Tests
 {
-  public class PicMeFormTests : IDisposable
+  public partial class PicMeFormTests : IDisposable
   {
     // Mono's X11 driver wants one UI thread pumping: the forms are made on this one as Program.Main makes them, with
     // the config folder and My Pictures (holding Holiday with two photos) in a fresh folder, and the sign-in that

@@ -272,7 +272,7 @@ namespace FacebookProvider
 
         private void CreateView(string userID, string name, TreeNode node)
         {
-            PicMeFramework.PicMeView view = new PicMeView(_framework.Viewer, ViewMode.Photos, node);
+            PicMeFramework.PicMeView view = new PicMeView(_framework.Viewer, ViewMode.CollectionBrowse, node);
 
             view.Tag = userID;
 
@@ -483,6 +483,9 @@ namespace FacebookProvider
                 closeFacebook_Click(null, null);
                 return 0;
             }
+
+            // The expand placeholder is still there when signing in on selection; it goes first.
+            RemoveNodes();
 
             foreach (string key in sortedUsers.Keys)
             {

@@ -20,12 +20,12 @@ namespace RotationProvider
 		public PicMeFramework.PicMeCommand[] GetCommands()
 		{
 			PicMeCommand rotateLeft = new PicMeCommand(_providerID, _rotateLeftID, "Rotate Left", 
-				ViewMode.Thumb, 
-				new EditableField[] { EditableField.Orientation },
+				ViewMode.ItemBrowse, 
+				new EditableField[] { EditableField.Image },
 				new Bitmap(typeof(RotationProvider), "UI.FlipLeft.png"), "&Tools~Flip &Left");
 			PicMeCommand rotateRight = new PicMeCommand(_providerID, _rotateRightID, "Rotate Right", 
-				ViewMode.Thumb, 
-				new EditableField[] { EditableField.Orientation },
+				ViewMode.ItemBrowse, 
+				new EditableField[] { EditableField.Image },
 				new Bitmap(typeof(RotationProvider), "UI.FlipRight.png"), "&Tools~Flip &Right");
 			return new PicMeCommand[] { rotateLeft, rotateRight };
 		}
@@ -68,8 +68,8 @@ namespace RotationProvider
 			{
 				// Orientation editing is checked only when the rotation runs; if it isn't allowed,
 				// nothing happens.
-				if (prov.IsEditable(new EditableField[]{EditableField.Orientation}, ro.item))
-					prov.Edit(EditableField.Orientation, ro.item, null, ep);
+				if (prov.IsEditable(new EditableField[]{EditableField.Image}, ro.item))
+					prov.Edit(EditableField.Image, ro.item, null, ep);
 			}
 		}
 

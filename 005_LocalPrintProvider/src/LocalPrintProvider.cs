@@ -57,7 +57,7 @@ namespace LocalPrintProvider
     PicMeCommand[] ICommandProvider.GetCommands()
     {
       // Offered only in single view, under the File menu.
-      PicMeCommand printCommand = new PicMeCommand(_providerID, _printCommand, null, ViewMode.Single, null, null, "&File~&Print");
+      PicMeCommand printCommand = new PicMeCommand(_providerID, _printCommand, null, ViewMode.ItemBrowse, null, null, "&File~&Print");
       return new PicMeCommand[] { printCommand };
     }
 

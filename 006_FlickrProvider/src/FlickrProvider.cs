@@ -145,7 +145,7 @@ namespace FlickrProvider
 				}
 				
 				FlickrViewGroup group = new FlickrViewGroup();
-				PicMeView view = new PicMeView(_framework.Viewer, ViewMode.FileOverview, node);
+				PicMeView view = new PicMeView(_framework.Viewer, ViewMode.CollectionBrowse, node);
 				// A null user id means the signed-in user's own albums; a contact node supplies
 				// that contact's id.
 				view.Tag = userId;
@@ -227,6 +227,7 @@ namespace FlickrProvider
 					// The first call only learns the page count; each page from 1 to that count is
 					// then fetched and a failed page is skipped.
 					int pageCount = (int) photosNoSet.TotalPages;
+					int ii = 0;
 					for(int pageNum = 1; pageNum <= pageCount; ++pageNum)
 					{
 						try
@@ -240,12 +241,9 @@ namespace FlickrProvider
 
 						if(photosNoSet != null)
 						{
-							// The index restarts at 0 on each page, so fallback names repeat
-							// between pages.
-							int ii = 0;
 							foreach(FlickrNet.Photo photo in photosNoSet.PhotoCollection)
 							{
-								items.Add(new FlickrCollectionItem(photo, "Photo From Flickr", ii++));
+								items.Add(new FlickrCollectionItem(photo, "Photo From Flickr", ++ii));
 							}
 						}
 					}
@@ -594,7 +592,7 @@ namespace FlickrProvider
 			if(item is FlickrCollectionItem)
 			{
 				FlickrCollectionItem foItem = (FlickrCollectionItem) item;
-				if(foItem.Photo != null)
+				if(foItem.Photo != null && Connect())
 				{
 					FlickrNet.Sizes sizes = _f.PhotosGetSizes(foItem.Photo.PhotoId);
 
@@ -961,7 +959,7 @@ namespace FlickrProvider
 		{
 			// Cancelling aborts the sender, so queued items stay queued until the next share
 			// starts a new thread.
-			if(action == _sharingWithFlickrString)
+			if(action == _sharingWithFlickrString && _sendingThread != null)
 			{
 				_sendingThread.Abort();
 				_sendingThread = null;

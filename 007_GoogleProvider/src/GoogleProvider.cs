@@ -172,7 +172,7 @@ namespace GoogleProvider
                 if (!Login())
                     return;
             }
-            PicMeView view = new PicMeView(_framework.Viewer, ViewMode.Groups, node);
+            PicMeView view = new PicMeView(_framework.Viewer, ViewMode.CollectionBrowse, node);
             GoogleViewGroup grp = new GoogleViewGroup();
             view.AddGroup(grp);
             _framework.Viewer.ShowView(view);

@@ -1,0 +1,91 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using LocalFileProvider;
+using PicMeFramework;
+using Xunit;
+
+namespace PicMe.Tests
+{
+  public partial class PicMeFormTests
+  {
+    // Opens the Holiday stack in the viewer, as a click on it does, and returns the photo shown
+    ViewCollectionItem OpenHoliday()
+    {
+      ViewCollection stack = null;
+      Assert.True(Until(() => (stack = On(form, () => form.Viewer.CurrentView.Groups.SelectMany(g => g.Collections)
+        .FirstOrDefault(c => c.Name == "Holiday" && !c.Rect.IsEmpty))) != null));
+      form.Invoke(new MethodInvoker(() => typeof(Control).GetMethod("OnMouseClick", BindingFlags.NonPublic | BindingFlags.Instance)
+        .Invoke(form.Viewer, new object[] { new MouseEventArgs(MouseButtons.Left, 1, stack.Rect.X + stack.Rect.Width / 2, stack.Rect.Y + stack.Rect.Height / 2, 0) })));
+      Assert.True(Until(() => On(form, () => form.Viewer.CurrentView.Mode) == ViewMode.ItemBrowse));
+      return On(form, () => form.Viewer.SelectedItem);
+    }
+
+    ToolStripMenuItem Menu(string menu, string item)
+    {
+      ToolStripMenuItem found = null;
+      Until(() => (found = On(form, () => form.MainMenuStrip.Items.OfType<ToolStripMenuItem>().Where(m => m.Text == menu)
+        .SelectMany(m => m.DropDownItems.OfType<ToolStripMenuItem>()).FirstOrDefault(i => i.Text == item))) != null);
+      return found;
+    }
+
+    [Fact]
+    public void RotateLeftAndFlipRightTurnThePhotoOnDiskAndInTheViewer()
+    {
+      // each photo gets a white top-left corner, to tell a left turn from a right one
+      Start(home =>
+      {
+        foreach (string file in Directory.GetFiles(Path.Combine(home, "Pictures", "Holiday")))
+        {
+          using (Bitmap b = new Bitmap(64, 48))
+          {
+            using (Graphics g = Graphics.FromImage(b)) g.FillRectangle(Brushes.White, 0, 0, 24, 24);
+            b.Save(file, System.Drawing.Imaging.ImageFormat.Jpeg);
+          }
+        }
+      });
+      string path = ((FileEntry)OpenHoliday()).Name;
+      // the photo on disk is width wide with its white corner at (0 or 1, 0 or 1), and the viewer shows it the same way up
+      Func<int, Point, bool> turned = (width, white) =>
+      {
+        try
+        {
+          using (Bitmap b = new Bitmap(new MemoryStream(File.ReadAllBytes(path))))
+          {
+            Image shown = On(form, () => (Image)form.Viewer.GetType().GetField("_currentImage", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form.Viewer));
+            return b.Width == width && b.GetPixel(white.X * (b.Width - 1), white.Y * (b.Height - 1)).R > 200
+              && shown != null && (shown.Width < shown.Height) == (b.Width < b.Height);
+          }
+        }
+        catch (Exception) { return false; }
+      };
+      Button left = null;
+      Assert.True(Until(() => (left = On(form, () => form.Controls.Find("picMeToolBar1", true)[0].Controls.OfType<Button>().FirstOrDefault(b => b.Text == "Rotate Left"))) != null));
+      form.Invoke(new MethodInvoker(left.PerformClick));
+      Assert.True(Until(() => turned(48, new Point(0, 1))));
+      form.Invoke(new MethodInvoker(Menu("&Tools", "Flip &Right").PerformClick));
+      Assert.True(Until(() => turned(64, new Point(0, 0))));
+    }
+
+    [Fact]
+    public void PrintHandsTheWholeStackToThePrintWizardSelectedPhotoFirst()
+    {
+      Start();
+      ViewCollectionItem shown = OpenHoliday();
+      TextWriter stdout = Console.Out;
+      StringWriter wizard = new StringWriter();
+      Console.SetOut(TextWriter.Synchronized(wizard));
+      try
+      {
+        form.Invoke(new MethodInvoker(Menu("&File", "&Print").PerformClick));
+        string[] expected = new[] { ((FileEntry)shown).Name }.Concat(shown.ParentCollection.Items.Where(i => i != shown).Select(i => ((FileEntry)i).Name)).ToArray();
+        Assert.Equal(2, expected.Length);
+        Assert.True(Until(() => wizard.ToString().Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).SequenceEqual(expected)));
+      }
+      finally { Console.SetOut(stdout); }
+    }
+  }
+}
