@@ -137,8 +137,7 @@ namespace PicMe.Tests
       form.Invoke(new MethodInvoker(() => { fb.Expand(); fb.EnsureVisible(); }));
       Assert.Equal(2, Children(fb).Length);
       Click(Tree(form), MouseButtons.Right, On(form, () => fb.Bounds));
-      ToolStripItem remove = On(form, () => ((List<WeakReference>)typeof(ToolStripManager).GetField("toolstrips", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))
-        .Select(w => w.Target as ContextMenuStrip).Where(m => m != null && m.Visible).SelectMany(m => m.Items.Cast<ToolStripItem>()).Single(i => i.Text == "Remove Facebook Account"));
+      ToolStripItem remove = Popup("Remove Facebook Account");
       form.Invoke(new MethodInvoker(remove.PerformClick));
       Assert.Empty(Children(fb));
       Assert.DoesNotContain("SessionKey", File.ReadAllText(fbConfig));

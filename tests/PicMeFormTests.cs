@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -39,10 +40,11 @@ namespace PicMe.Tests
       Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(home, "data"));
       Environment.SetEnvironmentVariable("XDG_PICTURES_DIR", pictures);
       if (setUp != null) setUp(home);
+      bool signedIn = File.Exists(Path.Combine(PicMeForm.ConfigurationPath, "contactProviderConfig.xml"));
       form = On(UI, () => { PicMeForm f = new PicMeForm(); f.Show(); return f; });
       Form login = null;
-      Assert.True(Until(() => (login = Dialog(form)) != null));
-      login.Invoke(new MethodInvoker(((Button)login.CancelButton).PerformClick));
+      Assert.True(signedIn || Until(() => (login = Dialog(form)) != null));
+      if (login != null) login.Invoke(new MethodInvoker(((Button)login.CancelButton).PerformClick));
     }
 
     public void Dispose() { if (form != null) ((ThumbnailCache.ThumbnailCache)form.ThumbnailCache).Close(); }
@@ -59,6 +61,48 @@ namespace PicMe.Tests
     }
 
     static TreeView Tree(PicMeForm form) { return (TreeView)form.Controls.Find("treeViewContent", true)[0]; }
+
+    static Control Find(Control c, string name) { return c.Controls.Find(name, true)[0]; }
+
+    Button ToolButton(string text)
+    {
+      Button found = null;
+      Until(() => (found = On(form, () => Find(form, "picMeToolBar1").Controls.OfType<Button>().FirstOrDefault(b => b.Text == text))) != null);
+      return found;
+    }
+
+    // An item of the newest context menu on screen
+    ToolStripItem Popup(string text)
+    {
+      ToolStripItem found = null;
+      Until(() => (found = On(form, () => ((List<WeakReference>)typeof(ToolStripManager).GetField("toolstrips", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))
+        .Select(w => w.Target as ContextMenuStrip).Where(m => m != null && m.Visible).SelectMany(m => m.Items.Cast<ToolStripItem>()).LastOrDefault(i => i.Text == text))) != null);
+      return found;
+    }
+
+    void Call(Control c, string method, params object[] args)
+    {
+      form.Invoke(new MethodInvoker(() => c.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance, null, args.Select(a => a.GetType()).ToArray(), null).Invoke(c, args)));
+    }
+
+    void Key(Control c, Keys key)
+    {
+      form.Invoke(new MethodInvoker(() => c.GetType().GetMethod("ProcessCmdKey", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(c, new object[] { new Message(), key })));
+    }
+
+    TreeNode Folder(params string[] path)
+    {
+      return On(form, () =>
+      {
+        TreeNode node = Tree(form).Nodes[0];
+        foreach (string name in path)
+        {
+          node.Expand();
+          node = node.Nodes.Cast<TreeNode>().First(n => n.Text == name);
+        }
+        return node;
+      });
+    }
 
     [Fact]
     public void StartRegistersTheProvidersInOrderAndShowsFilesOnThisPC()
@@ -114,6 +158,168 @@ namespace PicMe.Tests
       form.Invoke(new MethodInvoker(toolbar.Controls.Cast<Button>().First(b => b.Text == "Back").PerformClick));
       Assert.True(Until(() => commands().Length == 0));
       Assert.Equal(ViewMode.CollectionBrowse, On(form, () => form.Viewer.CurrentView.Mode));
+    }
+
+    [Fact]
+    public void EditCaptionSavesTheTypedCaptionIntoThePhoto()
+    {
+      Start();
+      FileEntry photo = (FileEntry)OpenHoliday();
+      form.Invoke(new MethodInvoker(Menu("&Tools", "Edit &Caption").PerformClick));
+      TextBox box = On(form, () => ((Control)form.Viewer).Controls.OfType<TextBox>().Single());
+      form.Invoke(new MethodInvoker(() => box.Text = "Sea"));
+      Call(box, "OnKeyPress", new KeyPressEventArgs('\r'));
+      Assert.Equal("Sea", FileProvider.ImageUtil.GetCaption(photo.Name));
+      Assert.Empty(On(form, () => ((Control)form.Viewer).Controls.OfType<TextBox>()));
+    }
+
+    [Fact]
+    public void ItemMenuGathersTheProvidersItemsAndLocatesThePhotoOnDisk()
+    {
+      string said = null;
+      Start(home =>
+      {
+        string explorer = Path.Combine(Directory.CreateDirectory(Path.Combine(home, "windows")).FullName, "explorer.exe");
+        said = Path.Combine(home, "said");
+        File.WriteAllText(explorer, "#!/bin/sh\necho \"$*\" > " + said + "\n");
+        System.Diagnostics.Process.Start("chmod", "+x " + explorer).WaitForExit();
+        Environment.SetEnvironmentVariable("WINDIR", Path.GetDirectoryName(explorer));
+      });
+      FileEntry photo = (FileEntry)OpenHoliday();
+      Click((Control)form.Viewer, MouseButtons.Right, On(form, () => photo.Rect));
+      Assert.NotNull(Popup("Set as My Icon"));
+      Assert.NotNull(Popup("Cancel"));
+      form.Invoke(new MethodInvoker(Popup("Locate on Disk").PerformClick));
+      Assert.True(Until(() => File.Exists(said) && File.ReadAllText(said) == "/select," + photo.Name + "\n"));
+    }
+
+    [Fact]
+    public void FullScreenShowsThePhotoStepsWithTheArrowsAndClosesWithEscape()
+    {
+      Start();
+      ViewCollectionItem shown = OpenHoliday();
+      form.Invoke(new MethodInvoker(ToolButton("Full Screen").PerformClick));
+      Form screen = null;
+      Assert.True(Until(() => (screen = On(form, () => Application.OpenForms.OfType<PicMeViewer.FullScreenForm>().FirstOrDefault(f => f.Visible))) != null));
+      Func<ViewCollectionItem> showing = () => On(form, () => (ViewCollectionItem)typeof(PicMeViewer.FullScreenForm).GetField("_currentItem", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(screen));
+      Assert.True(Until(() => showing() == shown));
+      Call(screen, "OnKeyUp", new KeyEventArgs(Keys.Right));
+      Assert.True(Until(() => showing() == shown.ParentCollection.Items.Single(i => i != shown)));
+      Call(screen, "OnKeyUp", new KeyEventArgs(Keys.Escape));
+      Assert.True(Until(() => On(form, () => !Application.OpenForms.OfType<PicMeViewer.FullScreenForm>().Any())));
+    }
+
+    [Fact]
+    public void WheelTurnsAStackAndArrowsAndEnterOpenTheHighlightedStack()
+    {
+      Start(home => new System.Drawing.Bitmap(48, 64).Save(Path.Combine(Directory.CreateDirectory(Path.Combine(home, "Pictures", "Party")).FullName, "0.jpg"), System.Drawing.Imaging.ImageFormat.Jpeg));
+      ViewCollection holiday = Stack("Holiday");
+      Stack("Party");
+      Control viewer = (Control)form.Viewer;
+      ViewCollectionItem front = On(form, () => holiday.Items[0]);
+      System.Drawing.Rectangle r = On(form, () => holiday.Rect);
+      Call(viewer, "OnMouseWheel", new MouseEventArgs(MouseButtons.None, 0, r.X + r.Width / 2, r.Y + r.Height / 2, -120));
+      Assert.True(Until(() => On(form, () => holiday.Items[0]) != front));
+      Key(viewer, Keys.Right);
+      Key(viewer, Keys.Right);
+      Key(viewer, Keys.Return);
+      Assert.True(Until(() => On(form, () => form.Viewer.CurrentView.Mode) == ViewMode.ItemBrowse));
+      Assert.Equal("Party", On(form, () => form.Viewer.SelectedItem.ParentCollection.Name));
+    }
+
+    [Fact]
+    public void OrderPrintsAddsAPrintToEveryPhotoClearsAndChecksOut()
+    {
+      AppDomain server = AppDomain.CreateDomain("PicMeServer", null, new AppDomainSetup { ApplicationBase = Path.GetDirectoryName(typeof(PicMeFormTests).Assembly.Location) });
+      try
+      {
+        Start(home =>
+        {
+          System.Net.Sockets.TcpListener l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+          l.Start();
+          server.SetData("port", ((System.Net.IPEndPoint)l.LocalEndpoint).Port.ToString());
+          l.Stop();
+          server.DoCallBack(() => new PicMeServer.Server(new[] { "--port", (string)AppDomain.CurrentDomain.GetData("port"), "--user", "ann@x.org:pw:Ann:Lee" }));
+          using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"Software\Valdazo\PicMe"))
+            foreach (string name in new[] { "Rest", "Reg" })
+              key.SetValue("dev" + name + "URL", "http://127.0.0.1:" + server.GetData("port") + "/" + name.ToLower());
+          Directory.CreateDirectory(PicMeForm.ConfigurationPath);
+          File.WriteAllText(Path.Combine(PicMeForm.ConfigurationPath, "contactProviderConfig.xml"),
+            "<ContactProviderConfig><Email>ann@x.org</Email><PW>pw</PW></ContactProviderConfig>");
+        });
+        OpenHoliday();
+        form.Invoke(new MethodInvoker(ToolButton("Order Prints").PerformClick));
+        Control panel = null;
+        Assert.True(Until(() => (panel = On(form, () => Find(form, "controlPanel").Controls.OfType<PicMeViewer.UI.OrderPrintsPanel>().FirstOrDefault())) != null));
+        Func<string> subtotal = () => On(form, () => panel.Controls.OfType<Label>().Single().Text);
+        Assert.True(Until(() => On(form, () => form.Viewer.CurrentView.Mode) == ViewMode.Order));
+        Assert.Equal("Order subtotal: $0.00", subtotal());
+        Func<string, Button> button = text => On(form, () => panel.Controls.OfType<Button>().Single(b => b.Text == text));
+        form.Invoke(new MethodInvoker(button("Add to All").PerformClick));
+        Assert.Equal("Order subtotal: $0.58", subtotal());
+        form.Invoke(new MethodInvoker(button("Clear").PerformClick));
+        Assert.Equal("Order subtotal: $0.00", subtotal());
+        form.Invoke(new MethodInvoker(button("Add to All").PerformClick));
+        form.BeginInvoke(new MethodInvoker(button("Check Out").PerformClick));
+        Form checkout = null;
+        Assert.True(Until(() => (checkout = On(form, () => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.Text == "Order Prints"))) != null));
+        form.Invoke(new MethodInvoker(((Button)checkout.CancelButton).PerformClick));
+        Assert.Equal("Order subtotal: $0.58", subtotal());
+        form.Invoke(new MethodInvoker(ToolButton("Back").PerformClick));
+        Assert.True(Until(() => On(form, () => form.Viewer.CurrentView.Mode == ViewMode.ItemBrowse && Find(form, "controlPanel").Controls.Count == 0)));
+      }
+      finally { AppDomain.Unload(server); }
+    }
+
+    [Fact]
+    public void FolderMenuMakesANewFolderThatTheWatcherShowsAndRemovesIt()
+    {
+      Start();
+      TreeNode holiday = Folder("Pictures", "Holiday");
+      Click(Tree(form), MouseButtons.Right, On(form, () => holiday.Bounds));
+      form.BeginInvoke(new MethodInvoker(Popup("New Folder").PerformClick));
+      Form dialog = null;
+      Assert.True(Until(() => (dialog = Dialog(form)) != null));
+      form.Invoke(new MethodInvoker(() => { dialog.Controls.OfType<TextBox>().Single().Text = "Trip"; ((Button)dialog.AcceptButton).PerformClick(); }));
+      string trip = Path.Combine((string)On(form, () => holiday.Tag), "Trip");
+      Assert.True(Directory.Exists(trip));
+      Click(Tree(form), MouseButtons.Right, On(form, () => Folder("Pictures", "Holiday", "Trip").Bounds));
+      form.Invoke(new MethodInvoker(Popup("Remove Folder").PerformClick));
+      Assert.DoesNotContain("Trip", Children(holiday));
+      Assert.Contains(trip, FileProviderConfig.OpenFrom(Path.Combine(form.ConfigPath, "fileProviderConfig.xml")).ExcludedPaths);
+    }
+
+    [Fact]
+    public void DroppingAPhotoOfAStackOnAFolderCopiesOneImageOrTheEntireStack()
+    {
+      Start(home => { Directory.CreateDirectory(Path.Combine(home, "Pictures", "Party")); Directory.CreateDirectory(Path.Combine(home, "Pictures", "Trip")); });
+      ViewCollectionItem photo = OpenHoliday();
+      foreach (string folder in new[] { "Party", "Trip" })
+      {
+        TreeNode target = Folder("Pictures", folder);
+        form.Invoke(new MethodInvoker(() =>
+        {
+          DataObject data = form.GetContentProvider(photo.ProviderID).GetDataObject(photo);
+          data.SetData(typeof(ViewCollectionItem), photo);
+          System.Drawing.Point at = Tree(form).PointToScreen(new System.Drawing.Point(target.Bounds.X + 2, target.Bounds.Y + 2));
+          typeof(Control).GetMethod("OnDragDrop", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Tree(form), new object[] { new DragEventArgs(data, 0, at.X, at.Y, DragDropEffects.Copy, DragDropEffects.Copy) });
+        }));
+        form.Invoke(new MethodInvoker(Popup(folder == "Party" ? "Copy One Image" : "Copy Entire Stack").PerformClick));
+        string path = (string)On(form, () => target.Tag); // one image beside, the stack in a folder of its own
+        Assert.True(Until(() => Directory.GetFiles(path, "*", SearchOption.AllDirectories).Select(f => f.Substring(path.Length))
+          .OrderBy(f => f).SequenceEqual(folder == "Party" ? new[] { "/" + Path.GetFileName(((FileEntry)photo).Name) } : new[] { "/Holiday/0.jpg", "/Holiday/1.jpg" })));
+      }
+    }
+
+    [Fact]
+    public void AFolderShowsItsPhotoFoldersAsStacksAndTakesInNewPhotos()
+    {
+      Start();
+      TreeNode pictures = Folder("Pictures");
+      Select(pictures);
+      Assert.Equal(new[] { "Holiday(2)" }, Shown(pictures).Select(g => g.Substring(g.IndexOf(' ') + 1)).ToArray());
+      new System.Drawing.Bitmap(64, 48).Save(Path.Combine((string)On(form, () => pictures.Tag), "Holiday", "2.jpg"), System.Drawing.Imaging.ImageFormat.Jpeg);
+      Assert.True(Until(() => Shown(pictures).Single().EndsWith("Holiday(3)")));
     }
   }
 }
