@@ -119,7 +119,7 @@ namespace PicMe.Tests
         typeof(Control).GetMethod("OnDragDrop", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(tree, new object[] { new DragEventArgs(data, 0, p.X, p.Y, DragDropEffects.All, DragDropEffects.Link) });
       }));
       // my albums as "name:photos"
-      Func<string[]> albums = () => Directory.GetDirectories(Path.Combine(fbData, "1")).Select(d => File.ReadAllText(Path.Combine(d, "name.txt")) + ":" + Directory.GetFiles(d, "*.jpg").Length).ToArray();
+      Func<string[]> albums = () => Directory.GetDirectories(Path.Combine(fbData, "1")).Select(d => (File.Exists(Path.Combine(d, "name.txt")) ? File.ReadAllText(Path.Combine(d, "name.txt")) : "") + ":" + Directory.GetFiles(d, "*.jpg").Length).ToArray();
       Assert.True(Until(() => albums().Contains("Holiday:2")));
       // a single photo goes into an album made for it, the next one into the same album
       IShareTargetProvider share = (IShareTargetProvider)fb.Tag;

@@ -282,7 +282,7 @@ namespace PicMe.Tests
       Assert.True(Until(() => (dialog = Dialog(form)) != null));
       form.Invoke(new MethodInvoker(() => { dialog.Controls.OfType<TextBox>().Single().Text = "Trip"; ((Button)dialog.AcceptButton).PerformClick(); }));
       string trip = Path.Combine((string)On(form, () => holiday.Tag), "Trip");
-      Assert.True(Directory.Exists(trip));
+      Assert.True(Until(() => Directory.Exists(trip)));
       Click(Tree(form), MouseButtons.Right, On(form, () => Folder("Pictures", "Holiday", "Trip").Bounds));
       form.Invoke(new MethodInvoker(Popup("Remove Folder").PerformClick));
       Assert.DoesNotContain("Trip", Children(holiday));
