@@ -37,31 +37,7 @@ namespace PicMe.Tests
         if (session != null)
           File.WriteAllText(fbConfig, "<FacebookConfig><SessionKey>" + session + "</SessionKey></FacebookConfig>");
       });
-      return On(form, () => Tree(form).Nodes.Cast<TreeNode>().First(n => n.Text == "Online Services").Nodes.Cast<TreeNode>().First(n => n.Text == "Facebook"));
-    }
-
-    string[] Children(TreeNode node) { return On(form, () => node.Nodes.Cast<TreeNode>().Select(n => n.Text).ToArray()); }
-
-    // node's view once shown: its groups as "title stack(photos),..."
-    string[] Shown(TreeNode node)
-    {
-      Assert.True(Until(() => On(form, () => form.Viewer.CurrentView.Node == node)));
-      return On(form, () => form.Viewer.CurrentView.Groups.Select(g => g.GroupText + " " + string.Join(",", g.Collections.Select(c => c.Name + "(" + c.Items.Length + ")"))).ToArray());
-    }
-
-    void Select(TreeNode node) { form.BeginInvoke(new MethodInvoker(() => Tree(form).SelectedNode = node)); }
-
-    void Click(Control c, MouseButtons button, Rectangle r)
-    {
-      form.Invoke(new MethodInvoker(() => typeof(Control).GetMethod("OnMouseClick", BindingFlags.NonPublic | BindingFlags.Instance)
-        .Invoke(c, new object[] { new MouseEventArgs(button, 1, r.X + r.Width / 2, r.Y + r.Height / 2, 0) })));
-    }
-
-    ViewCollection Stack(string name)
-    {
-      ViewCollection stack = null;
-      Assert.True(Until(() => (stack = On(form, () => form.Viewer.CurrentView.Groups.SelectMany(g => g.Collections).FirstOrDefault(c => c.Name == name && !c.Rect.IsEmpty))) != null));
-      return stack;
+      return Service("Facebook");
     }
 
     [Fact]

@@ -32,12 +32,10 @@ namespace PicMe.Tests
       };
     }
 
-    TreeNode FlickrNode() { return On(form, () => Tree(form).Nodes.Cast<TreeNode>().SelectMany(n => n.Nodes.Cast<TreeNode>()).First(n => n.Text == "Flickr")); }
-
     // Selects the node and waits for the stacks it shows, by name and item count
     ViewCollection[] FlickrStacks(TreeNode node, params string[] stacks)
     {
-      form.BeginInvoke(new MethodInvoker(() => Tree(form).SelectedNode = node));
+      Select(node);
       ViewCollection[] shown = null;
       Assert.True(Until(() => (shown = On(form, () => form.Viewer.CurrentView.Node == node ? form.Viewer.CurrentView.Groups
         .SelectMany(g => g.Collections).ToArray() : new ViewCollection[0])).Select(c => c.Name + " " + c.Items.Length).SequenceEqual(stacks)));
@@ -50,8 +48,8 @@ namespace PicMe.Tests
     public void FlickrSignsInAgainOnSelectionWhenTheTokenIsBadAndShowsTheSetsAsStacks()
     {
       Start(Flickr("stale"));
-      Assert.Equal("Online Services", On(form, () => FlickrNode().Parent.Text));
-      TreeNode node = FlickrNode();
+      Assert.Equal("Online Services", On(form, () => Service("Flickr").Parent.Text));
+      TreeNode node = Service("Flickr");
       form.BeginInvoke(new MethodInvoker(() => Tree(form).SelectedNode = node));
       Form login = null;
       Assert.True(Until(() => (login = Dialog(form)) != null));
@@ -66,7 +64,7 @@ namespace PicMe.Tests
     public void FlickrListsTheContactsAndShowsAContactsSetsOnly()
     {
       Start(Flickr("tok"));
-      TreeNode node = FlickrNode();
+      TreeNode node = Service("Flickr");
       form.Invoke(new MethodInvoker(node.Expand));
       Assert.Equal(new[] { "kin" }, On(form, () => node.Nodes.Cast<TreeNode>().Select(n => n.Text).ToArray()));
       FlickrStacks(On(form, () => node.Nodes[0]), "Dog 1");
@@ -76,7 +74,7 @@ namespace PicMe.Tests
     public void FlickrServesThumbnailsImagesAndFilesAndStillServesThemAfterTheAccountIsRemoved()
     {
       Start(Flickr("tok"));
-      TreeNode node = FlickrNode();
+      TreeNode node = Service("Flickr");
       form.Invoke(new MethodInvoker(node.Expand));
       ViewCollectionItem beach = FlickrStacks(node, "Trip 2", "Flickr Photos not in a set 1")[0].Items[0];
       IContentProvider provider = (IContentProvider)node.Tag;
@@ -97,8 +95,8 @@ namespace PicMe.Tests
       Start(Flickr("tok"));
       ViewCollection holiday = null;
       Assert.True(Until(() => (holiday = On(form, () => form.Viewer.CurrentView.Groups.SelectMany(g => g.Collections).FirstOrDefault(c => c.Name == "Holiday"))) != null));
-      IShareTargetProvider provider = (IShareTargetProvider)FlickrNode().Tag;
-      form.Invoke(new MethodInvoker(() => provider.Share(holiday, new[] { provider.GetShareTarget(FlickrNode()) }, null)));
+      IShareTargetProvider provider = (IShareTargetProvider)Service("Flickr").Tag;
+      form.Invoke(new MethodInvoker(() => provider.Share(holiday, new[] { provider.GetShareTarget(Service("Flickr")) }, null)));
       string me = Path.Combine(flickr, "users", "me"), set = Path.Combine(me, "sets", "10 Holiday.txt");
       Assert.True(Until(() => File.Exists(set) && File.ReadAllLines(set).Length == 2));
       Assert.Equal(new[] { "8 0.jpg", "9 1.jpg" }, File.ReadAllLines(set).Select(id => Path.GetFileName(Directory.GetFiles(Path.Combine(me, "photos"), id + " *")[0])));
@@ -110,7 +108,7 @@ namespace PicMe.Tests
     public void FlickrRemovesAPhotoAndASetOfferingTheSetOnlyForAStackOfMore()
     {
       Start(Flickr("tok"));
-      TreeNode node = FlickrNode();
+      TreeNode node = Service("Flickr");
       ViewCollection[] stacks = FlickrStacks(node, "Trip 2", "Flickr Photos not in a set 1");
       IContentProvider provider = (IContentProvider)node.Tag;
       Func<ViewCollectionItem, string, ToolStripMenuItem> menu = (item, text) => On(form, () => provider.GetMenuItems(item)).FirstOrDefault(m => m.Text == text);

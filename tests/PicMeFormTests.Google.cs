@@ -31,13 +31,11 @@ namespace PicMe.Tests
       };
     }
 
-    TreeNode Google() { return On(form, () => Tree(form).Nodes.Cast<TreeNode>().SelectMany(n => n.Nodes.Cast<TreeNode>()).First(n => n.Text == "Google Picasa")); }
-
     // Selects the node; with a name, signs in as that user in the Login dialog that comes up
     void SelectGoogle(string user)
     {
-      TreeNode google = Google();
-      form.BeginInvoke(new MethodInvoker(() => Tree(form).SelectedNode = google));
+      TreeNode google = Service("Google Picasa");
+      Select(google);
       if (user == null) return;
       Form login = null;
       Assert.True(Until(() => (login = Dialog(form)) != null));
@@ -58,7 +56,7 @@ namespace PicMe.Tests
     public void GooglePicasaSignsInOnSelectionAndShowsTheAlbumsAsStacks()
     {
       Start(Picasa(null));
-      Assert.Equal("Online Services", On(form, () => Google().Parent.Text));
+      Assert.Equal("Online Services", On(form, () => Service("Google Picasa").Parent.Text));
       SelectGoogle("me");
       Trip();
       Assert.Contains("<User>me</User>", PicasaXml());
@@ -80,7 +78,7 @@ namespace PicMe.Tests
       Start(Picasa("bWU="));
       SelectGoogle(null);
       ViewCollectionItem[] photos = Trip().Items;
-      IContentProvider google = (IContentProvider)On(form, () => Google().Tag);
+      IContentProvider google = (IContentProvider)On(form, () => Service("Google Picasa").Tag);
       Assert.Equal(new[] { "Beach", "" }, photos.Select(google.GetCaption));
       bool cacheable;
       Assert.Equal(144, google.GetThumbnailImage(photos[0], out cacheable).Width);
@@ -92,9 +90,9 @@ namespace PicMe.Tests
     public void GooglePicasaSharingUploadsAStackOrAPhotoIntoANewAlbum()
     {
       Start(Picasa("bWU="));
-      IShareTargetProvider google = (IShareTargetProvider)On(form, () => Google().Tag);
+      IShareTargetProvider google = (IShareTargetProvider)On(form, () => Service("Google Picasa").Tag);
       IShareTarget[] targets = google.ShareTargets;
-      Assert.Same(targets[0], On(form, () => google.GetShareTarget(Google())));
+      Assert.Same(targets[0], On(form, () => google.GetShareTarget(Service("Google Picasa"))));
       ViewCollection holiday = null;
       Assert.True(Until(() => (holiday = On(form, () => form.Viewer.CurrentView.Groups.SelectMany(g => g.Collections).FirstOrDefault(c => c.Name == "Holiday"))) != null));
       form.Invoke(new MethodInvoker(() => { google.Share(holiday, targets, null); google.Share(holiday.Items[0], targets, null); }));
@@ -108,7 +106,7 @@ namespace PicMe.Tests
     public void GooglePicasaRemoveAccountForgetsTheSignIn()
     {
       Start(Picasa("bWU="));
-      object google = On(form, () => Google().Tag);
+      object google = On(form, () => Service("Google Picasa").Tag);
       form.Invoke(new MethodInvoker(() => google.GetType().GetMethod("menu_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(google, new object[] { null, EventArgs.Empty })));
       Assert.DoesNotContain("<User>", PicasaXml());
       Assert.Null(((IShareTargetProvider)google).ShareTargets);

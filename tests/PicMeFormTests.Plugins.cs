@@ -12,26 +12,6 @@ namespace PicMe.Tests
 {
   public partial class PicMeFormTests
   {
-    // Opens the Holiday stack in the viewer, as a click on it does, and returns the photo shown
-    ViewCollectionItem OpenHoliday()
-    {
-      ViewCollection stack = null;
-      Assert.True(Until(() => (stack = On(form, () => form.Viewer.CurrentView.Groups.SelectMany(g => g.Collections)
-        .FirstOrDefault(c => c.Name == "Holiday" && !c.Rect.IsEmpty))) != null));
-      form.Invoke(new MethodInvoker(() => typeof(Control).GetMethod("OnMouseClick", BindingFlags.NonPublic | BindingFlags.Instance)
-        .Invoke(form.Viewer, new object[] { new MouseEventArgs(MouseButtons.Left, 1, stack.Rect.X + stack.Rect.Width / 2, stack.Rect.Y + stack.Rect.Height / 2, 0) })));
-      Assert.True(Until(() => On(form, () => form.Viewer.CurrentView.Mode) == ViewMode.ItemBrowse));
-      return On(form, () => form.Viewer.SelectedItem);
-    }
-
-    ToolStripMenuItem Menu(string menu, string item)
-    {
-      ToolStripMenuItem found = null;
-      Until(() => (found = On(form, () => form.MainMenuStrip.Items.OfType<ToolStripMenuItem>().Where(m => m.Text == menu)
-        .SelectMany(m => m.DropDownItems.OfType<ToolStripMenuItem>()).FirstOrDefault(i => i.Text == item))) != null);
-      return found;
-    }
-
     [Fact]
     public void RotateLeftAndFlipRightTurnThePhotoOnDiskAndInTheViewer()
     {
@@ -62,9 +42,7 @@ namespace PicMe.Tests
         }
         catch (Exception) { return false; }
       };
-      Button left = null;
-      Assert.True(Until(() => (left = On(form, () => form.Controls.Find("picMeToolBar1", true)[0].Controls.OfType<Button>().FirstOrDefault(b => b.Text == "Rotate Left"))) != null));
-      form.Invoke(new MethodInvoker(left.PerformClick));
+      form.Invoke(new MethodInvoker(ToolButton("Rotate Left").PerformClick));
       Assert.True(Until(() => turned(48, new Point(0, 1))));
       form.Invoke(new MethodInvoker(Menu("&Tools", "Flip &Right").PerformClick));
       Assert.True(Until(() => turned(64, new Point(0, 0))));

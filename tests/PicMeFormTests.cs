@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -61,6 +62,53 @@ namespace PicMe.Tests
     }
 
     static TreeView Tree(PicMeForm form) { return (TreeView)form.Controls.Find("treeViewContent", true)[0]; }
+
+    // The node of an online service under "Online Services"
+    TreeNode Service(string name)
+    {
+      return On(form, () => Tree(form).Nodes.Cast<TreeNode>().First(n => n.Text == "Online Services").Nodes.Cast<TreeNode>().First(n => n.Text == name));
+    }
+
+    string[] Children(TreeNode node) { return On(form, () => node.Nodes.Cast<TreeNode>().Select(n => n.Text).ToArray()); }
+
+    // node's view once shown: its groups as "title stack(photos),..."
+    string[] Shown(TreeNode node)
+    {
+      Assert.True(Until(() => On(form, () => form.Viewer.CurrentView.Node == node)));
+      return On(form, () => form.Viewer.CurrentView.Groups.Select(g => g.GroupText + " " + string.Join(",", g.Collections.Select(c => c.Name + "(" + c.Items.Length + ")"))).ToArray());
+    }
+
+    void Select(TreeNode node) { form.BeginInvoke(new MethodInvoker(() => Tree(form).SelectedNode = node)); }
+
+    void Click(Control c, MouseButtons button, Rectangle r)
+    {
+      form.Invoke(new MethodInvoker(() => typeof(Control).GetMethod("OnMouseClick", BindingFlags.NonPublic | BindingFlags.Instance)
+        .Invoke(c, new object[] { new MouseEventArgs(button, 1, r.X + r.Width / 2, r.Y + r.Height / 2, 0) })));
+    }
+
+    ViewCollection Stack(string name)
+    {
+      ViewCollection stack = null;
+      Assert.True(Until(() => (stack = On(form, () => form.Viewer.CurrentView.Groups.SelectMany(g => g.Collections).FirstOrDefault(c => c.Name == name && !c.Rect.IsEmpty))) != null));
+      return stack;
+    }
+
+    // Opens the Holiday stack in the viewer, as a click on it does, and returns the photo shown
+    ViewCollectionItem OpenHoliday()
+    {
+      ViewCollection stack = Stack("Holiday");
+      Click((Control)form.Viewer, MouseButtons.Left, On(form, () => stack.Rect));
+      Assert.True(Until(() => On(form, () => form.Viewer.CurrentView.Mode) == ViewMode.ItemBrowse));
+      return On(form, () => form.Viewer.SelectedItem);
+    }
+
+    ToolStripMenuItem Menu(string menu, string item)
+    {
+      ToolStripMenuItem found = null;
+      Until(() => (found = On(form, () => form.MainMenuStrip.Items.OfType<ToolStripMenuItem>().Where(m => m.Text == menu)
+        .SelectMany(m => m.DropDownItems.OfType<ToolStripMenuItem>()).FirstOrDefault(i => i.Text == item))) != null);
+      return found;
+    }
 
     static Control Find(Control c, string name) { return c.Controls.Find(name, true)[0]; }
 
@@ -128,9 +176,7 @@ namespace PicMe.Tests
         c.Save();
       });
       TreeNode files = On(form, () => Tree(form).Nodes[0]);
-      ToolStripMenuItem add = On(form, () => ((ToolStripMenuItem)form.MainMenuStrip.Items["fileMenuItem"]).DropDownItems
-        .OfType<ToolStripMenuItem>().First(i => i.Text == "Add an existing folder of photos"));
-      form.BeginInvoke(new MethodInvoker(add.PerformClick));
+      form.BeginInvoke(new MethodInvoker(Menu("&File", "Add an existing folder of photos").PerformClick));
       Form dialog = null;
       Assert.True(Until(() => (dialog = Dialog(form)) != null));
       form.Invoke(new MethodInvoker(((Button)dialog.AcceptButton).PerformClick));
@@ -142,20 +188,16 @@ namespace PicMe.Tests
     public void BackCopyAndShareComeWithOnePhotoAndBackLeavesIt()
     {
       Start();
-      Control viewer = (Control)form.Viewer, toolbar = form.Controls.Find("picMeToolBar1", true)[0];
+      Control toolbar = Find(form, "picMeToolBar1");
       ToolStripItemCollection menus = form.MainMenuStrip.Items;
       Func<string[]> commands = () => On(form, () => toolbar.Controls.Cast<Control>().Select(b => b.Text)
         .Concat(menus.OfType<ToolStripMenuItem>().Where(i => i.Text == "&Tools").SelectMany(i => i.DropDownItems.Cast<ToolStripItem>()).Select(i => i.Text))
         .Intersect(new[] { "Back", "Copy", "Share", "&Import Photos", "Share Photo" }).OrderBy(t => t).ToArray());
-      ViewCollection stack = null;
-      Assert.True(Until(() => (stack = On(form, () => form.Viewer.CurrentView.Groups.SelectMany(g => g.Collections)
-        .FirstOrDefault(c => c.Name == "Holiday" && !c.Rect.IsEmpty))) != null));
+      Stack("Holiday");
       Assert.Empty(commands());
-      form.Invoke(new MethodInvoker(() => typeof(Control).GetMethod("OnMouseClick", BindingFlags.NonPublic | BindingFlags.Instance)
-        .Invoke(viewer, new object[] { new MouseEventArgs(MouseButtons.Left, 1, stack.Rect.X + stack.Rect.Width / 2, stack.Rect.Y + stack.Rect.Height / 2, 0) })));
-      Assert.True(Until(() => On(form, () => form.Viewer.CurrentView.Mode) == ViewMode.ItemBrowse));
+      OpenHoliday();
       Assert.Equal(new[] { "&Import Photos", "Back", "Copy", "Share", "Share Photo" }, commands());
-      form.Invoke(new MethodInvoker(toolbar.Controls.Cast<Button>().First(b => b.Text == "Back").PerformClick));
+      form.Invoke(new MethodInvoker(ToolButton("Back").PerformClick));
       Assert.True(Until(() => commands().Length == 0));
       Assert.Equal(ViewMode.CollectionBrowse, On(form, () => form.Viewer.CurrentView.Mode));
     }
@@ -217,7 +259,7 @@ namespace PicMe.Tests
       Stack("Party");
       Control viewer = (Control)form.Viewer;
       ViewCollectionItem front = On(form, () => holiday.Items[0]);
-      System.Drawing.Rectangle r = On(form, () => holiday.Rect);
+      Rectangle r = On(form, () => holiday.Rect);
       Call(viewer, "OnMouseWheel", new MouseEventArgs(MouseButtons.None, 0, r.X + r.Width / 2, r.Y + r.Height / 2, -120));
       Assert.True(Until(() => On(form, () => holiday.Items[0]) != front));
       Key(viewer, Keys.Right);
@@ -301,7 +343,7 @@ namespace PicMe.Tests
         {
           DataObject data = form.GetContentProvider(photo.ProviderID).GetDataObject(photo);
           data.SetData(typeof(ViewCollectionItem), photo);
-          System.Drawing.Point at = Tree(form).PointToScreen(new System.Drawing.Point(target.Bounds.X + 2, target.Bounds.Y + 2));
+          Point at = Tree(form).PointToScreen(new Point(target.Bounds.X + 2, target.Bounds.Y + 2));
           typeof(Control).GetMethod("OnDragDrop", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Tree(form), new object[] { new DragEventArgs(data, 0, at.X, at.Y, DragDropEffects.Copy, DragDropEffects.Copy) });
         }));
         form.Invoke(new MethodInvoker(Popup(folder == "Party" ? "Copy One Image" : "Copy Entire Stack").PerformClick));
