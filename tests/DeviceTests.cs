@@ -18,6 +18,7 @@ namespace PicMe.Tests
   public class DeviceTests
   {
     Mock<IFramework> fw = new Mock<IFramework>();
+    Mock<IPicMeViewer> viewer = new Mock<IPicMeViewer>();
     Mock<IItemImporter> importer = new Mock<IItemImporter>();
     DeviceProvider.DeviceProvider provider = new DeviceProvider.DeviceProvider();
     TreeNode root = new TreeView { ImageList = new ImageList() }.Nodes.Add("Cameras and Devices");
@@ -25,7 +26,6 @@ namespace PicMe.Tests
 
     public DeviceTests()
     {
-      Mock<IPicMeViewer> viewer = new Mock<IPicMeViewer>();
       viewer.Setup(v => v.ThumbnailSize).Returns(new Size(100, 75));
       viewer.Setup(v => v.ShowView(It.IsAny<PicMeView>())).Callback<PicMeView>(v => view = v);
       fw.Setup(f => f.Viewer).Returns(viewer.Object);
@@ -48,15 +48,18 @@ namespace PicMe.Tests
       return done();
     }
 
-    static void Sh(string command)
+    internal static void Sh(string command)
     {
       Process.Start(new ProcessStartInfo("sh", "-c \"" + command + "\"") { UseShellExecute = false }).WaitForExit();
     }
 
-    static void Photo(string file, DateTime date)
+    // The day a photo was taken is in its EXIF date; the file itself is written today.
+    static void Photo(string file, DateTime taken)
     {
       using (Bitmap bmp = new Bitmap(64, 48)) bmp.Save(file, ImageFormat.Jpeg);
-      File.SetLastWriteTime(file, date);
+      TagLib.File exif = TagLib.File.Create(file);
+      ((TagLib.Image.ImageTag)exif.GetTag(TagLib.TagTypes.TiffIFD, true)).DateTime = taken;
+      exif.Save();
     }
 
     ViewCollectionItem[] Items()
@@ -96,7 +99,9 @@ namespace PicMe.Tests
       importer.Verify(i => i.ImportCollections(It.Is<ViewCollectionItem[]>(c => c.Length == 2), null, true));
       ((CheckBox)Panel("checkBoxSortByDay")).Checked = false;
       Assert.Single(view.Groups[0].Collections);
+      viewer.Invocations.Clear();
       provider.Delete(item);
+      viewer.Verify(v => v.RepositionGroupsOfView(view, true));
       Assert.False(File.Exists(first));
       Assert.Equal(2, Items().Length);
 
@@ -109,11 +114,10 @@ namespace PicMe.Tests
     {
       string src = Dir(), img = src + ".img", card = "/media/" + Guid.NewGuid().ToString("N");
       Directory.CreateDirectory(Path.Combine(src, "DCIM"));
-      Photo(Path.Combine(src, "DCIM", "DSC_0001.JPG"), DateTime.Now);
-      TagLib.File exif = TagLib.File.Create(Path.Combine(src, "DCIM", "DSC_0001.JPG"));
-      ((TagLib.Image.ImageTag)exif.GetTag(TagLib.TagTypes.TiffIFD, true)).DateTime = new DateTime(2010, 7, 14, 9, 30, 5);
-      exif.Save();
-      new DeviceProvider.PicMeDevice { DefaultName = "Frame", Icon = File.ReadAllBytes(exif.Name) }.SaveAs(Path.Combine(src, "picMeDevice.xml"));
+      string photo = Path.Combine(src, "DCIM", "DSC_0001.JPG");
+      Photo(photo, new DateTime(2010, 7, 14, 9, 30, 5));
+      // No icon
+      new DeviceProvider.PicMeDevice { DefaultName = "Frame" }.SaveAs(Path.Combine(src, "picMeDevice.xml"));
       fw.Setup(f => f.DriveNotifier).Returns(new DriveNotifier());
       Environment.SetEnvironmentVariable("WIA_DEVICES", null);
       provider.Initialize(fw.Object, root, null);
@@ -128,7 +132,7 @@ namespace PicMe.Tests
 
         // A photo from elsewhere is copied to the card root, its extension not doubled.
         Mock<IContentProvider> other = new Mock<IContentProvider>();
-        other.Setup(p => p.GetFile(It.IsAny<ViewCollectionItem>())).Returns(exif.Name);
+        other.Setup(p => p.GetFile(It.IsAny<ViewCollectionItem>())).Returns(photo);
         fw.Setup(f => f.GetContentProvider(Guid.Empty)).Returns(other.Object);
         IShareTargetProvider share = provider;
         share.Share(new DeviceCollectionItem { Name = "IMG_0009.JPG", Type = "jpg", ProviderID = Guid.Empty }, share.ShareTargets, null);

@@ -363,5 +363,23 @@ namespace PicMe.Tests
       new System.Drawing.Bitmap(64, 48).Save(Path.Combine((string)On(form, () => pictures.Tag), "Holiday", "2.jpg"), System.Drawing.Imaging.ImageFormat.Jpeg);
       Assert.True(Until(() => Shown(pictures).Single().EndsWith("Holiday(3)")));
     }
+
+    // A card with a PNG icon (a palette image) in its picMeDevice.xml, loop-mounted under /media (needs root)
+    [Fact]
+    public void CardWithAPngIconIsListedUnderCamerasAndDevicesAndGoesWhenUnmounted()
+    {
+      Start();
+      string src = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N")), img = src + ".img", card = "/media/" + Path.GetFileName(src);
+      Directory.CreateDirectory(src);
+      MemoryStream png = new MemoryStream();
+      new Bitmap(32, 32, System.Drawing.Imaging.PixelFormat.Format4bppIndexed).Save(png, System.Drawing.Imaging.ImageFormat.Png);
+      new DeviceProvider.PicMeDevice { DefaultName = "Frame", Icon = png.ToArray() }.SaveAs(Path.Combine(src, "picMeDevice.xml"));
+      TreeNode devices = On(form, () => Tree(form).Nodes.Cast<TreeNode>().First(n => n.Text == "Cameras and Devices"));
+      Func<bool> listed = () => Children(devices).Contains("Frame");
+      DeviceTests.Sh("truncate -s 2M " + img + " && mkfs.ext2 -q -d " + src + " " + img + " && mkdir " + card + " && mount -o loop " + img + " " + card);
+      try { Assert.True(Until(listed)); }
+      finally { DeviceTests.Sh("umount " + card + "; rm -r " + img + " " + card); }
+      Assert.True(Until(() => !listed()));
+    }
   }
 }

@@ -110,8 +110,8 @@ namespace PicMe.Tests
     {
       public string Watched;
       public bool Removed;
-      public ManualResetEvent Added = new ManualResetEvent(false);
-      public void DriveAdded(DriveInfo info) { if (info.Name == Watched) Added.Set(); }
+      public bool Added;
+      public void DriveAdded(DriveInfo info) { if (info.Name == Watched) Added = true; }
       public void DriveRemoved(string driveName) { if (driveName == Watched) Removed = true; }
     }
 
@@ -132,7 +132,8 @@ namespace PicMe.Tests
       DriveClient client = new DriveClient { Watched = dir };
       notifier.RegisterClient(client);
       Sh("truncate -s 2M " + img + " && mkfs.ext2 -q " + img + " && mount -o loop " + img + " " + dir);
-      try { Assert.True(client.Added.WaitOne(10000)); }
+      // The notifier polls on the thread that made it, as on the program's window thread.
+      try { for (int i = 0; i < 100 && !client.Added; i++) { Application.DoEvents(); Thread.Sleep(100); } Assert.True(client.Added); }
       finally { Sh("umount " + dir + " && rm -r " + img + " " + dir); }
       Message m = Message.Create(IntPtr.Zero, 0x219, IntPtr.Zero, IntPtr.Zero);
       notifier.WndProc(ref m);

@@ -83,8 +83,8 @@ namespace DeviceProvider
             foreach (Object o in toDelete)
             {
                 _collections.Remove(o);
-                UpdateViews();
             }
+            UpdateViews();
 
         }
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Threading;
 using System.Windows.Forms;
 using PicMeFramework;
 
@@ -10,7 +9,8 @@ namespace PicMeUtils
     /// <summary>
     /// Tells registered clients when a drive appears or goes. Drives are compared with the last
     /// list every few seconds, and at once when the window receives WM_DEVICECHANGE (Mono sends
-    /// none, hence the polling).
+    /// none, hence the polling). The timer ticks on the thread that creates the notifier, the
+    /// window's, where WM_DEVICECHANGE arrives too.
     /// </summary>
     public class DriveNotifier : IDriveNotifier
     {
@@ -19,13 +19,15 @@ namespace PicMeUtils
 
         private List<IDriveNotificationClient> _clients = new List<IDriveNotificationClient>();
         private List<string> _drives = new List<string>();
-        private System.Threading.Timer _timer;
+        private Timer _timer = new Timer();
 
         public DriveNotifier()
         {
             foreach (DriveInfo info in DriveInfo.GetDrives())
                 _drives.Add(info.Name);
-            _timer = new System.Threading.Timer(delegate { CheckDrives(); }, null, PollInterval, PollInterval);
+            _timer.Interval = PollInterval;
+            _timer.Tick += delegate { CheckDrives(); };
+            _timer.Start();
         }
 
         public void RegisterClient(IDriveNotificationClient client)

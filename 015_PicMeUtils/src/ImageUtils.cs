@@ -37,17 +37,21 @@ namespace PicMeUtils
         }
 
         /// <summary>
-        /// A .ico file, or any other image made into an icon.
+        /// A .ico file, or any other image made into an icon; null without bytes.
         /// </summary>
         public static Icon ConvertToIcon(byte[] bytes)
         {
+            if (bytes == null)
+                return null;
             try
             {
                 return new Icon(new MemoryStream(bytes));
             }
             catch (ArgumentException)
             {
-                using (Bitmap bmp = new Bitmap(new MemoryStream(bytes)))
+                // Copied into a 32 bpp bitmap first: under Mono an icon made from an indexed-colour image cannot be drawn.
+                using (Bitmap img = new Bitmap(new MemoryStream(bytes)))
+                using (Bitmap bmp = new Bitmap(img))
                     return Icon.FromHandle(bmp.GetHicon());
             }
         }

@@ -8,6 +8,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Threading;
@@ -164,7 +165,7 @@ namespace WIA
             get
             {
                 VectorClass stamp = new VectorClass();
-                stamp.Date = File.GetLastWriteTime(_file);
+                stamp.Date = TimeTaken();
                 // The thumbnail is drawn from the photo itself when it is asked for.
                 VectorClass thumb = new VectorClass();
                 object file = _file;
@@ -177,6 +178,19 @@ namespace WIA
                     new Property("Thumbnail Height", ThumbHeight),
                     new Property("Thumbnail Data", thumb) };
             }
+        }
+
+        /// <summary>A camera stamps a photo with the time it was taken: its EXIF date, else the file's time.</summary>
+        private DateTime TimeTaken()
+        {
+            ImageFile image = new ImageFile();
+            image.LoadFile(_file);
+            DateTime taken;
+            foreach (Property p in image.Properties)
+                if (p.Name == "ExifDTOrig" && DateTime.TryParseExact((string)p.Value, "yyyy:MM:dd HH:mm:ss",
+                    CultureInfo.InvariantCulture, DateTimeStyles.None, out taken))
+                    return taken;
+            return File.GetLastWriteTime(_file);
         }
 
         public object Transfer(string FormatID)
