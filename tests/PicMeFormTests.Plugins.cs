@@ -15,7 +15,7 @@ namespace PicMe.Tests
     [Fact]
     public void RotateLeftAndFlipRightTurnThePhotoOnDiskAndInTheViewer()
     {
-      // each photo gets a white top-left corner, to tell a left turn from a right one
+      // each photo gets a white top-left corner, to tell a left turn from a right one, and a caption
       Start(home =>
       {
         foreach (string file in Directory.GetFiles(Path.Combine(home, "Pictures", "Holiday")))
@@ -25,9 +25,11 @@ namespace PicMe.Tests
             using (Graphics g = Graphics.FromImage(b)) g.FillRectangle(Brushes.White, 0, 0, 24, 24);
             b.Save(file, System.Drawing.Imaging.ImageFormat.Jpeg);
           }
+          new PicMeUtils.ImageUtil().SaveCaption(file, "Beach");
         }
       });
-      string path = ((FileEntry)OpenHoliday()).Name;
+      ViewCollectionItem photo = OpenHoliday();
+      string path = ((FileEntry)photo).Name;
       // the photo on disk is width wide with its white corner at (0 or 1, 0 or 1), and the viewer shows it the same way up
       Func<int, Point, bool> turned = (width, white) =>
       {
@@ -44,6 +46,11 @@ namespace PicMe.Tests
       };
       form.Invoke(new MethodInvoker(ToolButton("Rotate Left").PerformClick));
       Assert.True(Until(() => turned(48, new Point(0, 1))));
+      // once the folder watcher has seen the change, the strip shows the turned thumbnail and the caption stays
+      object strip = form.Viewer.GetType().GetField("_gdiCache", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form.Viewer);
+      Func<Image> thumbnail = () => On(form, () => (Image)strip.GetType().GetMethod("GetThumbnailHandle", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(strip, new object[] { photo, Size.Empty }));
+      Assert.True(Until(() => thumbnail() != null && thumbnail().Width < thumbnail().Height));
+      Assert.Equal("Beach", new PicMeUtils.ImageUtil().GetCaption(path));
       form.Invoke(new MethodInvoker(Menu("&Tools", "Flip &Right").PerformClick));
       Assert.True(Until(() => turned(64, new Point(0, 0))));
     }

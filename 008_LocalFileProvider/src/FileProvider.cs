@@ -926,20 +926,23 @@ namespace LocalFileProvider
 						string caption = ImageUtil.GetCaption(entry.Name);
 
 						// libgdiplus ignores the Transformation parameter: the bitmap is turned
-						// here and saved without it, and the caption is written back afterwards
+						// here and saved without it, and the caption is written into the turned
+						// image before it replaces the photo, so no second write races the folder
+						// watcher. The copy of the photo gives the temporary file the photo's mode.
 						string tempFile = Path.GetTempFileName();
+						File.Copy(entry.Name, tempFile, true);
 						RotateFlip(srcImage, encParm);
 						srcImage.Save(tempFile, codec, null);
 
 						srcImage.Dispose();
 						fileBrowserBytes.Close();
+						if (caption != null)
+						{
+							ImageUtil.SaveCaption(tempFile, caption);
+						}
 
 						File.Copy(tempFile, entry.Name, true);
 						File.Delete(tempFile);
-						if (caption != null)
-						{
-							ImageUtil.SaveCaption(entry.Name, caption);
-						}
 					}
 					catch (Exception)
 					{ }

@@ -24,11 +24,12 @@ namespace PicMeUtils
         }
 
         /// <summary>
-        /// Writes the caption into the file in place, keeping the pixels and other metadata.
+        /// Writes the caption into the file in place, keeping the pixels and other metadata. The file
+        /// is read as a JPEG whatever its name, such as a temporary file.
         /// </summary>
         public void SaveCaption(string file, string caption)
         {
-            using (TagLib.Image.File image = (TagLib.Image.File)TagLib.File.Create(file))
+            using (TagLib.Image.File image = (TagLib.Image.File)TagLib.File.Create(file, "image/jpeg", TagLib.ReadStyle.Average))
             {
                 // The EXIF tag is created first, so a file without one gets the caption there.
                 image.GetTag(TagLib.TagTypes.TiffIFD, true);
