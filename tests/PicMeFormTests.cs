@@ -269,6 +269,30 @@ namespace PicMe.Tests
       Assert.Equal("Party", On(form, () => form.Viewer.SelectedItem.ParentCollection.Name));
     }
 
+    // The tree and the viewer start below the toolbar and the viewer fills its panel. With more stacks than fit, a click
+    // on the lower arrow of the one scroll bar there (counting Mono's own scroll bars of the control) scrolls them.
+    [Fact]
+    public void ViewerFillsItsPanelBelowTheToolbarAndItsScrollBarArrowScrollsTheStacks()
+    {
+      Start(home =>
+      {
+        for (int i = 0; i < 30; i++)
+          new Bitmap(64, 48).Save(Path.Combine(Directory.CreateDirectory(Path.Combine(home, "Pictures", "Trip " + i)).FullName, "0.jpg"), System.Drawing.Imaging.ImageFormat.Jpeg);
+      });
+      Stack("Trip 29");
+      Control viewer = (Control)form.Viewer;
+      Assert.True(On(form, () => Find(form, "panelMiddle").Top >= Find(form, "picMeToolBar1").Bottom));
+      Assert.Equal(On(form, () => viewer.Parent.ClientSize), On(form, () => viewer.Size));
+      Point arrow = On(form, () => new Point(viewer.ClientSize.Width - 8, viewer.ClientSize.Height - 8));
+      Control bar = Assert.Single(On(form, () => ((Control[])viewer.Controls.GetType().GetMethod("GetAllControls", BindingFlags.NonPublic | BindingFlags.Instance)
+        .Invoke(viewer.Controls, null)).Where(c => c is ScrollBar && c.Visible && c.Bounds.Contains(arrow)).ToArray()));
+      Point at = On(form, () => bar.PointToClient(viewer.PointToScreen(arrow)));
+      Call(bar, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, at.X, at.Y, 0));
+      Call(bar, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, at.X, at.Y, 0));
+      FieldInfo offset = viewer.GetType().GetField("_offset", BindingFlags.NonPublic | BindingFlags.Instance);
+      Assert.True(Until(() => On(form, () => (int)offset.GetValue(viewer)) > 0));
+    }
+
     [Fact]
     public void OrderPrintsAddsAPrintToEveryPhotoClearsAndChecksOut()
     {

@@ -82,6 +82,11 @@ namespace PicMe
 		private void PicMeForm_Load(object sender, EventArgs e)
 		{
 			QUERY_CANCEL_AUTOPLAY = (int)RegisterWindowMessage("QueryCancelAutoplay");
+			// The menu bar may be taller than the 24 px laid out for it (Mono's is), so the tree and the viewer
+			// start below the toolbar.
+			panelMiddle.Bounds = Rectangle.FromLTRB(0, picMeToolBar1.Bottom, panelMiddle.Right, panelMiddle.Bottom);
+			// Mono scales the viewer's panel with the form's font but not the viewer, which is fitted to its panel.
+			picMeViewerControl1.Bounds = Rectangle.FromLTRB(0, controlPanel.Bottom, splitContainer1.Panel2.Width, splitContainer1.Panel2.Height);
 			
 			treeViewContent.Framework = this;
 			treeViewContent.Height = treeViewContent.Height + statusPanel.Height;

@@ -225,8 +225,6 @@ namespace PicMeViewer
                 _fpsTimer.Tick += _fpsTimer_Tick;
             }
 
-            VScroll = true;
-
             SetVirturalSpace();
             _framework.ThumbnailCache.RegisterConsumer(this);
         }
