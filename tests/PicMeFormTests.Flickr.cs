@@ -44,17 +44,24 @@ namespace PicMe.Tests
 
     string FlickrXml() { return File.ReadAllText(Path.Combine(form.ConfigPath, "Flickr.xml")); }
 
+    // With a bad token, a sign-in cancelled on expanding, then one on selecting, which also lists the contacts
     [Fact]
     public void FlickrSignsInAgainOnSelectionWhenTheTokenIsBadAndShowsTheSetsAsStacks()
     {
       Start(Flickr("stale"));
       Assert.Equal("Online Services", On(form, () => Service("Flickr").Parent.Text));
       TreeNode node = Service("Flickr");
-      form.BeginInvoke(new MethodInvoker(() => Tree(form).SelectedNode = node));
       Form login = null;
+      form.BeginInvoke(new MethodInvoker(node.Expand));
+      Assert.True(Until(() => (login = Dialog(form)) != null));
+      login.Invoke(new MethodInvoker(((Button)login.CancelButton).PerformClick));
+      Assert.True(Until(() => Dialog(form) == null));
+      Assert.Empty(Children(node));
+      form.BeginInvoke(new MethodInvoker(() => Tree(form).SelectedNode = node));
       Assert.True(Until(() => (login = Dialog(form)) != null));
       login.Invoke(new MethodInvoker(() => { login.Controls["username"].Text = "me"; ((Button)login.AcceptButton).PerformClick(); }));
       ViewCollection[] stacks = FlickrStacks(node, "Trip 2", "Flickr Photos not in a set 1");
+      Assert.Equal(new[] { "kin" }, Children(node));
       Assert.Equal(new[] { "Beach", "Trip 2", "Photo From Flickr 1" }, stacks.SelectMany(c => c.Items).Select(i => i.Name));
       string token = FlickrXml().Split(new[] { "<Token>", "</Token>" }, StringSplitOptions.None)[1];
       Assert.Equal("me", File.ReadAllText(Path.Combine(flickr, "tokens", token)));

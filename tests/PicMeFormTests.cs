@@ -196,7 +196,7 @@ namespace PicMe.Tests
       Stack("Holiday");
       Assert.Empty(commands());
       OpenHoliday();
-      Assert.Equal(new[] { "&Import Photos", "Back", "Copy", "Share", "Share Photo" }, commands());
+      Assert.True(Until(() => commands().SequenceEqual(new[] { "&Import Photos", "Back", "Copy", "Share", "Share Photo" })));
       form.Invoke(new MethodInvoker(ToolButton("Back").PerformClick));
       Assert.True(Until(() => commands().Length == 0));
       Assert.Equal(ViewMode.CollectionBrowse, On(form, () => form.Viewer.CurrentView.Mode));
@@ -342,13 +342,15 @@ namespace PicMe.Tests
     {
       Start();
       TreeNode holiday = Folder("Pictures", "Holiday");
+      // Holiday is expanded first, so the new folder's node comes from the folder watcher alone
+      form.Invoke(new MethodInvoker(holiday.Expand));
       Click(Tree(form), MouseButtons.Right, On(form, () => holiday.Bounds));
       form.BeginInvoke(new MethodInvoker(Popup("New Folder").PerformClick));
       Form dialog = null;
       Assert.True(Until(() => (dialog = Dialog(form)) != null));
       form.Invoke(new MethodInvoker(() => { dialog.Controls.OfType<TextBox>().Single().Text = "Trip"; ((Button)dialog.AcceptButton).PerformClick(); }));
       string trip = Path.Combine((string)On(form, () => holiday.Tag), "Trip");
-      Assert.True(Until(() => Directory.Exists(trip)));
+      Assert.True(Until(() => Directory.Exists(trip) && Children(holiday).Contains("Trip")));
       Click(Tree(form), MouseButtons.Right, On(form, () => Folder("Pictures", "Holiday", "Trip").Bounds));
       form.Invoke(new MethodInvoker(Popup("Remove Folder").PerformClick));
       Assert.DoesNotContain("Trip", Children(holiday));

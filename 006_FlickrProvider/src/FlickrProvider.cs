@@ -123,7 +123,13 @@ namespace FlickrProvider
 			// Authorization can be cancelled, so the token is checked again before connecting.
 			if(_config.Token == null || ValidToken == false)
 			{
-				Authorize();
+				// A sign-in here loads the contacts, in place of the expand placeholder or of the one
+				// that a cancelled sign-in on expanding took away.
+				if(Authorize())
+				{
+					_rootNode.Nodes.Clear();
+					AddChildrenToNode(_rootNode);
+				}
 			}
 
 			if(_config.Token == null)

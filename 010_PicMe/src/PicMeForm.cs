@@ -151,7 +151,7 @@ namespace PicMe
 				{
 					provider.Closing();
 				}
-				Process.Start(updateURL);
+				Process.Start(_updateNotifier.UpdateTarget);
 				Application.Exit();
 			}
 		}

@@ -393,7 +393,7 @@ namespace PicMeViewer
 		{
 			if (item == _currentItem)
 			{
-				// Only Thumb and Preview sizes are accepted, and results for items no longer shown
+				// Only THUMBNAIL and SCREEN sizes are accepted, and results for items no longer shown
 				// are dropped.
 				if (imageSize == ImageSize.THUMBNAIL || imageSize == ImageSize.SCREEN)
 					CurrentImage = img;			

@@ -1,11 +1,12 @@
+// Stand-in for the Windows shell's icon lookup of folders and drives, which has no counterpart here: every path
+// gets the system's plain icon (SystemIcons.WinLogo), at the small or large size.
 using System;
 using System.Drawing;
 
 namespace PicMeUtils
 {
     /// <summary>
-    /// Icons for folders and drives. There is no shell to ask here, so every path gets the
-    /// system's plain icon, at the small or large size.
+    /// Icons for folders and drives.
     /// </summary>
     public static class ShellIcon
     {

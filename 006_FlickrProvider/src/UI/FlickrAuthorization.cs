@@ -1,13 +1,14 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
+using Valdazo.Skins;
 
 namespace FlickrProvider.UI
 {
 	/// <summary>
 	/// Signs in to Flickr with a name and password and hands back the token the service gives.
 	/// </summary>
-	public class FlickrAuthorization : Form
+	public class FlickrAuthorization : SkinForm
 	{
 		private TextBox _username = new TextBox();
 		private TextBox _password = new TextBox();
@@ -36,12 +37,12 @@ namespace FlickrProvider.UI
 			_password.UseSystemPasswordChar = true;
 			_password.SetBounds(95, 42, 190, 20);
 
-			Button ok = new Button();
+			SkinButton ok = new SkinButton();
 			ok.Text = "Sign In";
 			ok.SetBounds(129, 82, 75, 25);
 			ok.Click += new EventHandler(ok_Click);
 
-			Button cancel = new Button();
+			SkinButton cancel = new SkinButton();
 			cancel.Text = "Cancel";
 			cancel.DialogResult = DialogResult.Cancel;
 			cancel.SetBounds(210, 82, 75, 25);

@@ -1,13 +1,14 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
+using Valdazo.Skins;
 
 namespace GoogleProvider.UI
 {
     /// <summary>
     /// Asks for the Google account name and password.
     /// </summary>
-    public class Login : Form
+    public class Login : SkinForm
     {
         private TextBox _username = new TextBox();
         private TextBox _password = new TextBox();
@@ -35,12 +36,12 @@ namespace GoogleProvider.UI
             _password.UseSystemPasswordChar = true;
             _password.SetBounds(95, 42, 190, 20);
 
-            Button ok = new Button();
+            SkinButton ok = new SkinButton();
             ok.Text = "Sign In";
             ok.DialogResult = DialogResult.OK;
             ok.SetBounds(129, 82, 75, 25);
 
-            Button cancel = new Button();
+            SkinButton cancel = new SkinButton();
             cancel.Text = "Cancel";
             cancel.DialogResult = DialogResult.Cancel;
             cancel.SetBounds(210, 82, 75, 25);
