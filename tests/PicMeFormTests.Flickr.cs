@@ -94,6 +94,8 @@ namespace PicMe.Tests
       Assert.True(On(form, () => node.Nodes.Count == 1 && node.Nodes[0] is VirtualTreeNode));
       Assert.Null(((IShareTargetProvider)provider).ShareTargets);
       Assert.Equal(240, provider.GetImage(beach).Width); // the tallest size short of the original
+      File.Delete(Path.Combine(flickr, "users", "me", "photos", "1 Beach.jpg")); // gone from Flickr meanwhile
+      Assert.Null(provider.GetImage(beach));
     }
 
     [Fact]
@@ -109,6 +111,18 @@ namespace PicMe.Tests
       Assert.Equal(new[] { "8 0.jpg", "9 1.jpg" }, File.ReadAllLines(set).Select(id => Path.GetFileName(Directory.GetFiles(Path.Combine(me, "photos"), id + " *")[0])));
       // cancelling once the sending is over, and again, does no harm
       form.Invoke(new MethodInvoker(() => { ((IStatusProvider)provider).CancelAction("Sending Photos to Flickr"); ((IStatusProvider)provider).CancelAction("Sending Photos to Flickr"); }));
+    }
+
+    // Every upload fails with a revoked token: each one still counts, so the sending goes on and its status ends
+    [Fact]
+    public void FlickrSharingWithARevokedTokenEndsTheStatusOfEveryQueuedItem()
+    {
+      Start(Flickr("revoked"));
+      ViewCollection holiday = Stack("Holiday");
+      IShareTargetProvider provider = (IShareTargetProvider)Service("Flickr").Tag;
+      form.Invoke(new MethodInvoker(() => { provider.Share(holiday, provider.ShareTargets, null); provider.Share(holiday.Items[0], provider.ShareTargets, null); }));
+      Assert.True(Until(() => On(form, () => Find(form, "statusPanel").Controls.Count) == 0));
+      Assert.Equal(3, Directory.GetFiles(Path.Combine(flickr, "users", "me", "photos")).Length);
     }
 
     [Fact]

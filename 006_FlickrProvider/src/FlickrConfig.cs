@@ -17,9 +17,10 @@ namespace FlickrProvider
 			try
 			{
 				XmlSerializer serializer = new XmlSerializer(typeof(FlickrConfig));
-				Stream output = File.Open(_filename, FileMode.Create, FileAccess.Write);
-				serializer.Serialize(output, this);
-				output.Close();
+				using(Stream output = File.Open(_filename, FileMode.Create, FileAccess.Write))
+				{
+					serializer.Serialize(output, this);
+				}
 			}
 			catch(Exception ex)
 			{}
@@ -39,9 +40,10 @@ namespace FlickrProvider
 				try
 				{
 					XmlSerializer serializer = new XmlSerializer(typeof(FlickrConfig));
-					Stream input = File.OpenRead(filename);
-					config = (FlickrConfig) serializer.Deserialize(input);
-					input.Close();
+					using(Stream input = File.OpenRead(filename))
+					{
+						config = (FlickrConfig) serializer.Deserialize(input);
+					}
 				}
 				catch(Exception ex)
 				{}

@@ -600,7 +600,17 @@ namespace FlickrProvider
 				FlickrCollectionItem foItem = (FlickrCollectionItem) item;
 				if(foItem.Photo != null && Connect())
 				{
-					FlickrNet.Sizes sizes = _f.PhotosGetSizes(foItem.Photo.PhotoId);
+					FlickrNet.Sizes sizes = null;
+					// A photo gone from Flickr or a failed request gives no image, as for thumbnails.
+					try
+					{
+						sizes = _f.PhotosGetSizes(foItem.Photo.PhotoId);
+					}
+					catch(Exception ex)
+					{
+						System.Console.WriteLine(ex.Message);
+						return null;
+					}
 
 					FlickrNet.Size size = null;
 					// Picks the tallest size other than "Original"; the first size is kept if none
@@ -750,9 +760,11 @@ namespace FlickrProvider
 		public void Closing()
 		{		
 			_bClosing = true;
-			if(_sendingThread != null)
+			// The sending thread clears the field when it ends, so it is read once.
+			Thread sendingThread = _sendingThread;
+			if(sendingThread != null)
 			{
-				_sendingThread.Abort();
+				sendingThread.Abort();
 			}
 		}
 		
@@ -834,26 +846,41 @@ namespace FlickrProvider
 
 		private void StartSending()
 		{
-			// Only one sending thread runs at a time; a new one starts only when none is alive.
-			if(_sendingThread == null || _sendingThread.IsAlive == false)
+			// Only one sending thread runs at a time; a new one starts only when none is alive or
+			// the running one has let go of the field, which it does under the same lock.
+			lock(_itemsToShare)
 			{
-				ThreadStart thrStart = new ThreadStart(SendThread);
-				_sendingThread = new Thread(thrStart);
-				_sendingThread.Name = "Flickr Plugin Sending Thread";
-				_sendingThread.Start();
+				if(_sendingThread == null || _sendingThread.IsAlive == false)
+				{
+					ThreadStart thrStart = new ThreadStart(SendThread);
+					_sendingThread = new Thread(thrStart);
+					_sendingThread.Name = "Flickr Plugin Sending Thread";
+					_sendingThread.Start();
+				}
 			}
 		}
 
 		private void SendThread()
 		{
-			try
+			// The loop ends when the queue is empty or the plug-in is closing; items enqueued
+			// later start a new thread. The check, the dequeue and the clearing of the field hold
+			// the lock that Share takes, so a queued item is either taken here or gets a new thread.
+			while(_bClosing == false)
 			{
-				// The loop ends when the queue is empty or the plug-in is closing; items enqueued
-				// later start a new thread.
-				while(_itemsToShare.Count > 0 && _bClosing == false)
+				ViewCollectionItem item;
+				lock(_itemsToShare)
 				{
-					ViewCollectionItem item = _itemsToShare.Dequeue();
+					if(_itemsToShare.Count == 0)
+					{
+						_sendingThread = null;
+						break;
+					}
+					item = _itemsToShare.Dequeue();
+				}
 
+				// A failure with one queued item leaves the next ones to be sent.
+				try
+				{
 					if(item is ViewCollection)
 					{
 						// create a flickr set add all the pictures to it
@@ -865,9 +892,9 @@ namespace FlickrProvider
 						UploadItem(item);
 					}
 				}
+				catch(Exception ex)
+				{}
 			}
-			catch(Exception ex)
-			{}
 		}
 
 		private void UploadCollection(ViewCollection collection)
@@ -926,12 +953,17 @@ namespace FlickrProvider
 					
 					if(file != null && File.Exists(file))
 					{
-						picId = _f.UploadPicture(file);	
+						try
+						{
+							picId = _f.UploadPicture(file);	
+						}
+						catch(Exception ex)
+						{}
 					}
 				}
 
-				// Completion is reported even when the upload was skipped, so the status count
-				// still reaches its total.
+				// Completion is reported even when the upload was skipped or failed, so the status
+				// count still reaches its total.
 				_framework.StatusManager.ActionsCompleted(this, _sharingWithFlickrString, 1);
 			}
 
@@ -964,10 +996,12 @@ namespace FlickrProvider
 		void IStatusProvider.CancelAction(string action)
 		{
 			// Cancelling aborts the sender, so queued items stay queued until the next share
-			// starts a new thread.
-			if(action == _sharingWithFlickrString && _sendingThread != null)
+			// starts a new thread. The sending thread clears the field when it ends, so it is
+			// read once.
+			Thread sendingThread = _sendingThread;
+			if(action == _sharingWithFlickrString && sendingThread != null)
 			{
-				_sendingThread.Abort();
+				sendingThread.Abort();
 				_sendingThread = null;
 			}
 		}
