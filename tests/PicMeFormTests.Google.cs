@@ -102,6 +102,21 @@ namespace PicMe.Tests
       Assert.True(Until(() => album("Shared from PicMe").Length == 1));
     }
 
+    // The saved sign-in has expired: the share asks again and, cancelled, sends nothing and ends its status
+    [Fact]
+    public void GooglePicasaSharingWithAnExpiredSignInThatIsCancelledSendsNothingAndEnds()
+    {
+      Start(Picasa("stale"));
+      ViewCollection holiday = Stack("Holiday");
+      IShareTargetProvider google = (IShareTargetProvider)On(form, () => Service("Google Picasa").Tag);
+      form.Invoke(new MethodInvoker(() => google.Share(holiday.Items[0], google.ShareTargets, null)));
+      Form login = null;
+      Assert.True(Until(() => (login = Dialog(form)) != null));
+      login.Invoke(new MethodInvoker(((Button)login.CancelButton).PerformClick));
+      Assert.True(Until(() => On(form, () => Find(form, "statusPanel").Controls.Count) == 0));
+      Assert.Equal(new[] { "Trip" }, Directory.GetDirectories(Path.Combine(picasa, "me")).Select(Path.GetFileName));
+    }
+
     [Fact]
     public void GooglePicasaRemoveAccountForgetsTheSignIn()
     {
@@ -112,6 +127,25 @@ namespace PicMe.Tests
       Assert.Null(((IShareTargetProvider)google).ShareTargets);
       SelectGoogle("me");
       Trip();
+    }
+
+    // With the albums of an account shown, the account is removed and a photo dropped on the node signs in another
+    [Fact]
+    public void GooglePicasaSharesIntoTheAccountSignedInAfterTheRemovedOne()
+    {
+      Start(Picasa("bWU="));
+      ViewCollection holiday = Stack("Holiday");
+      SelectGoogle(null);
+      Trip();
+      object google = On(form, () => Service("Google Picasa").Tag);
+      form.Invoke(new MethodInvoker(() => google.GetType().GetMethod("menu_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(google, new object[] { null, EventArgs.Empty })));
+      IShareTargetProvider share = (IShareTargetProvider)google;
+      form.BeginInvoke(new MethodInvoker(() => share.Share(holiday.Items[0], new[] { share.GetShareTarget(Service("Google Picasa")) }, null)));
+      Form login = null;
+      Assert.True(Until(() => (login = Dialog(form)) != null));
+      login.Invoke(new MethodInvoker(() => { login.Controls["username"].Text = "you"; ((Button)login.AcceptButton).PerformClick(); }));
+      Assert.True(Until(() => Directory.Exists(Path.Combine(picasa, "you", "Shared from PicMe"))));
+      Assert.Equal(new[] { "Trip" }, Directory.GetDirectories(Path.Combine(picasa, "me")).Select(Path.GetFileName));
     }
   }
 }

@@ -20,9 +20,10 @@ namespace GoogleProvider
             try
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(GoogleConfig));
-                Stream output = File.Open(_filename, FileMode.Create, FileAccess.Write);
-                serializer.Serialize(output, this);
-                output.Close();
+                using (Stream output = File.Open(_filename, FileMode.Create, FileAccess.Write))
+                {
+                    serializer.Serialize(output, this);
+                }
             }
             catch (Exception ex)
             { }
@@ -42,9 +43,10 @@ namespace GoogleProvider
                 try
                 {
                     XmlSerializer serializer = new XmlSerializer(typeof(GoogleConfig));
-                    Stream input = File.OpenRead(filename);
-                    config = (GoogleConfig)serializer.Deserialize(input);
-                    input.Close();
+                    using (Stream input = File.OpenRead(filename))
+                    {
+                        config = (GoogleConfig)serializer.Deserialize(input);
+                    }
                 }
                 catch (Exception ex)
                 { }

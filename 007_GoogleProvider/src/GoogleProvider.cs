@@ -213,11 +213,13 @@ namespace GoogleProvider
 
         void menu_Click(object sender, EventArgs e)
         {
-            // Removing the account clears only the saved sign-in. The service keeps its current
-            // token until it is set again.
+            // Removing the account clears the saved sign-in and the account's album feed, so a
+            // share goes to the account signed in next. The service keeps its current token until
+            // it is set again.
             _config.User = null;
             _config.Token = null;
             _config.Save();
+            _albumFeed = null;
         }
 
         ToolStripMenuItem[] IContentProvider.GetMenuItems(ViewCollectionItem item)
@@ -342,23 +344,26 @@ namespace GoogleProvider
 
                 Directory.CreateDirectory(CachePath);
 
-                // The photo is first written to the cache file, then read back to produce the
-                // returned bytes, so GetFile can later serve it from disk. Any exception leaves
-                // the streams unclosed and returns null.
-                FileStream localFileStream = File.Open(cachedFile, FileMode.Create, FileAccess.Write);
-                Stream webStream = _service.Query(new Uri(url));
-
-                BinaryWriter writer = new BinaryWriter(localFileStream);
-                byte[] buffer = new byte[1024];
-                int bytesRead = 0;
-                int totalBytesRead = 0;
-                while ((bytesRead = webStream.Read(buffer, 0, 1024)) > 0)
+                // The photo is first written to a part file that becomes the cache file once
+                // complete, then read back to produce the returned bytes, so GetFile can later
+                // serve it from disk. Any exception closes the streams and returns null.
+                using (FileStream localFileStream = File.Open(cachedFile + ".part", FileMode.Create, FileAccess.Write))
+                using (Stream webStream = _service.Query(new Uri(url)))
                 {
-                    writer.Write(buffer, 0, bytesRead);
-                    totalBytesRead += bytesRead;
+                    BinaryWriter writer = new BinaryWriter(localFileStream);
+                    byte[] buffer = new byte[1024];
+                    int bytesRead = 0;
+                    int totalBytesRead = 0;
+                    while ((bytesRead = webStream.Read(buffer, 0, 1024)) > 0)
+                    {
+                        writer.Write(buffer, 0, bytesRead);
+                        totalBytesRead += bytesRead;
+                    }
+                    writer.Close();
+                    localFileStream.Close();
                 }
-                writer.Close();
-                localFileStream.Close();
+                File.Delete(cachedFile);
+                File.Move(cachedFile + ".part", cachedFile);
 
                 // Open the current file
                 FileStream fs = File.OpenRead(cachedFile);
@@ -540,9 +545,11 @@ namespace GoogleProvider
                 if (!Login())
                     return;
             }
+            // A share after a cancel is sent, by the running thread or a new one.
             lock (_itemsToShare)
             {
                 _itemsToShare.Enqueue(item);
+                _bCancelling = false;
             }
             // A collection counts as one status action per contained photo, which is how
             // ShareThread reports progress.
@@ -552,11 +559,15 @@ namespace GoogleProvider
             _framework.StatusManager.AddStatusItems(this, _sharingText, actions);
             
             // Only one share thread runs at a time; a running thread picks up newly queued items.
-            if(_sharingThread == null || !_sharingThread.IsAlive)
+            // The share thread lets go of the field under the same lock once it takes no more.
+            lock (_itemsToShare)
             {
-                _sharingThread = new Thread(ShareThread);
-                _sharingThread.Name = "Sharing to Google Picasa";
-                _sharingThread.Start();
+                if(_sharingThread == null || !_sharingThread.IsAlive)
+                {
+                    _sharingThread = new Thread(ShareThread);
+                    _sharingThread.Name = "Sharing to Google Picasa";
+                    _sharingThread.Start();
+                }
             }
         }
 
@@ -597,12 +608,21 @@ namespace GoogleProvider
             _bCancelling = false;
             // The loop checks the cancel flag only between queued items. A collection that has
             // already started uploads all of its photos even after CancelAction runs.
-            while (_itemsToShare.Count > 0 && !_bCancelling)
+            while (true)
             {
-                // This dequeue is outside the lock that Share and CancelAction take. If
-                // CancelAction clears the queue between the count check and here, Dequeue throws
-                // on an empty queue.
-                ViewCollectionItem item = _itemsToShare.Dequeue();
+                ViewCollectionItem item;
+                // The check, the dequeue and the clearing of the field that lets the next Share
+                // start a fresh thread all hold the lock that Share and CancelAction take, so an
+                // item that Share queues is either taken here or gets a new thread.
+                lock (_itemsToShare)
+                {
+                    if (_itemsToShare.Count == 0 || _bCancelling)
+                    {
+                        _sharingThread = null;
+                        break;
+                    }
+                    item = _itemsToShare.Dequeue();
+                }
                 ViewCollectionItem[] items = null;
                 ViewCollection collection = null;
                 if (item is ViewCollection)
@@ -628,38 +648,54 @@ namespace GoogleProvider
                 {
                     newAlbum.Title.Text = "Shared from PicMe";
                 }
-                // The album feed is reused from GenerateView when one was loaded. It is only
-                // needed as the insert target for the new album.
-                if(_albumFeed == null)
+                // A failed album feed query, album insert or photo feed query leaves no album to
+                // post to: its photos are then counted without being sent.
+                Uri postUri = null;
+                try
                 {
-                    AlbumQuery albumQuery = new AlbumQuery();
-                    albumQuery.Uri = new System.Uri(PicasaQuery.CreatePicasaUri(_config.User));
+                    // The album feed is reused from GenerateView when one was loaded. It is only
+                    // needed as the insert target for the new album.
+                    if(_albumFeed == null)
+                    {
+                        AlbumQuery albumQuery = new AlbumQuery();
+                        albumQuery.Uri = new System.Uri(PicasaQuery.CreatePicasaUri(_config.User));
 
-                    _albumFeed = Query(albumQuery);
+                        _albumFeed = Query(albumQuery);
+                    }
+                    // Each dequeued item gets its own new public album with comments on. Single
+                    // photos all share the same fixed title.
+                    PicasaEntry entry = _service.Insert(_albumFeed, newAlbum) as PicasaEntry;
+                    string albumURI = entry.FeedUri;
+
+                    PhotoQuery query = new PhotoQuery(albumURI);
+                    PicasaFeed feed = Query(query);
+                    postUri = new Uri(feed.Post);
                 }
-                // Each dequeued item gets its own new public album with comments on. Single photos
-                // all share the same fixed title.
-                PicasaEntry entry = _service.Insert(_albumFeed, newAlbum) as PicasaEntry;
-                // A failed album insert gives a null entry, and the NullReferenceException ends
-                // the share thread with no handler.
-                string albumURI = entry.FeedUri;
-
-                PhotoQuery query = new PhotoQuery(albumURI);
-                PicasaFeed feed = Query(query);
-                Uri postUri = new Uri(feed.Post);
+                catch (Exception e)
+                {
+                    Debug.WriteLine(e);
+                }
 
                 foreach(ViewCollectionItem innerItem in items)
                 {
                     IContentProvider iProvider = _framework.GetContentProvider(innerItem.ProviderID);
-                    if (null != iProvider)
+                    if (null != iProvider && null != postUri)
                     {
                         byte[] bytes = iProvider.GetBytes(innerItem);
                         if (bytes != null)
                         {
                             MemoryStream stream = new MemoryStream(bytes);
                             // Every upload is sent as image/jpeg whatever the source format is,
-                            // and the photo's name is used as the slug.
-                            PicasaEntry photo = _service.Insert(postUri, stream, "image/jpeg", innerItem.Name) as PicasaEntry;
+                            // and the photo's name is used as the slug. A failed upload is counted
+                            // like a skipped one.
+                            try
+                            {
+                                PicasaEntry photo = _service.Insert(postUri, stream, "image/jpeg", innerItem.Name) as PicasaEntry;
+                            }
+                            catch (Exception e)
+                            {
+                                Debug.WriteLine(e);
+                            }
                         }
                     }
                     // Progress advances once per inner photo, skipped or not, matching the action
@@ -667,10 +703,6 @@ namespace GoogleProvider
                     _framework.StatusManager.ActionsCompleted(this, _sharingText, 1.0f);
                 }
             }
-            // Clearing the field lets the next Share start a fresh thread. Share may also see the
-            // thread as still alive just before it exits, and then its item waits for a later
-            // Share.
-            _sharingThread = null;
         }        
         #endregion
 
