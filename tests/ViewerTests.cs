@@ -1,5 +1,7 @@
+using System.Drawing;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Moq;
 using PicMeFramework;
@@ -41,6 +43,25 @@ namespace PicMe.Tests
       Assert.Equal("<OrderItem ProductID='4x6' Quantity='1'  /><OrderItem ProductID='5x7' Quantity='2'  />", original.GetXML(null));
       Assert.Equal(new[] { "4x6", "8x10" }, control.OrderItem.ProductQuantities.Keys);
       Assert.Equal(3, control.OrderItem.ProductQuantities["8x10"]);
+    }
+
+    // With one product the order area shows nothing beside the photos, and a click there changes nothing
+    [Fact]
+    public void OrderClickWithOneProductHitsNothing()
+    {
+      Mock<IOrderProvider> provider = new Mock<IOrderProvider>();
+      provider.Setup(p => p.DefaultProducts).Returns(new[] { Product("4x6", 0.19m) });
+      PicMeViewerControl viewer = new PicMeViewerControl();
+      Mock<IFramework> framework = new Mock<IFramework>();
+      framework.Setup(f => f.Viewer).Returns(viewer);
+      framework.Setup(f => f.MainWindowHandle).Returns(viewer.Handle);
+      OrderRenderer renderer = new OrderRenderer(framework.Object, provider.Object);
+      Mock<ViewCollection> stack = new Mock<ViewCollection>();
+      stack.Setup(s => s.Items).Returns(new[] { new Mock<ViewCollectionItem>().Object });
+      renderer.SelectedCollection = stack.Object;
+
+      typeof(OrderRenderer).GetMethod("Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(renderer, new object[] { new Point(150, 20), 0, 110 });
+      Assert.Equal(0m, renderer.SubTotal);
     }
   }
 }

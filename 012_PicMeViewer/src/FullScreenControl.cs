@@ -142,6 +142,8 @@ namespace PicMeViewer
 
         internal void Close()
         {
+            // The slideshow ends here, so the timer that hides the control bar goes with its forms.
+            _hideControlBarTimer.Dispose();
             foreach (FullScreenForm form in _fullScreenForms)
             {
                 form.Close();
@@ -273,11 +275,12 @@ namespace PicMeViewer
             {
                 if (i < _displayIdx || i > _displayIdx + _displayedScreens -1)
                 {
-                    // Out-of-range indices wrap by a single length only. This holds because the
-                    // span reaches at most one item beyond the displayed screens.
+                    // Indices past the end wrap modulo the item count, because with more screens
+                    // than items the span can run more than one length past the end. Below zero
+                    // it reaches only -1.
                     if (i >= _items.Length)
                     {
-                        itemsToPreFetch[iCurr++] = _items[i - _items.Length];
+                        itemsToPreFetch[iCurr++] = _items[i % _items.Length];
                     }
                     else if (i < 0)
                     {

@@ -281,6 +281,7 @@ namespace PicMeViewer
 
 			memoryGraphics.Flush();
 			e.Graphics.DrawImageUnscaled(memoryImage, 0, 0);
+			memoryGraphics.Dispose();
 			memoryImage.Dispose();
 		}
 

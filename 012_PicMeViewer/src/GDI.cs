@@ -93,9 +93,9 @@ namespace PicMeViewer
         /// TransparentBlt treats pixels of colour clr in the source as transparent; the colour is a
         /// COLORREF in 0x00BBGGRR order.
         /// </summary>
-        [DllImport("gdi32.dll")]
+        [DllImport("Msimg32.dll")]
         public static extern int TransparentBlt(IntPtr hdcDest, int nXDest, int nYDest, int nWidth, 
-            int nHeight, IntPtr hdcSrc, int nXSrc, int nYSrc, uint clr);
+            int nHeight, IntPtr hdcSrc, int nXSrc, int nYSrc, int nWidthSrc, int nHeightSrc, uint clr);
 
         [DllImport("gdi32.dll")]
         public static extern bool Polyline(IntPtr hdc, Point[] points, int cPoints);

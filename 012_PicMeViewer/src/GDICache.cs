@@ -49,22 +49,24 @@ namespace PicMeViewer
         internal Image GetThumbnailHandle(ViewCollectionItem item, ref Size imageSize)
         {
             LinkedListNode<GDICacheItem> ret = null;
-            if (_items.TryGetValue(item.GetHashCode(), out ret))
+            // The cache threads add entries through ThumbnailAvailable, so the list is read and
+            // reordered under the same lock.
+            lock (_items)
             {
-                _accessedItemList.Remove(ret);
-                _accessedItemList.AddFirst(ret);
-
-                imageSize = ret.Value._size;
-                return ret.Value._handle;
-            }
-            else
-            {
-                if (item.GetRequested() == false)
+                if (_items.TryGetValue(item.GetHashCode(), out ret))
                 {
-                    _thumbnailCache.RequestThumbnail(item, this, true);
+                    _accessedItemList.Remove(ret);
+                    _accessedItemList.AddFirst(ret);
+
+                    imageSize = ret.Value._size;
+                    return ret.Value._handle;
                 }
-                return null;
             }
+            if (item.GetRequested() == false)
+            {
+                _thumbnailCache.RequestThumbnail(item, this, true);
+            }
+            return null;
         }
 
         private void AddItemToCache(ViewCollectionItem item, System.Drawing.Image img)
@@ -78,7 +80,8 @@ namespace PicMeViewer
 
                 lock (_items)
                 {
-                    // A duplicate hash keeps the existing entry, so the new handle is not stored.
+                    // A duplicate hash keeps the existing entry, so the new copy is not stored
+                    // and is disposed.
                     if (_items.ContainsKey(item.GetHashCode()) == false)
                     {
                         _items.Add(item.GetHashCode(), _accessedItemList.AddFirst(gdiItem));
@@ -90,6 +93,10 @@ namespace PicMeViewer
                             _items.Remove(last.Value._item.GetHashCode());
                             _accessedItemList.Remove(last);
                         }
+                    }
+                    else
+                    {
+                        i.Dispose();
                     }
                 }
             }
@@ -120,10 +127,17 @@ namespace PicMeViewer
         public void ItemChanged(ViewCollectionItem item)
         {
             LinkedListNode<GDICacheItem> ret = null;
-            if (_items.TryGetValue(item.GetHashCode(), out ret))
+            // Called on the thread that saw the change; the redraw is asked for outside the lock.
+            lock (_items)
             {
-                _accessedItemList.Remove(ret);
-                _items.Remove(item.GetHashCode());
+                if (_items.TryGetValue(item.GetHashCode(), out ret))
+                {
+                    _accessedItemList.Remove(ret);
+                    _items.Remove(item.GetHashCode());
+                }
+            }
+            if (ret != null)
+            {
                 item.SetRequested(false);
 
                 _framework.Viewer.ReDraw();

@@ -89,12 +89,17 @@ namespace ThumbnailCache
 			try
 			{
 				BinaryWriter writer = new BinaryWriter(fileStream);
-				writer.Write(_items.Count);
-				foreach (KeyValuePair<object, byte[]> entry in _items)
+				// Workers may still be adding while the cache closes, so the list is written
+				// under its lock.
+				lock(_items)
 				{
-					writer.Write((int)entry.Key);
-					writer.Write(entry.Value.Length);
-					writer.Write(entry.Value);
+					writer.Write(_items.Count);
+					foreach (KeyValuePair<object, byte[]> entry in _items)
+					{
+						writer.Write((int)entry.Key);
+						writer.Write(entry.Value.Length);
+						writer.Write(entry.Value);
+					}
 				}
 				writer.Flush();
 			}
@@ -127,9 +132,13 @@ namespace ThumbnailCache
 		}
 		public Image GetThumbnail(ViewCollectionItem item, bool border)
 		{
-			if (_items.ContainsKey(item.GetHashCode()))
+			// Workers add and ItemUpdated removes entries on other threads, so the entry is read
+			// under the lock in one step.
+			byte[] found = null;
+			lock(_items) _items.TryGetValue(item.GetHashCode(), out found);
+			if (found != null)
 			{
-				Image foundImage = ImageUtils.ConvertToImage(_items[item.GetHashCode()]);
+				Image foundImage = ImageUtils.ConvertToImage(found);
 				if (border) ImageUtils.AddBorder(ref foundImage);
 				return foundImage;
 			}
@@ -189,9 +198,11 @@ namespace ThumbnailCache
 
 		public void RequestThumbnail(ViewCollectionItem item, IThumbnailConsumer requestor, bool border)
 		{
-			if (_items.ContainsKey(item.GetHashCode()))
+			byte[] found = null;
+			lock(_items) _items.TryGetValue(item.GetHashCode(), out found);
+			if (found != null)
 			{
-				Image foundImage = ImageUtils.ConvertToImage(_items[item.GetHashCode()]);
+				Image foundImage = ImageUtils.ConvertToImage(found);
 				if (border) ImageUtils.AddBorder(ref foundImage);
 				requestor.ThumbnailAvailable(item, foundImage, ImageSize.THUMBNAIL);
 				return;

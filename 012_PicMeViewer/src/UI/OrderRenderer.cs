@@ -138,6 +138,10 @@ namespace PicMeViewer.UI
             OrderRendererHitResult res = new OrderRendererHitResult();
             res.Type = OrderRendererHitType.None;
 
+            // PaintOrder draws nothing with fewer than _onscreenProducts products, so nothing can
+            // be hit either.
+            if (_sortedProducts == null || _sortedProducts.Count < _onscreenProducts) return res;
+
             // we'll call these "tracking products" - these are the "on screen" products
             // who's quantity will be used below {XXXX}.
             SortedList<string, PrintProduct> products = _sortedProducts;
@@ -237,6 +241,7 @@ namespace PicMeViewer.UI
                 }
             }
 
+            g.Dispose();
             return res;
         }
 
@@ -450,6 +455,7 @@ namespace PicMeViewer.UI
                 qtyRect = new RectangleF(keyXPos + rightSize.Width, yPos, rightSize.Width, rightSize.Height);
 
                 g.DrawString(quantityString, _font, Brushes.White, qtyRect, format);
+                format.Dispose();
 
                 keyXPos = (int)qtyRect.Right;
                 yPos += GetDescentHeight(_font);
