@@ -67,6 +67,7 @@ namespace PicMe.Tests
       c.IncludedPaths = new[] { a };
       FileIndex index = new FileIndex(c, null, new FileProvider());
       Consumer consumer = new Consumer();
+      Func<string, bool> added = path => { lock (consumer.Added) return consumer.Added.Contains(path); };
       index.RegisterConsumer(consumer);
       index.Initialize();
       ((Thread)Field(index, "_generateIndexThread")).Join();
@@ -77,16 +78,31 @@ namespace PicMe.Tests
       Assert.True(c.AddPath(s));
       Assert.Same(index.GetDirectoryEntry(s), index.GetDirectoryEntry(t).Parent);
 
+      string d = Path.Combine(b, "d");
+      Directory.CreateDirectory(d);
+      Assert.True(c.AddPath(d));
+      Directory.CreateDirectory(Path.Combine(d, "n"));
+      Assert.True(Until(() => added(Path.Combine(d, "n"))));
+      // a folder no longer included is no longer watched
+      c.RemovePath(d);
+      Directory.CreateDirectory(Path.Combine(d, "m"));
+      Directory.CreateDirectory(Path.Combine(a, "m"));
+      Assert.True(Until(() => added(Path.Combine(a, "m"))));
+      Assert.False(added(Path.Combine(d, "m")));
+      // the folder holding an included one can be included too, also at the next start
+      Assert.True(c.AddPath(d));
       Assert.True(c.AddPath(b));
-      Directory.CreateDirectory(Path.Combine(b, "n"));
-      Assert.True(Until(() => { lock (consumer.Added) return consumer.Added.Contains(Path.Combine(b, "n")); }));
+      index = new FileIndex(c, null, new FileProvider());
+      index.Initialize();
+      ((Thread)Field(index, "_generateIndexThread")).Join();
+      Assert.NotNull(index.GetDirectoryEntry(Path.Combine(d, "n")));
     }
 
     [Fact]
-    public void FolderDeletedOnDiskLeavesTreeAndView()
+    public void FolderRemovedAndAddedAgainOrDeletedOnDiskFollowsTreeAndView()
     {
-      string config = Dir(), a = Dir(), s = Path.Combine(a, "s");
-      Directory.CreateDirectory(s);
+      string config = Dir(), a = Dir(), s = Path.Combine(a, "s"), t = Path.Combine(s, "t");
+      Directory.CreateDirectory(t);
       FileProviderConfig c = FileProviderConfig.OpenFrom(Path.Combine(config, "fileProviderConfig.xml"));
       c.IncludedPaths = new[] { a };
       c.Save();
@@ -103,8 +119,20 @@ namespace PicMe.Tests
       provider.AddChildrenToNode(node);
       provider.NodeSelected(node);
       Assert.Equal(s, node.Nodes[0].Tag);
+      provider.AddChildrenToNode(node.Nodes[0]);
 
-      Directory.Delete(s);
+      // removed from the tree and added again, the folder's subfolders take in new folders
+      c = (FileProviderConfig)Field(provider, "_config");
+      c.RemovePath(s);
+      Assert.Empty(node.Nodes);
+      Assert.True(c.AddPath(s));
+      provider.AddChildrenToNode(node.Nodes[0]);
+      TreeNode again = node.Nodes[0].Nodes[0];
+      provider.AddChildrenToNode(again);
+      Directory.CreateDirectory(Path.Combine(t, "u"));
+      Assert.True(Until(() => again.Nodes.Count == 1));
+
+      Directory.Delete(s, true);
       Assert.True(Until(() => node.Nodes.Count == 0));
       viewer.Verify(v => v.RepositionGroupsOfView(It.IsAny<PicMeView>(), true));
     }

@@ -58,9 +58,8 @@ namespace LocalFileProvider
 
             set
             {
-                // The setter expects a FileEntry array. Any other array type gives null through
-                // "as", and the List constructor then throws.
-                Files = new List<FileEntry>(value as FileEntry[]);
+                // Each item is a FileEntry, whatever the array's own element type.
+                Files = new List<FileEntry>(Array.ConvertAll(value, item => (FileEntry)item));
             }
         }
     }

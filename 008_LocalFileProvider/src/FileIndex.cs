@@ -87,15 +87,18 @@ namespace LocalFileProvider
                 AddPath(path, null);
             }
 
-            foreach (DirectoryEntry directoryEntry in _rootDirectories.Values)
+            lock (_rootDirectories)
             {
-                WatchPath(directoryEntry.Path);
+                foreach (DirectoryEntry directoryEntry in _rootDirectories.Values)
+                {
+                    WatchPath(directoryEntry.Path);
+                }
             }
         }
 
         /// <summary>
-        /// One recursive watcher per root. A root already watched, or whose watcher cannot be made,
-        /// such as a missing folder, gets no new one.
+        /// One recursive watcher per root, made under the lock on _rootDirectories. A root already
+        /// watched, or whose watcher cannot be made, such as a missing folder, gets no new one.
         /// </summary>
         private void WatchPath(string path)
         {
@@ -143,6 +146,13 @@ namespace LocalFileProvider
                 {
                     PathRenamed(e.OldFullPath, e.FullPath);
                 }
+                else
+                {
+                    // A renamed file leaves the index under its old name and, as a jpg, comes
+                    // back under the new one.
+                    RemoveFile(e.OldFullPath);
+                    watcher_Created(sender, new FileSystemEventArgs(WatcherChangeTypes.Created, Path.GetDirectoryName(e.FullPath), Path.GetFileName(e.FullPath)));
+                }
             }
         }
 
@@ -170,7 +180,14 @@ namespace LocalFileProvider
                             fileEntry.Type = "jpg";
                             fileEntry.ParentCollection = dirEntry;
 
-                            dirEntry.Files.Add(fileEntry);
+                            // Events come on pool threads, so the list is changed under its lock;
+                            // a file that the folder's listing already holds is not added twice.
+                            List<FileEntry> files = dirEntry.Files;
+                            lock (files)
+                            {
+                                if (!files.Exists(f => f.Name == fileEntry.Name))
+                                    files.Add(fileEntry);
+                            }
                         }
                     }
                 }
@@ -201,11 +218,14 @@ namespace LocalFileProvider
             DirectoryEntry entry = GetDirectoryEntry(Path.GetDirectoryName(path));
             if (entry != null)
             {
-                for (int i = entry.Files.Count - 1; i >= 0; i--)
+                lock (entry.Files)
                 {
-                    if (entry.Files[i].Name == path)
+                    for (int i = entry.Files.Count - 1; i >= 0; i--)
                     {
-                        entry.Files.RemoveAt(i);
+                        if (entry.Files[i].Name == path)
+                        {
+                            entry.Files.RemoveAt(i);
+                        }
                     }
                 }
             }
@@ -226,10 +246,11 @@ namespace LocalFileProvider
             if (_isClosing)
                 return;
 
-            // Plain prefix match, so excluding "C:\A" also skips "C:\AB".
+            // An excluded folder is skipped with everything below it, e.g. excluding "C:\A" skips
+            // "C:\A\B" but not "C:\AB".
             foreach (string p in _config.ExcludedPaths)
             {
-                if (path.StartsWith(p))
+                if (path == p || path.StartsWith(p + Path.DirectorySeparatorChar))
                     return;
             }
 
@@ -239,7 +260,13 @@ namespace LocalFileProvider
             DirectoryEntry directoryEntry = new DirectoryEntry(_provider);
             directoryEntry.Path = path;
 
-            if (parent == null)
+            // An included folder stays a root even inside another included folder.
+            bool isRoot;
+            lock (_rootDirectories)
+            {
+                isRoot = _rootDirectories.ContainsKey(path);
+            }
+            if (parent == null && !isRoot)
                 parent = GetParentDirectoryEntry(path);
 
             // A folder with no indexed parent becomes a root. A path already present as a root is
@@ -251,7 +278,10 @@ namespace LocalFileProvider
                     if (!_rootDirectories.ContainsKey(path))
                     {
                         _rootDirectories.Add(path, directoryEntry);
-                        _flatDirectories.Add(path, directoryEntry);
+                        lock (_flatDirectories)
+                        {
+                            _flatDirectories.Add(path, directoryEntry);
+                        }
 
                         directoryEntry.Parent = null;
                         WatchPath(path);
@@ -267,10 +297,15 @@ namespace LocalFileProvider
             {
                 lock (parent.Directories)
                 {
-                    // Add throws if the path is already a child, for example when a Created event
-                    // and the scan both reach the same folder.
-                    parent.Directories.Add(path, directoryEntry);
-                    _flatDirectories.Add(path, directoryEntry);
+                    lock (_flatDirectories)
+                    {
+                        // A folder already indexed, for example by the scan of a folder made with
+                        // it before its own Created event, or as an included folder, is kept.
+                        if (_flatDirectories.ContainsKey(path))
+                            return;
+                        parent.Directories.Add(path, directoryEntry);
+                        _flatDirectories.Add(path, directoryEntry);
+                    }
                 }
 
                 directoryEntry.Parent = parent;
@@ -357,10 +392,16 @@ namespace LocalFileProvider
                 }
                 else
                 {
+                    // A folder no longer included is no longer watched.
+                    FileSystemWatcher watcher;
                     lock (_rootDirectories)
                     {
                         removed = _rootDirectories.Remove(path);
+                        if (_fileSystemWatchers.TryGetValue(path, out watcher))
+                            _fileSystemWatchers.Remove(path);
                     }
+                    if (watcher != null)
+                        watcher.Dispose();
                 }
 
                 if (removed)
@@ -369,14 +410,23 @@ namespace LocalFileProvider
                 RemoveFlat(dirEntry);
             }
 
-            _flatDirectories.Remove(path);
+            lock (_flatDirectories)
+            {
+                _flatDirectories.Remove(path);
+            }
         }
 
         private void RemoveFlat(DirectoryEntry dirEntry)
         {
-            _flatDirectories.Remove(dirEntry.Path);
-            foreach (DirectoryEntry sub in dirEntry.Directories.Values)
-                RemoveFlat(sub);
+            lock (_flatDirectories)
+            {
+                _flatDirectories.Remove(dirEntry.Path);
+            }
+            lock (dirEntry.Directories)
+            {
+                foreach (DirectoryEntry sub in dirEntry.Directories.Values)
+                    RemoveFlat(sub);
+            }
         }
 
         /// <summary>
@@ -397,7 +447,10 @@ namespace LocalFileProvider
                 return null;
 
             DirectoryEntry entry = null;
-            _flatDirectories.TryGetValue(path, out entry);
+            lock (_flatDirectories)
+            {
+                _flatDirectories.TryGetValue(path, out entry);
+            }
             return entry;
         }
 

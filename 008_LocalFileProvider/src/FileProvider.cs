@@ -503,11 +503,23 @@ namespace LocalFileProvider
 
 		private void RemovePath(string path)
 		{
+			if (_rootNode.TreeView.InvokeRequired)
+			{
+				_rootNode.TreeView.Invoke(new DirectoryAddedDelegate(RemovePath), path);
+				return;
+			}
 			TreeNode node;
-			// The node for the path itself comes from the lookup; the removal runs on the tree view's thread.
+			// The node for the path itself comes from the lookup, and the nodes of its subfolders leave
+			// the lookup with it; this runs on the tree view's thread.
 			if (_sortedNodes.TryGetValue(path, out node))
 			{
-				_sortedNodes.Remove(path);
+				foreach (string key in new List<string>(_sortedNodes.Keys))
+				{
+					if (key == path || key.StartsWith(path + Path.DirectorySeparatorChar))
+					{
+						_sortedNodes.Remove(key);
+					}
+				}
 				RemoveNode(node);
 			}
 		}
@@ -1046,7 +1058,7 @@ namespace LocalFileProvider
 			{
 				bool add = false;
 				// The root view gets the folder unless one of its groups already holds it. A
-				// folder view gets it when the new path starts with that view's path.
+				// folder view gets it when the new path is that view's path or lies below it.
 				if (view.Tag == this)
 				{
 					add = true;
@@ -1068,7 +1080,7 @@ namespace LocalFileProvider
 					string selectedPath = (string)view.Tag;
 					// check to see if it's contained
 
-					if (path.StartsWith(selectedPath))
+					if (path == selectedPath || path.StartsWith(selectedPath + Path.DirectorySeparatorChar))
 					{
 						add = true;
 					}

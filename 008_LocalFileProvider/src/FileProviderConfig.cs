@@ -32,16 +32,18 @@ namespace LocalFileProvider
         }
 
         /// <summary>
-        /// Write errors are ignored, so a failed save leaves no trace but the old file.
+        /// Write errors are ignored, so a failed save leaves no trace but the old file; the file is
+        /// closed either way.
         /// </summary>
         public void Save()
         {
             try
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(FileProviderConfig));
-                Stream stream = File.Open(_filename, FileMode.Create, FileAccess.Write);
-                serializer.Serialize(stream, this);
-                stream.Close();
+                using (Stream stream = File.Open(_filename, FileMode.Create, FileAccess.Write))
+                {
+                    serializer.Serialize(stream, this);
+                }
             }
             catch (Exception)
             {
@@ -61,9 +63,10 @@ namespace LocalFileProvider
                 try
                 {
                     XmlSerializer serializer = new XmlSerializer(typeof(FileProviderConfig));
-                    Stream stream = File.OpenRead(filename);
-                    config = (FileProviderConfig)serializer.Deserialize(stream);
-                    stream.Close();
+                    using (Stream stream = File.OpenRead(filename))
+                    {
+                        config = (FileProviderConfig)serializer.Deserialize(stream);
+                    }
                 }
                 catch (Exception)
                 {
@@ -149,8 +152,8 @@ namespace LocalFileProvider
 		{
 			foreach(string exPath in _excludedPaths)
 			{
-				// This is a plain prefix test, so an excluded "C:\A" also matches "C:\AB".
-				if (path.StartsWith(exPath))
+				// The separator keeps an excluded "C:\A" from matching "C:\AB".
+				if (path.StartsWith(exPath + Path.DirectorySeparatorChar))
 				{
 					return true;
 				}
