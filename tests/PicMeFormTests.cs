@@ -7,6 +7,7 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using LocalFileProvider;
+using Moq;
 using PicMeFramework;
 using Xunit;
 
@@ -162,6 +163,13 @@ namespace PicMe.Tests
       Assert.Same(tree.Nodes[0], On(form, () => tree.SelectedNode));
       Assert.True(Until(() => On(form, () => form.Viewer.CurrentView.Node == tree.Nodes[0] &&
         form.Viewer.CurrentView.Groups.SelectMany(g => g.Collections).Any(c => c.Name == "Holiday" && c.Items.Length == 2))));
+      // a plug-in with no commands
+      Mock<IContentProvider> plugin = new Mock<IContentProvider>();
+      Guid id = Guid.NewGuid();
+      plugin.Setup(p => p.ProviderID).Returns(id);
+      plugin.As<ICommandProvider>().Setup(p => p.ProviderID).Returns(id);
+      plugin.As<ICommandProvider>().Setup(p => p.GetCommands()).Returns((PicMeCommand[])null);
+      Assert.NotNull(On(form, () => form.RegisterContentProvider(plugin.Object)));
     }
 
     [Fact]
@@ -377,6 +385,20 @@ namespace PicMe.Tests
         Assert.True(Until(() => Directory.GetFiles(path, "*", SearchOption.AllDirectories).Select(f => f.Substring(path.Length))
           .OrderBy(f => f).SequenceEqual(folder == "Party" ? new[] { "/" + Path.GetFileName(((FileEntry)photo).Name) } : new[] { "/Holiday/0.jpg", "/Holiday/1.jpg" })));
       }
+    }
+
+    [Fact]
+    public void ImportThatClearsItsSourcesKeepsTwoPhotosOfOneName()
+    {
+      Start(home => new Bitmap(48, 64).Save(Path.Combine(Directory.CreateDirectory(Path.Combine(home, "Pictures", "Party")).FullName, "0.jpg"), System.Drawing.Imaging.ImageFormat.Jpeg));
+      ViewCollection stack = Stack("Holiday");
+      ViewCollectionItem holiday = On(form, () => stack.Items.Single(i => i.Name.EndsWith("0.jpg")));
+      stack = Stack("Party");
+      ViewCollectionItem party = On(form, () => stack.Items.Single());
+      string target = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+      form.ItemImporter.ImportCollections(new[] { holiday, party }, target, true);
+      Assert.True(Until(() => !File.Exists(((FileEntry)holiday).Name) && !File.Exists(((FileEntry)party).Name)));
+      Assert.Equal(new[] { 48, 64 }, Directory.GetFiles(target).Select(f => { using (Image i = Image.FromFile(f)) return i.Width; }).OrderBy(w => w));
     }
 
     [Fact]

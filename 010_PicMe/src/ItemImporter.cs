@@ -154,10 +154,19 @@ namespace PicMe
                     {
                         outputPath += '.' + item.Type;
                     }
+
+                    // A name already taken in the folder, such as by a photo of the same name from
+                    // another camera folder, gets a number, e.g. "IMG_1 (2).jpg", so no photo is
+                    // copied over another.
+                    string name = Path.GetFileNameWithoutExtension(outputPath), extension = Path.GetExtension(outputPath);
+                    for (int n = 2; File.Exists(outputPath); n++)
+                    {
+                        outputPath = path + Path.DirectorySeparatorChar + name + " (" + n + ")" + extension;
+                    }
  
-                    // Overwrites any existing file of the same name; the attribute reset then
-                    // clears flags such as read-only that the copy brings over from the source.
-                    File.Copy(filePath, outputPath, true);
+                    // The attribute reset clears flags such as read-only that the copy brings over
+                    // from the source.
+                    File.Copy(filePath, outputPath, false);
                     File.SetAttributes(outputPath, FileAttributes.Normal);
 
                     success = true;
@@ -188,9 +197,15 @@ namespace PicMe
             {
             }
 
-            // Without a usable target folder the thread ends before any status items are added.
+            // Without a usable target folder the thread tells the user and ends before any status
+            // items are added.
             if (rootPath == null || !rootPath.Exists)
             {
+                Control main = Control.FromHandle(this._framework.MainWindowHandle);
+                main.Invoke(new MethodInvoker(delegate
+                {
+                    MessageBox.Show(main, "The folder could not be created:\n" + arguments.TargetPath, "Could not import photos", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                }));
                 return;
             }
             // Counts one per loose item and one per photo inside each album, so for two albums of

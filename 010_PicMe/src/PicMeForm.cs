@@ -262,8 +262,8 @@ namespace PicMe
 					{
 						cmd.RegisteredFramework = this;
 					}
+					_commands.AddRange(commands);
 				}
-				_commands.AddRange(commands);
 				if (_commands.Count > iCount && picMeViewerControl1 != null && picMeViewerControl1.CurrentView != null)
 				{
 					ManageMenus(picMeViewerControl1.CurrentView.Mode);
@@ -432,13 +432,10 @@ namespace PicMe
 		{
 			_closing = true;
 			picMeViewerControl1.Closing();
-			foreach (TreeNode nde in treeViewContent.Nodes)
+			// Every registered provider, the ones placed under a parent provider's node too
+			foreach (IContentProvider provider in _registeredProviders.Values)
 			{
-				IContentProvider provider = nde.Tag as IContentProvider;
-				if (provider != null)
-				{
-					provider.Closing();
-				}
+				provider.Closing();
 			}
 			_thumbnailCache.Close();
 			
@@ -775,6 +772,7 @@ namespace PicMe
 			{
 				PicMe.UI.AboutForm form = new PicMe.UI.AboutForm(this);
 				form.ShowDialog(this);
+				form.Dispose();
 			}
 			else if (command.CommandID == _backCommandID)
 			{

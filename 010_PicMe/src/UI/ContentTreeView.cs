@@ -85,6 +85,8 @@ namespace PicMe.UI
             set
             {
                 _hotBackgroundColor = value;
+                // LoadBrushes makes the brush again in the new color.
+                _hotBackgroundBrush = null;
             }
         }
 
@@ -97,6 +99,7 @@ namespace PicMe.UI
             set
             {
                 _selectedBackgroundColor = value;
+                _selectedBackgroundBrush = null;
             }
         }
 
@@ -278,8 +281,8 @@ namespace PicMe.UI
 
         private void LoadBrushes()
         {
-            // Brushes are created once and cached; later changes to BackColor, ForeColor or the
-            // hot and selected colors are not picked up after the first paint.
+            // Brushes are created once and cached; later changes to BackColor or ForeColor are not
+            // picked up after the first paint. The hot and selected color setters drop their brushes.
             if (_backgroundBrush == null)
             {
                 _backgroundBrush = new SolidBrush(this.BackColor);
@@ -486,6 +489,8 @@ namespace PicMe.UI
                     }
                 }
             }
+            // The drop ends the hover highlight.
+            HotNode = null;
             base.OnDragDrop(drgevent);
         }
 
@@ -559,6 +564,12 @@ namespace PicMe.UI
                 }
             }
             base.OnDragOver(drgevent);
+        }
+
+        protected override void OnDragLeave(EventArgs e)
+        {
+            HotNode = null;
+            base.OnDragLeave(e);
         }
     }
 
