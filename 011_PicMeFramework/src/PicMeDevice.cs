@@ -90,15 +90,14 @@ namespace PicMeFramework
     /// <returns>true on success</returns>
     public bool SaveAs(string filename) {
       // Any failure, including a missing directory or a type the serializer rejects, is swallowed
-      // and reported only as false. If Serialize throws, the stream is left open because Close is
-      // never reached.
+      // and reported only as false. The file is closed either way.
       try {
         XmlSerializer s = new XmlSerializer(typeof(PicMeDevice));
         // File.Create truncates an existing file, so a failed write can leave a partial or empty
         // file behind.
-        FileStream f = File.Create(filename);
-        s.Serialize(f, this);
-        f.Close();
+        using (FileStream f = File.Create(filename)) {
+          s.Serialize(f, this);
+        }
         return true;
       }
       catch (Exception) {
@@ -116,15 +115,15 @@ namespace PicMeFramework
         // The default namespace passed here has to match the XmlType namespace on the class, or
         // elements written by SaveAs will not be recognised on load.
         XmlSerializer s = new XmlSerializer(typeof(PicMeDevice),"http://picme.example/");
-        FileStream f = File.OpenRead(filename);
-        XmlReaderSettings settings = new XmlReaderSettings();
-        // DTDs are prohibited and no resolver is set, so a device file cannot pull in external
-        // entities or documents.
-        settings.DtdProcessing = DtdProcessing.Prohibit;
-        settings.XmlResolver = null;
-        PicMeDevice dev = (PicMeDevice)s.Deserialize(XmlReader.Create(f, settings));
-        f.Close();
-        return dev;
+        using (FileStream f = File.OpenRead(filename)) {
+          XmlReaderSettings settings = new XmlReaderSettings();
+          // DTDs are prohibited and no resolver is set, so a device file cannot pull in external
+          // entities or documents.
+          settings.DtdProcessing = DtdProcessing.Prohibit;
+          settings.XmlResolver = null;
+          PicMeDevice dev = (PicMeDevice)s.Deserialize(XmlReader.Create(f, settings));
+          return dev;
+        }
       }
       catch (Exception) {
       }
