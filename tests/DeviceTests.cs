@@ -100,7 +100,7 @@ namespace PicMe.Tests
       ((CheckBox)Panel("checkBoxSortByDay")).Checked = false;
       Assert.Single(view.Groups[0].Collections);
       viewer.Invocations.Clear();
-      provider.Delete(item);
+      Assert.True(provider.Delete(item));
       viewer.Verify(v => v.RepositionGroupsOfView(view, true));
       Assert.False(File.Exists(first));
       Assert.Equal(2, Items().Length);
@@ -116,6 +116,8 @@ namespace PicMe.Tests
       Directory.CreateDirectory(Path.Combine(src, "DCIM"));
       string photo = Path.Combine(src, "DCIM", "DSC_0001.JPG");
       Photo(photo, new DateTime(2010, 7, 14, 9, 30, 5));
+      // A damaged photo, listed before the folders, is passed over
+      File.WriteAllText(Path.Combine(src, "BAD.JPG"), "not a photo");
       // No icon
       new DeviceProvider.PicMeDevice { DefaultName = "Frame" }.SaveAs(Path.Combine(src, "picMeDevice.xml"));
       fw.Setup(f => f.DriveNotifier).Returns(new DriveNotifier());

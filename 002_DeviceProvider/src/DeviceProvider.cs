@@ -297,8 +297,11 @@ namespace DeviceProvider
             }
 
             // Unregisters the thread so that Closing does not abort a finished thread. This runs
-            // on the worker thread while the UI thread may be changing the list.
-            _threads.Remove(Thread.CurrentThread);
+            // on the worker thread while the UI thread may be changing the list, hence the lock.
+            lock (_threads)
+            {
+                _threads.Remove(Thread.CurrentThread);
+            }
         }
         /// <summary>
         /// Each selection builds a new view and group and adds them to _views, and views are never
@@ -342,7 +345,10 @@ namespace DeviceProvider
             // Loading can be slow, so it runs off the UI thread and the view is shown empty first.
             Thread th = new Thread(new ParameterizedThreadStart(PopulateGroup));
             th.Name = "Populating Device Items for " + device.DeviceName;
-            _threads.Add(th);
+            lock (_threads)
+            {
+                _threads.Add(th);
+            }
             th.Start(deviceViewGroup);
             
 
@@ -499,12 +505,10 @@ namespace DeviceProvider
                     try
                     {
                         byte[] imageBytes = GetBytes(item);
-                        // OpenWrite does not truncate an existing file, so shorter data can leave
-                        // old trailing bytes. A null from GetBytes ends in the catch and returns
+                        // WriteAllBytes replaces a file left from an earlier session and closes it
+                        // whatever happens. A null from GetBytes ends in the catch and returns
                         // null.
-                        FileStream stream = File.OpenWrite(fileName);
-                        stream.Write(imageBytes, 0, imageBytes.Length);
-                        stream.Close();
+                        File.WriteAllBytes(fileName, imageBytes);
 
                         lock (_fileCacheIndex)
                         {
@@ -788,15 +792,16 @@ namespace DeviceProvider
 
         /// <summary>
         /// Deletes from the device and updates open views in the same way as the context menu. It
-        /// returns false even when the deletion succeeds.
+        /// returns whether the device deleted the item.
         /// </summary>
         public bool Delete(ViewCollectionItem item)
         {
+            bool success = false;
             if (item is DeviceCollectionItem)
             {
                 DeviceCollectionItem deviceItem = (DeviceCollectionItem)item;
 
-                bool success = deviceItem.ParentDevice.Delete(deviceItem);
+                success = deviceItem.ParentDevice.Delete(deviceItem);
                 if (success)
                 {
                     foreach (PicMeView view in _views)
@@ -813,7 +818,7 @@ namespace DeviceProvider
                 }
             }
 
-            return false; ;
+            return success;
         }
 
         #endregion

@@ -62,27 +62,35 @@ namespace DeviceProvider
 
         public void AddItem(DeviceCollectionItem item)
         {
-            _items.Add(item);
-            AddItemToCollection(item);
+            // Items come from a device thread while the view thread may restack or remove them, so
+            // the item list is kept under the same lock as the collections.
+            lock (_collections)
+            {
+                _items.Add(item);
+                AddItemToCollection(item);
+            }
             UpdateViews();
         }
 
         public void RemoveItem(DeviceCollectionItem item)
         {
-            _items.Remove(item);
-            List<Object> toDelete = new List<object>();
-            foreach (Object o in _collections.Keys)
+            lock (_collections)
             {
-                DeviceCollection col = _collections[o];
-                col.RemoveItem(item);
-                if (col.Items.Length <= 0)
-                {                    
-                    toDelete.Add(o);
+                _items.Remove(item);
+                List<Object> toDelete = new List<object>();
+                foreach (Object o in _collections.Keys)
+                {
+                    DeviceCollection col = _collections[o];
+                    col.RemoveItem(item);
+                    if (col.Items.Length <= 0)
+                    {                    
+                        toDelete.Add(o);
+                    }
                 }
-            }
-            foreach (Object o in toDelete)
-            {
-                _collections.Remove(o);
+                foreach (Object o in toDelete)
+                {
+                    _collections.Remove(o);
+                }
             }
             UpdateViews();
 
@@ -134,10 +142,10 @@ namespace DeviceProvider
             lock (_collections)
             {
                 _collections.Clear();
-            }
-            foreach (DeviceCollectionItem item in _items)
-            {
-                AddItemToCollection(item);
+                foreach (DeviceCollectionItem item in _items)
+                {
+                    AddItemToCollection(item);
+                }
             }
         }
 

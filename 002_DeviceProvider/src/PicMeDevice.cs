@@ -94,11 +94,11 @@ namespace DeviceProvider
                 System.Xml.Serialization.XmlSerializer sl = 
                     new System.Xml.Serialization.XmlSerializer(typeof(PicMeDevice));
 
-                System.IO.FileStream file = 
-                    System.IO.File.Open(filename, System.IO.FileMode.Create, System.IO.FileAccess.Write);
-
-                sl.Serialize(file, this);
-                file.Close();
+                using (System.IO.FileStream file = 
+                    System.IO.File.Open(filename, System.IO.FileMode.Create, System.IO.FileAccess.Write))
+                {
+                    sl.Serialize(file, this);
+                }
                 return true;
             }
             catch (Exception)
@@ -118,12 +118,10 @@ namespace DeviceProvider
             {
                 System.Xml.Serialization.XmlSerializer sl = new System.Xml.Serialization.XmlSerializer(typeof(PicMeDevice));
  
-                System.IO.FileStream file = System.IO.File.OpenRead(filename);
- 
-                PicMeDevice device = (PicMeDevice)sl.Deserialize(file);
-
-                file.Close();
-                return device;
+                using (System.IO.FileStream file = System.IO.File.OpenRead(filename))
+                {
+                    return (PicMeDevice)sl.Deserialize(file);
+                }
             }
             catch (Exception)
             {

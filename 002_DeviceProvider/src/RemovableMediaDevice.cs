@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using PicMeFramework;
 using System.IO;
 using System.Drawing;
@@ -99,8 +100,10 @@ namespace DeviceProvider
             if (image != null)
             {
                 // The clone lets the source stream be closed while the returned image stays
-                // usable.
-                image = (Image)image.Clone();
+                // usable; the image read from the stream is released.
+                Image clone = (Image)image.Clone();
+                image.Dispose();
+                image = clone;
             }
             if (s != null) s.Close();
             return image;
@@ -127,8 +130,25 @@ namespace DeviceProvider
             this._bCancelling = false;
             try
             {
-                // Every JPEG under the root, in any folder, is listed, whatever the case of ".jpg".
-                string[] fileNames = Array.FindAll(Directory.GetFiles(_driveInfo.RootDirectory.FullName, "*", SearchOption.AllDirectories), f => f.EndsWith(".jpg", StringComparison.OrdinalIgnoreCase));
+                // Every JPEG under the root, in any folder that can be read, is listed, whatever the
+                // case of ".jpg".
+                List<string> found = new List<string>();
+                Queue<string> folders = new Queue<string>();
+                folders.Enqueue(_driveInfo.RootDirectory.FullName);
+                while (folders.Count > 0)
+                {
+                    string folder = folders.Dequeue();
+                    try
+                    {
+                        found.AddRange(Directory.GetFiles(folder));
+                        foreach (string subFolder in Directory.GetDirectories(folder))
+                            folders.Enqueue(subFolder);
+                    }
+                    catch (UnauthorizedAccessException)
+                    {
+                    }
+                }
+                string[] fileNames = found.FindAll(f => f.EndsWith(".jpg", StringComparison.OrdinalIgnoreCase)).ToArray();
                 if (fileNames.Length > 0)
                 {
                     statusManager.AddStatusItems(this, _retrievalString, fileNames.Length);
@@ -137,19 +157,26 @@ namespace DeviceProvider
                 {
                     if (_bCancelling) break;
                     FileInfo fileInfo = new FileInfo(file);
-                    if (fileInfo.Exists)
+                    try
                     {
-                        WIADeviceItemWrapper thisWrapper = new WIADeviceItemWrapper(fileInfo.FullName);
-                        DeviceCollectionItem item = new DeviceCollectionItem();
-                        item.Name = thisWrapper.ToString();
-                        item.Date = thisWrapper.Timestamp;
-                        item.ParentDevice = this;
-                        item.Type = "jpg";
+                        if (fileInfo.Exists)
+                        {
+                            WIADeviceItemWrapper thisWrapper = new WIADeviceItemWrapper(fileInfo.FullName);
+                            DeviceCollectionItem item = new DeviceCollectionItem();
+                            item.Name = thisWrapper.ToString();
+                            item.Date = thisWrapper.Timestamp;
+                            item.ParentDevice = this;
+                            item.Type = "jpg";
 
-                        group.AddItem(item);
+                            group.AddItem(item);
+                        }
                     }
-                    // Counts a step even for files gone since the search, so progress still
-                    // reaches the registered total.
+                    catch (Exception)
+                    {
+                        // A file that cannot be read as a photo is passed over.
+                    }
+                    // Counts a step even for files gone since the search or passed over, so
+                    // progress still reaches the registered total.
                     statusManager.ActionsCompleted(this, _retrievalString, 1.0f);
                 }
             }
