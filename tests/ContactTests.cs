@@ -189,6 +189,19 @@ namespace PicMe.Tests
     }
 
     [Fact]
+    public void ShareThatTheServiceCannotTakeIsOfferedAgain()
+    {
+      RestService bob = SignIn("bob@x.org");
+      bob.AddContact("Ann", "ann@x.org", "");
+      Provider provider = Host(1);
+      _domain.DoCallBack(() => _server.Stop());
+      ((IShareTargetProvider)provider).Share(new Photo { Id = 9, Name = "sea.jpg" }, new[] { (IShareTarget)_root.Nodes[0].Tag }, null);
+      Form prompt = null;
+      Assert.True(Until(() => (prompt = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == "Problem Sharing")) != null));
+      prompt.Invoke(new MethodInvoker(prompt.Close));
+    }
+
+    [Fact]
     public void PrintOrderIsPricedAndPaidOnlyWithAnAcceptedCard()
     {
       IOrderProvider order = Host(0);

@@ -399,7 +399,7 @@ namespace ContactProvider
 				if (newGroup == null)
 				{
 					MessageBox.Show("There was an error creating the new group. Please try again");
-					AddGroup(form);
+					return AddGroup(form);
 				}
 				else
 				{
@@ -1719,7 +1719,11 @@ namespace ContactProvider
 			{
 				while (_sharesToProcess.Count > 0)
 				{
-					Share shareItem = _sharesToProcess.Dequeue();
+					Share shareItem;
+					lock (_sharesToProcess)
+					{
+						shareItem = _sharesToProcess.Dequeue();
+					}
 					Guid[] userIDs = new Guid[shareItem.users.Length];
 					for (int count = 0; count < shareItem.users.Length; count++)
 					{
@@ -1741,7 +1745,7 @@ namespace ContactProvider
 
 						SharedFile[] files = _webService.ShareFiles(userIDs, new SharedCollectionItem[] { contactItem });
 
-						if (files != null && files.Length != 1)
+						if (files == null || files.Length != 1)
 						{
 							if (infoDlg == null)
 							{
@@ -1807,7 +1811,10 @@ namespace ContactProvider
 				    {
 					    while (_itemsToShareFailed.Count > 0)
 					    {
-						    _sharesToProcess.Enqueue(_itemsToShareFailed.Dequeue());
+						    lock (_sharesToProcess)
+						    {
+							    _sharesToProcess.Enqueue(_itemsToShareFailed.Dequeue());
+						    }
 					    }
 				    }
 				    else

@@ -34,9 +34,10 @@ namespace ContactProvider
         try
         {
           System.Xml.Serialization.XmlSerializer s = new System.Xml.Serialization.XmlSerializer(typeof(ContactProviderConfig));
-          Stream rStream = File.OpenRead(filename);
-          config = (ContactProviderConfig)s.Deserialize(rStream);
-          rStream.Close();
+          using (Stream rStream = File.OpenRead(filename))
+          {
+            config = (ContactProviderConfig)s.Deserialize(rStream);
+          }
         }
         catch (Exception e)
         { }

@@ -68,8 +68,9 @@ namespace ContactProvider.UI {
     }
 
     private void linkLabel1_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e) {
-      PrintingInfoForm info = new PrintingInfoForm();
-      info.ShowDialog();
+      using (PrintingInfoForm info = new PrintingInfoForm()) {
+        info.ShowDialog();
+      }
     }
 
     protected override void Dispose(bool disposing) {
