@@ -791,15 +791,16 @@ namespace FacebookProvider
             lock (_itemsToShare)
             {
                 _itemsToShare.Enqueue(item);
-            }
 
-            // Only one upload thread runs at a time. Later shares are queued and picked up by the
-            // running thread's loop.
-            if (_sharingThread == null || !_sharingThread.IsAlive)
-            {
-                _sharingThread = new System.Threading.Thread(new System.Threading.ThreadStart(ShareThread));
-                _sharingThread.Name = "Sharing to Facebook";
-                _sharingThread.Start();
+                // Only one upload thread runs at a time. Later shares are queued and picked up by
+                // the running thread's loop; a thread that has found the queue empty has let go of
+                // _sharingThread under this lock, so a new one starts.
+                if (_sharingThread == null || !_sharingThread.IsAlive)
+                {
+                    _sharingThread = new System.Threading.Thread(new System.Threading.ThreadStart(ShareThread));
+                    _sharingThread.Name = "Sharing to Facebook";
+                    _sharingThread.Start();
+                }
             }
         }
 
@@ -809,11 +810,16 @@ namespace FacebookProvider
         {
             try
             {
-                while (_itemsToShare.Count > 0 && !_bClosing)
+                while (!_bClosing)
                 {
                     ViewCollectionItem item = null;
                     lock (_itemsToShare)
                     {
+                        if (_itemsToShare.Count == 0)
+                        {
+                            _sharingThread = null;
+                            break;
+                        }
                         item = _itemsToShare.Dequeue();
                     }
 
@@ -835,13 +841,13 @@ namespace FacebookProvider
 
                             if (_client.photosCreateAlbum(albumName, out album))
                                 items = view.Items;
+                            else
+                                _framework.StatusManager.ActionsCompleted(this, _sendingPhotosString, view.Items.Length);
                         }
                         catch (Exception)
                         {
-                            // If creating the album throws, all of its photos are marked complete
-                            // at once so the status count still balances. If photosCreateAlbum
-                            // merely returns false, items stays null and these photos are never
-                            // marked.
+                            // If creating the album fails or throws, all of its photos are marked
+                            // complete at once so the status count still balances.
                             _framework.StatusManager.ActionsCompleted(this, _sendingPhotosString, view.Items.Length);
                         }
                     }
@@ -887,6 +893,8 @@ namespace FacebookProvider
 
                                     _client.photosUpload(caption, ref img, out fbImage);
                                 }
+                                if (img != null)
+                                    img.Dispose();
 
                                 _framework.StatusManager.ActionsCompleted(this, _sendingPhotosString, 1);
                             }
@@ -918,9 +926,11 @@ namespace FacebookProvider
         /// </summary>
         void IStatusProvider.CancelAction(string action)
         {
-            if (_sharingThread != null && _sharingThread.IsAlive)
+            // Read once: the upload thread lets go of _sharingThread when it finds the queue empty.
+            System.Threading.Thread sharingThread = _sharingThread;
+            if (sharingThread != null && sharingThread.IsAlive)
             {
-                _sharingThread.Abort();
+                sharingThread.Abort();
                 _sharingThread = null;
             }
         }

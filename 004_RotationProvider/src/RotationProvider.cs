@@ -71,6 +71,7 @@ namespace RotationProvider
 				if (prov.IsEditable(new EditableField[]{EditableField.Image}, ro.item))
 					prov.Edit(EditableField.Image, ro.item, null, ep);
 			}
+			ep.Dispose();
 		}
 
 		#endregion

@@ -151,9 +151,11 @@ namespace LocalPrintProvider
       }
       catch (Exception)
       {
-        // keep the app from dying if the wizard throws a COMException
+        // keep the app from dying if the wizard throws a COMException; a status item left short
+        // of its total is taken down
         _printingThread = null;
         _isPrinting = false;
+        _framework.StatusManager.CancelAction(this, _printingAction);
       }
     }
 
