@@ -753,8 +753,10 @@ namespace LocalFileProvider
 			if (image != null)
 			{
 				// The clone is made before the stream is closed, so the returned image does not
-				// depend on that stream.
-				image = (Image)image.Clone();
+				// depend on that stream; the image read from the stream is released.
+				Image clone = (Image)image.Clone();
+				image.Dispose();
+				image = clone;
 			}
 			if (stream != null)
 			{
