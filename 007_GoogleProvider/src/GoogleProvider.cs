@@ -366,13 +366,13 @@ namespace GoogleProvider
                 File.Move(cachedFile + ".part", cachedFile);
 
                 // Open the current file
-                FileStream fs = File.OpenRead(cachedFile);
-                byte[] readBytes = new byte[fs.Length];
-                // The whole file is read in one call, which assumes the read fills the buffer.
-                fs.Read(readBytes, 0, readBytes.Length);
-                fs.Close();
-
-                return readBytes;
+                using (FileStream fs = File.OpenRead(cachedFile))
+                {
+                    byte[] readBytes = new byte[fs.Length];
+                    // The whole file is read in one call, which assumes the read fills the buffer.
+                    fs.Read(readBytes, 0, readBytes.Length);
+                    return readBytes;
+                }
             }
             catch (Exception e)
             {
