@@ -1570,7 +1570,7 @@ namespace ContactProvider
                 case "o":
                     return ImageSize.ORIGINAL;
                 default:
-                    return (ImageSize)(-10);
+                    return ImageSize.UNKNOWN;
             }
         }
 
