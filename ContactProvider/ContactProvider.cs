@@ -1619,8 +1619,7 @@ namespace ContactProvider
 		{
 			ToolStripMenuItem mi = sender as ToolStripMenuItem;
 			Share shareItem = (Share)mi.Tag;
-			ViewCollection updatedCollection = shareItem.item.ParentCollection as ViewCollection;
-			shareItem.item = updatedCollection;
+			shareItem.item = shareItem.item.ParentCollection;
 			ShareItem(shareItem);
 		}
 
@@ -1654,9 +1653,7 @@ namespace ContactProvider
 					ViewCollection collection = (ViewCollection)share.item;
 					foreach (ViewCollectionItem item in collection.Items)
 					{
-						Share sh;
-						sh = new Share(item, share.users);
-						_sharesToProcess.Enqueue(sh);
+						_sharesToProcess.Enqueue(new Share(item, share.users));
 						totalfiles++;
 					}
 				}

@@ -123,8 +123,7 @@ namespace ContactProvider
                         g.FirstName = HttpUtility.UrlDecode(reader.ReadString());
                         break;
                     case "NewContent":
-                        string tempbool = reader.ReadString();
-                        g.NewContent = Convert.ToBoolean(tempbool);
+                        g.NewContent = Convert.ToBoolean(reader.ReadString());
                         break;
                     case "IconURL":
                         g.SetIconURL(HttpUtility.UrlDecode(reader.ReadString()));
@@ -478,8 +477,7 @@ namespace ContactProvider
                         u.SetIconURL(HttpUtility.UrlDecode(reader.ReadString()));
                         break;
                     case "NewContent":
-                        string tempbool = reader.ReadString();
-                        u.NewContent = Convert.ToBoolean(tempbool);
+                        u.NewContent = Convert.ToBoolean(reader.ReadString());
                         break;
                     case "error":
                         throw new Exception(reader.ReadString());
@@ -711,7 +709,6 @@ namespace ContactProvider
             WebResponse response = null;
             Stream stream = null;
             XmlTextReader reader;
-            string strBool;
             try
             {
                 response = MakeRequest("UnshareFiles", list, true);
@@ -729,8 +726,7 @@ namespace ContactProvider
                         switch (reader.Name)
                         {
                             case "UnshareFilesResult":
-                                strBool = reader.ReadString();
-                                rval = Convert.ToBoolean(strBool);
+                                rval = Convert.ToBoolean(reader.ReadString());
                                 break;
                             case "error":
                                 throw new Exception(reader.ReadString());
