@@ -770,17 +770,17 @@ namespace ContactProvider
 
             #region Setup Files
             data += "<Files>";
-            Guid tempUID;
+            Guid ownerID;
             foreach (SharedCollectionItem item in items)
             {
                 data += "<file ";
-                tempUID = item.OwnerID;
+                ownerID = item.OwnerID;
                 // An item with no owner is treated as the current user's, so a user must be logged
                 // in when any item lacks an owner.
-                if(tempUID.Equals(Guid.Empty))
-                    tempUID = _currentUser.UID;
+                if(ownerID.Equals(Guid.Empty))
+                    ownerID = _currentUser.UID;
 
-                data += "OwnerID='" + tempUID.ToString() + "' ";
+                data += "OwnerID='" + ownerID.ToString() + "' ";
 
                 data += "FileID='" + item.ItemID.ToString() + "' ";
 
@@ -1223,15 +1223,15 @@ namespace ContactProvider
                             // "PicMeDevice" key.
                             case "Device":
 
-                                PicMeDevice pdev2 = new PicMeDevice();
-                                pdev2.DeviceID = reader.GetAttribute("DeviceID");
-                                pdev2.SerialNumber = reader.GetAttribute("SN");
-                                pdev2.DisplayHeight = Convert.ToInt32(reader.GetAttribute("DisplayHeight"));
-                                pdev2.DisplayWidth = Convert.ToInt32(reader.GetAttribute("DisplayWidth"));
-                                pdev2.PartnerID = reader.GetAttribute("PartnerID");
+                                PicMeDevice replyDevice = new PicMeDevice();
+                                replyDevice.DeviceID = reader.GetAttribute("DeviceID");
+                                replyDevice.SerialNumber = reader.GetAttribute("SN");
+                                replyDevice.DisplayHeight = Convert.ToInt32(reader.GetAttribute("DisplayHeight"));
+                                replyDevice.DisplayWidth = Convert.ToInt32(reader.GetAttribute("DisplayWidth"));
+                                replyDevice.PartnerID = reader.GetAttribute("PartnerID");
 
 
-                                AdditionalData addData = new AdditionalData("PicMeDevice", pdev2);
+                                AdditionalData addData = new AdditionalData("PicMeDevice", replyDevice);
                                 rval.SetAdditionalData(addData);
                                 break;
                         }
