@@ -783,7 +783,7 @@ namespace FacebookProvider
             // The status total counts photos, not queued entries. Each photo is later matched by
             // one ActionsCompleted call, including on failure.
             if (item is ViewCollection)
-                _framework.StatusManager.AddStatusItems(this, _sendingPhotosString, ((ViewCollection)(ViewCollectionItem)item).Items.Length);
+                _framework.StatusManager.AddStatusItems(this, _sendingPhotosString, ((ViewCollection)item).Items.Length);
             else
                 _framework.StatusManager.AddStatusItems(this, _sendingPhotosString, 1);
 
@@ -830,7 +830,7 @@ namespace FacebookProvider
                     // uploaded without an album id.
                     if (item is ViewCollection)
                     {
-                        ViewCollection view = (ViewCollection)(ViewCollectionItem)item;
+                        ViewCollection view = (ViewCollection)item;
 
                         try
                         {
