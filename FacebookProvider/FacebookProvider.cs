@@ -623,8 +623,7 @@ namespace FacebookProvider
                 byte[] bytes = PicMeUtils.WebUtils.GetBytesFromUrl(fbitem.Photo.MediumSource);
                 if (bytes != null)
                 {
-                    Image img = PicMeUtils.ImageUtils.ConvertToImage(bytes);
-                    return img;
+                    return PicMeUtils.ImageUtils.ConvertToImage(bytes);
                 }
             }
             return null;
@@ -643,8 +642,7 @@ namespace FacebookProvider
                 byte[] bytes = ((IContentProvider)this).GetBytes(item);
                 if (bytes != null)
                 {
-                    img = PicMeUtils.ImageUtils.ConvertToImage(bytes);
-                    return img;
+                    return PicMeUtils.ImageUtils.ConvertToImage(bytes);
                 }
             }
             return null;
