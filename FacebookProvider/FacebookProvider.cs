@@ -701,11 +701,11 @@ namespace FacebookProvider
             {
                 FacebookCollectionItem fbitem = (FacebookCollectionItem)item;
 
-                DataObject obj = new DataObject();
+                DataObject dataObject = new DataObject();
 
-                obj.SetData (fbitem);
+                dataObject.SetData (fbitem);
 
-                return obj;
+                return dataObject;
             }
 
             return null;
@@ -828,25 +828,25 @@ namespace FacebookProvider
                     // uploaded without an album id.
                     if (item is ViewCollection)
                     {
-                        ViewCollection view = (ViewCollection)item;
+                        ViewCollection collection = (ViewCollection)item;
 
                         try
                         {
-                            string albumName = view.Name;
+                            string albumName = collection.Name;
 
                             if (albumName == null)
                                 albumName = "Uploaded from PicMe on " + DateTime.Now.Date.ToString("yyyy'-'MM'-'dd");
 
                             if (_client.photosCreateAlbum(albumName, out album))
-                                items = view.Items;
+                                items = collection.Items;
                             else
-                                _framework.StatusManager.ActionsCompleted(this, _sendingPhotosString, view.Items.Length);
+                                _framework.StatusManager.ActionsCompleted(this, _sendingPhotosString, collection.Items.Length);
                         }
                         catch (Exception)
                         {
                             // If creating the album fails or throws, all of its photos are marked
                             // complete at once so the status count still balances.
-                            _framework.StatusManager.ActionsCompleted(this, _sendingPhotosString, view.Items.Length);
+                            _framework.StatusManager.ActionsCompleted(this, _sendingPhotosString, collection.Items.Length);
                         }
                     }
                     else
@@ -854,11 +854,11 @@ namespace FacebookProvider
 
                     if (items != null)
                     {
-                        foreach (ViewCollectionItem i in items)
+                        foreach (ViewCollectionItem sharedItem in items)
                         {
                             try
                             {
-                                IContentProvider provider = _framework.GetContentProvider(i.ProviderID);
+                                IContentProvider provider = _framework.GetContentProvider(sharedItem.ProviderID);
 
                                 // An item whose provider is gone is counted as done and skipped,
                                 // rather than stopping the batch.
@@ -869,9 +869,9 @@ namespace FacebookProvider
                                 }
 
                                 // A provider that returns a non-Bitmap image gives null here.
-                                Bitmap img = provider.GetImage(i) as Bitmap;
+                                Bitmap img = provider.GetImage(sharedItem) as Bitmap;
 
-                                string caption = provider.GetCaption(i);
+                                string caption = provider.GetCaption(sharedItem);
 
                                 if (caption == null)
                                     caption = "";
