@@ -60,14 +60,14 @@ namespace FacebookProvider.UI
 
         private TextBox AddField(string label, int y)
         {
-            Label l = new Label();
-            l.Location = new Point(12, y + 3);
-            l.Size = new Size(80, 20);
-            l.Text = label;
+            Label fieldLabel = new Label();
+            fieldLabel.Location = new Point(12, y + 3);
+            fieldLabel.Size = new Size(80, 20);
+            fieldLabel.Text = label;
             TextBox box = new TextBox();
             box.Location = new Point(96, y);
             box.Size = new Size(200, 20);
-            this.Controls.Add(l);
+            this.Controls.Add(fieldLabel);
             this.Controls.Add(box);
             return box;
         }
