@@ -623,8 +623,7 @@ namespace FacebookProvider
                 byte[] bytes = PicMeUtils.WebUtils.GetBytesFromUrl(fbitem.Photo.MediumSource);
                 if (bytes != null)
                 {
-                    Image img = PicMeUtils.ImageUtils.ConvertToImage(bytes);
-                    return img;
+                    return PicMeUtils.ImageUtils.ConvertToImage(bytes);
                 }
             }
             return null;
@@ -643,8 +642,7 @@ namespace FacebookProvider
                 byte[] bytes = ((IContentProvider)this).GetBytes(item);
                 if (bytes != null)
                 {
-                    img = PicMeUtils.ImageUtils.ConvertToImage(bytes);
-                    return img;
+                    return PicMeUtils.ImageUtils.ConvertToImage(bytes);
                 }
             }
             return null;
@@ -703,11 +701,11 @@ namespace FacebookProvider
             {
                 FacebookCollectionItem fbitem = (FacebookCollectionItem)item;
 
-                DataObject obj = new DataObject();
+                DataObject dataObject = new DataObject();
 
-                obj.SetData (fbitem);
+                dataObject.SetData (fbitem);
 
-                return obj;
+                return dataObject;
             }
 
             return null;
@@ -783,7 +781,7 @@ namespace FacebookProvider
             // The status total counts photos, not queued entries. Each photo is later matched by
             // one ActionsCompleted call, including on failure.
             if (item is ViewCollection)
-                _framework.StatusManager.AddStatusItems(this, _sendingPhotosString, ((ViewCollection)(ViewCollectionItem)item).Items.Length);
+                _framework.StatusManager.AddStatusItems(this, _sendingPhotosString, ((ViewCollection)item).Items.Length);
             else
                 _framework.StatusManager.AddStatusItems(this, _sendingPhotosString, 1);
 
@@ -830,25 +828,25 @@ namespace FacebookProvider
                     // uploaded without an album id.
                     if (item is ViewCollection)
                     {
-                        ViewCollection view = (ViewCollection)(ViewCollectionItem)item;
+                        ViewCollection collection = (ViewCollection)item;
 
                         try
                         {
-                            string albumName = view.Name;
+                            string albumName = collection.Name;
 
                             if (albumName == null)
                                 albumName = "Uploaded from PicMe on " + DateTime.Now.Date.ToString("yyyy'-'MM'-'dd");
 
                             if (_client.photosCreateAlbum(albumName, out album))
-                                items = view.Items;
+                                items = collection.Items;
                             else
-                                _framework.StatusManager.ActionsCompleted(this, _sendingPhotosString, view.Items.Length);
+                                _framework.StatusManager.ActionsCompleted(this, _sendingPhotosString, collection.Items.Length);
                         }
                         catch (Exception)
                         {
                             // If creating the album fails or throws, all of its photos are marked
                             // complete at once so the status count still balances.
-                            _framework.StatusManager.ActionsCompleted(this, _sendingPhotosString, view.Items.Length);
+                            _framework.StatusManager.ActionsCompleted(this, _sendingPhotosString, collection.Items.Length);
                         }
                     }
                     else
@@ -856,11 +854,11 @@ namespace FacebookProvider
 
                     if (items != null)
                     {
-                        foreach (ViewCollectionItem i in items)
+                        foreach (ViewCollectionItem sharedItem in items)
                         {
                             try
                             {
-                                IContentProvider provider = _framework.GetContentProvider(i.ProviderID);
+                                IContentProvider provider = _framework.GetContentProvider(sharedItem.ProviderID);
 
                                 // An item whose provider is gone is counted as done and skipped,
                                 // rather than stopping the batch.
@@ -871,9 +869,9 @@ namespace FacebookProvider
                                 }
 
                                 // A provider that returns a non-Bitmap image gives null here.
-                                Bitmap img = provider.GetImage(i) as Bitmap;
+                                Bitmap img = provider.GetImage(sharedItem) as Bitmap;
 
-                                string caption = provider.GetCaption(i);
+                                string caption = provider.GetCaption(sharedItem);
 
                                 if (caption == null)
                                     caption = "";
