@@ -143,8 +143,8 @@ namespace ThumbnailCache
 				return foundImage;
 			}
 
-			bool orientChecked = false;
-			Image thumbnail = _framework.GetContentProvider(item.ProviderID).GetThumbnailImage(item, out orientChecked);
+			bool isCacheable = false;
+			Image thumbnail = _framework.GetContentProvider(item.ProviderID).GetThumbnailImage(item, out isCacheable);
 			
 			if (thumbnail != null)
 			{
@@ -154,9 +154,8 @@ namespace ThumbnailCache
 					ImageUtils.ScaleImage(ref thumbnail, ref rect);
 				}
 
-				// Only thumbnails whose orientation was checked are stored, so the cache never
-				// keeps a picture that may still need rotating.
-				if (orientChecked)
+				// Only thumbnails that the provider reports as cacheable are stored.
+				if (isCacheable)
 				{
 					lock(_items)
 					{
