@@ -150,7 +150,7 @@ namespace ThumbnailCache
 			{
 				if (ThumbnailNeedsResizing(thumbnail))
 				{
-					RectangleF rect = new RectangleF(0, 0, _framework.Viewer.ThumbnailSize.Width, (float)_framework.Viewer.ThumbnailSize.Height);
+					RectangleF rect = new RectangleF(0, 0, _framework.Viewer.ThumbnailSize.Width, _framework.Viewer.ThumbnailSize.Height);
 					ImageUtils.ScaleImage(ref thumbnail, ref rect);
 				}
 
@@ -272,8 +272,7 @@ namespace ThumbnailCache
 			{
 				if (_thumbnailCacheThreads[i] == null)
 				{
-					ParameterizedThreadStart pts = new ParameterizedThreadStart(CacheThread);
-					_thumbnailCacheThreads[i] = new Thread(pts);
+					_thumbnailCacheThreads[i] = new Thread(new ParameterizedThreadStart(CacheThread));
 					_thumbnailCacheThreads[i].Name = "CacheThread" + i.ToString();
 					_thumbnailCacheThreads[i].Start(i);
 				}
