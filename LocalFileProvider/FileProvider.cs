@@ -934,8 +934,8 @@ namespace LocalFileProvider
 					// now save the thumbnail image at the new location
 					try
 					{
-						FileStream fileBrowserBytes = File.OpenRead(entry.Name);
-						Image srcImage = Image.FromStream(fileBrowserBytes, false, true);
+						FileStream fileStream = File.OpenRead(entry.Name);
+						Image srcImage = Image.FromStream(fileStream, false, true);
 						System.Drawing.Imaging.ImageCodecInfo codec = GetEncoderInfo("image/jpeg");
 						string caption = ImageUtil.GetCaption(entry.Name);
 
@@ -949,7 +949,7 @@ namespace LocalFileProvider
 						srcImage.Save(tempFile, codec, null);
 
 						srcImage.Dispose();
-						fileBrowserBytes.Close();
+						fileStream.Close();
 						if (caption != null)
 						{
 							ImageUtil.SaveCaption(tempFile, caption);
