@@ -462,16 +462,13 @@ namespace LocalFileProvider
             FileInfo f = new FileInfo(path);
             if (f.Exists)
             {
-                string pPath = f.Directory.FullName;
-                DirectoryEntry parent = GetDirectoryEntry(pPath);
-                return parent;
+                return GetDirectoryEntry(f.Directory.FullName);
             }
 
             DirectoryInfo dir = new DirectoryInfo(path);
             if (dir.Exists && dir.Parent != null)
             {
-                DirectoryEntry parent = GetDirectoryEntry(dir.Parent.FullName);
-                return parent;
+                return GetDirectoryEntry(dir.Parent.FullName);
             }
 
             return null;

@@ -923,8 +923,7 @@ namespace LocalFileProvider
 			if (entry == null) { return; }
 			if (field == EditableField.Caption && updatedData is string && item is FileEntry)
 			{
-				string newName = (string)updatedData;
-				entry.SaveCaption(newName);
+				entry.SaveCaption((string)updatedData);
 			}
 			if (field == EditableField.Image)
 			{
