@@ -923,8 +923,7 @@ namespace LocalFileProvider
 			if (entry == null) { return; }
 			if (field == EditableField.Caption && updatedData is string && item is FileEntry)
 			{
-				string newName = (string)updatedData;
-				entry.SaveCaption(newName);
+				entry.SaveCaption((string)updatedData);
 			}
 			if (field == EditableField.Image)
 			{
@@ -934,8 +933,8 @@ namespace LocalFileProvider
 					// now save the thumbnail image at the new location
 					try
 					{
-						FileStream fileBrowserBytes = File.OpenRead(entry.Name);
-						Image srcImage = Image.FromStream(fileBrowserBytes, false, true);
+						FileStream fileStream = File.OpenRead(entry.Name);
+						Image srcImage = Image.FromStream(fileStream, false, true);
 						System.Drawing.Imaging.ImageCodecInfo codec = GetEncoderInfo("image/jpeg");
 						string caption = ImageUtil.GetCaption(entry.Name);
 
@@ -949,7 +948,7 @@ namespace LocalFileProvider
 						srcImage.Save(tempFile, codec, null);
 
 						srcImage.Dispose();
-						fileBrowserBytes.Close();
+						fileStream.Close();
 						if (caption != null)
 						{
 							ImageUtil.SaveCaption(tempFile, caption);

@@ -143,20 +143,19 @@ namespace ThumbnailCache
 				return foundImage;
 			}
 
-			bool orientChecked = false;
-			Image thumbnail = _framework.GetContentProvider(item.ProviderID).GetThumbnailImage(item, out orientChecked);
+			bool isCacheable = false;
+			Image thumbnail = _framework.GetContentProvider(item.ProviderID).GetThumbnailImage(item, out isCacheable);
 			
 			if (thumbnail != null)
 			{
 				if (ThumbnailNeedsResizing(thumbnail))
 				{
-					RectangleF rect = new RectangleF(0, 0, _framework.Viewer.ThumbnailSize.Width, (float)_framework.Viewer.ThumbnailSize.Height);
+					RectangleF rect = new RectangleF(0, 0, _framework.Viewer.ThumbnailSize.Width, _framework.Viewer.ThumbnailSize.Height);
 					ImageUtils.ScaleImage(ref thumbnail, ref rect);
 				}
 
-				// Only thumbnails whose orientation was checked are stored, so the cache never
-				// keeps a picture that may still need rotating.
-				if (orientChecked)
+				// Only thumbnails that the provider reports as cacheable are stored.
+				if (isCacheable)
 				{
 					lock(_items)
 					{
@@ -273,8 +272,7 @@ namespace ThumbnailCache
 			{
 				if (_thumbnailCacheThreads[i] == null)
 				{
-					ParameterizedThreadStart pts = new ParameterizedThreadStart(CacheThread);
-					_thumbnailCacheThreads[i] = new Thread(pts);
+					_thumbnailCacheThreads[i] = new Thread(new ParameterizedThreadStart(CacheThread));
 					_thumbnailCacheThreads[i].Name = "CacheThread" + i.ToString();
 					_thumbnailCacheThreads[i].Start(i);
 				}
