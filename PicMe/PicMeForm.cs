@@ -42,7 +42,7 @@ namespace PicMe
 		Guid _copyCommandID = Guid.NewGuid();
 		Guid _backCommandID = Guid.NewGuid();
 		Guid _exitID = Guid.NewGuid();
-		Guid _aboutPicMeCommand = Guid.NewGuid();
+		Guid _aboutCommandID = Guid.NewGuid();
 		
 		bool _closing = false;
 
@@ -157,8 +157,8 @@ namespace PicMe
 		}
 		private void LoadProviderPlugins()
 		{
-			String exeFolder = Assembly.GetExecutingAssembly().Location;
-			DirectoryInfo exeParent = Directory.GetParent(exeFolder);
+			String exePath = Assembly.GetExecutingAssembly().Location;
+			DirectoryInfo exeParent = Directory.GetParent(exePath);
 			String pluginsFolder = exeParent.FullName + Path.DirectorySeparatorChar + "ProviderPlugins";
 			if (!Directory.Exists(pluginsFolder))
 				return;
@@ -478,7 +478,7 @@ namespace PicMe
 			}
 		}
 
-		private void bottomPanel_VisibleChanged(object sender, EventArgs e)
+		private void controlPanel_VisibleChanged(object sender, EventArgs e)
 		{
 			if (controlPanel.Visible == true)
 			{
@@ -754,7 +754,7 @@ namespace PicMe
 			PicMeCommand backCmd = new PicMeCommand(ProviderID, _backCommandID, "Back", ViewMode.ItemBrowse | ViewMode.Order, null, new Bitmap(typeof(PicMeForm),"UI.Back.png"), null);
 			PicMeCommand copyCommand = new PicMeCommand(ProviderID, _copyCommandID, "Copy", ViewMode.ItemBrowse, null, new Bitmap(typeof(PicMeForm), "UI.copy.png"), "&Tools~&Import Photos");
 			PicMeCommand shareCommand = new PicMeCommand(ProviderID, _shareCommandID, "Share", ViewMode.ItemBrowse, null, new Bitmap(typeof(PicMeForm), "UI.Share.png"), "&Tools~Share Photo");
-			PicMeCommand aboutCommand = new PicMeCommand(ProviderID, _aboutPicMeCommand, null, ViewMode.All, null, null, "&Help~About &PicMe Photo Sharing");
+			PicMeCommand aboutCommand = new PicMeCommand(ProviderID, _aboutCommandID, null, ViewMode.All, null, null, "&Help~About &PicMe Photo Sharing");
             return new PicMeCommand[] { backCmd, shareCommand, copyCommand, aboutCommand };
 		}
 
@@ -768,7 +768,7 @@ namespace PicMe
 			{
 				return;
 			}
-			if (command.CommandID == _aboutPicMeCommand)
+			if (command.CommandID == _aboutCommandID)
 			{
 				PicMe.UI.AboutForm form = new PicMe.UI.AboutForm(this);
 				form.ShowDialog(this);
@@ -962,7 +962,7 @@ namespace PicMe
 			this.controlPanel.Name = "controlPanel";
 			this.controlPanel.Size = new System.Drawing.Size(825, 49);
 			this.controlPanel.TabIndex = 1;
-			this.controlPanel.VisibleChanged += new System.EventHandler(this.bottomPanel_VisibleChanged);
+			this.controlPanel.VisibleChanged += new System.EventHandler(this.controlPanel_VisibleChanged);
 			this.controlPanel.ControlAdded += new System.Windows.Forms.ControlEventHandler(this.controlPanel_ControlAdded);
 			this.controlPanel.ControlRemoved += new System.Windows.Forms.ControlEventHandler(this.controlPanel_ControlRemoved);
 			// 

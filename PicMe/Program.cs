@@ -25,12 +25,12 @@ namespace PicMe
                 DirectoryInfo parent = Directory.GetParent(selfLocation);
                 // Gives for example "/S /D=C:\Apps\PicMe"; the directory is passed unquoted at the
                 // end.
-                string dirname = "/S /D="+parent.FullName;
+                string arguments = "/S /D="+parent.FullName;
 
                 // Invoke the installer
                 // /S       start installer silently
                 // /D       specify install directory
-                System.Diagnostics.Process.Start(PicMeUtils.UpdateNotifier.SetupFile, dirname);
+                System.Diagnostics.Process.Start(PicMeUtils.UpdateNotifier.SetupFile, arguments);
             } 
             else
             {
