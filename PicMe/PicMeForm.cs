@@ -118,7 +118,6 @@ namespace PicMe
 			_updateNotifier = new UpdateNotifier();
 			_updateNotifier.CheckForUpdate(UpdateCallback);
 
-			ToolStripMenuItem fileMenu = (ToolStripMenuItem) menuStrip1.Items["fileMenuItem"];
 			ToolStripMenuItem exitMenu = new ToolStripMenuItem("E&xit");
 			fileMenuItem.DropDownItems.Add(new ToolStripSeparator());
 			fileMenuItem.DropDownItems.Add(exitMenu);
@@ -205,7 +204,7 @@ namespace PicMe
 		{
 			get
 			{
-				return (IPicMeViewer) picMeViewerControl1;
+				return picMeViewerControl1;
 			}
 		}
         public IDriveNotifier DriveNotifier
@@ -420,7 +419,7 @@ namespace PicMe
 		}
 		public object AddGroup()
 		{
-			return _contactProvider.AddGroup((GroupForm)null);
+			return _contactProvider.AddGroup(null);
 		}
 
 		private void treeButton_Click(object sender, EventArgs e)

@@ -270,8 +270,7 @@ namespace PicMe.UI
 
         protected override void OnAfterSelect(TreeViewEventArgs e)
         {
-            TreeNode node = e.Node;
-            SignalNode(node);
+            SignalNode(e.Node);
             if (!e.Node.IsExpanded)
             {
                 e.Node.Expand();
@@ -335,10 +334,9 @@ namespace PicMe.UI
                 // An empty rectangle causes problems below
                 return;
             }
-            Rectangle r = e.Bounds;
             // Each row is composed in an offscreen bitmap the size of its bounds and then copied
             // in one draw.
-            Bitmap offscreenBitmap = new Bitmap(r.Width, e.Bounds.Height);
+            Bitmap offscreenBitmap = new Bitmap(rect.Width, e.Bounds.Height);
             Graphics offscreenGraphics = System.Drawing.Graphics.FromImage(offscreenBitmap);
             // Selection takes precedence over the hot highlight, which applies both to the system
             // hot state and to the drag hover node.
