@@ -12,7 +12,7 @@ namespace DeviceProvider
     {
         public DeviceCollectionItem()
         {
-            ProviderID = new Guid("05FE81A6-D7C3-40de-8625-904FA6FE7934");
+            ProviderID = DeviceProvider.DeviceProviderID;
         }
         
 
@@ -54,7 +54,7 @@ namespace DeviceProvider
 
         public DeviceCollection()
         {
-            ProviderID = new Guid("05FE81A6-D7C3-40de-8625-904FA6FE7934");
+            ProviderID = DeviceProvider.DeviceProviderID;
         }
 
         DateTime _date;
