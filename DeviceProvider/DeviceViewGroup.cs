@@ -101,8 +101,7 @@ namespace DeviceProvider
 
             if (_stackByDate)
             {
-                DateTime dt = item.Date;
-                DateTime date = dt.Date;
+                DateTime date = item.Date.Date;
                 DeviceCollection col = null;
                 lock (_collections)
                 {

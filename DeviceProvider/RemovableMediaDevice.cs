@@ -59,11 +59,9 @@ namespace DeviceProvider
 
             if (!bLoadedInfo)
             {
-                Icon icon = ShellIcon.GetLargeIcon(_driveInfo.RootDirectory.FullName);
-                _largeIcon = icon;
+                _largeIcon = ShellIcon.GetLargeIcon(_driveInfo.RootDirectory.FullName);
 
-                icon = ShellIcon.GetSmallIcon(_driveInfo.RootDirectory.FullName);
-                _smallIcon = icon;
+                _smallIcon = ShellIcon.GetSmallIcon(_driveInfo.RootDirectory.FullName);
 
                 if (DeviceManager.IsRemovable(driveInfo))
                 {
@@ -85,7 +83,7 @@ namespace DeviceProvider
         }
         public override bool Removable(DeviceCollectionItem item)
         {
-            if (item.ParentDevice == (PicMeDeviceBase)this)
+            if (item.ParentDevice == this)
             {
                 // Removable only for drives described by a picMeDevice.xml.
                 if (this.Device != null) return true;

@@ -181,18 +181,13 @@ namespace DeviceProvider
 
             if (_properties.ContainsKey("Item Name"))
             {
-                string name = "";
-                name = String.Concat(_properties["Item Name"], _name);
-
-                _name = name;
+                _name = String.Concat(_properties["Item Name"], _name);
                 bNameDetermined = true;
             }
 
             if (_properties.ContainsKey("Filename extension"))
             {
-                string name = "";
-                name = String.Concat(_name, ".", _properties["Filename extension"]);
-                _name = name;
+                _name = String.Concat(_name, ".", _properties["Filename extension"]);
             }
             return bNameDetermined;
         }
