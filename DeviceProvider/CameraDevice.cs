@@ -58,11 +58,11 @@ namespace DeviceProvider
                         // item reports one completed step.
                         statusManager.AddStatusItems(this, _retrievalString, contents.Length);
                     }
-                    foreach (Item dev in contents)
+                    foreach (Item wiaItem in contents)
                     {
                         if (_cancelling) break;
 
-                        WIADeviceItemWrapper thisWrapper = new WIADeviceItemWrapper(dev);
+                        WIADeviceItemWrapper thisWrapper = new WIADeviceItemWrapper(wiaItem);
                         DeviceCollectionItem item = new DeviceCollectionItem();
                         item.Name = thisWrapper.ToString();
                         item.ParentDevice = this;

@@ -122,7 +122,7 @@ namespace DeviceProvider
             RemoveDeviceByID(deviceID);
         }
 
-        delegate void RemoveDeviceByNameDelegate(string deviceID);
+        delegate void RemoveDeviceByNameDelegate(string deviceName);
         
         /// <summary>
         /// Matches by display name and removes only the first match.

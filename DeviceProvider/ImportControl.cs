@@ -197,11 +197,11 @@ namespace DeviceProvider
 
 		private void buttonCopy_Click(object sender, System.EventArgs e)
 		{
-			List<ViewCollection> l = new List<ViewCollection>();
-			foreach (PicMeViewGroup g in _view.Groups)
-				l.AddRange(g.Collections);
+			List<ViewCollection> collections = new List<ViewCollection>();
+			foreach (PicMeViewGroup group in _view.Groups)
+				collections.AddRange(group.Collections);
 
-			_framework.ItemImporter.ImportCollections(l.ToArray(), null, checkBoxClearDevice.Checked);
+			_framework.ItemImporter.ImportCollections(collections.ToArray(), null, checkBoxClearDevice.Checked);
 		}
 	}
 }
