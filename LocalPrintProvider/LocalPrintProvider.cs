@@ -20,7 +20,7 @@ namespace LocalPrintProvider
     #region Private Members
 
     private Guid _providerID = Guid.NewGuid();
-    private Guid _printCommand = Guid.NewGuid();
+    private Guid _printCommandID = Guid.NewGuid();
 
     private IFramework _framework = null;
 
@@ -57,7 +57,7 @@ namespace LocalPrintProvider
     PicMeCommand[] ICommandProvider.GetCommands()
     {
       // Offered only in single view, under the File menu.
-      PicMeCommand printCommand = new PicMeCommand(_providerID, _printCommand, null, ViewMode.ItemBrowse, null, null, "&File~&Print");
+      PicMeCommand printCommand = new PicMeCommand(_providerID, _printCommandID, null, ViewMode.ItemBrowse, null, null, "&File~&Print");
       return new PicMeCommand[] { printCommand };
     }
 
@@ -68,7 +68,7 @@ namespace LocalPrintProvider
     /// <param name="selectedItem">The ViewCollectionItem that is currently selected.</param>
     void ICommandProvider.ExecuteCommand(PicMeCommand command, ViewCollectionItem selectedItem)
     {
-      if (command.CommandID == _printCommand)
+      if (command.CommandID == _printCommandID)
       {
         if (_isPrinting)
         {
@@ -135,17 +135,17 @@ namespace LocalPrintProvider
         // If no file was gathered, no wizard opens, but the job still ends and the flag clears.
         if (imageFiles.Count > 0)
         {
-          WIA.Vector _itemFileCollection = new WIA.VectorClass();
+          WIA.Vector itemFileCollection = new WIA.VectorClass();
           foreach (String file in imageFiles)
           {
-            object obj = file;
+            object boxedFile = file;
             // Add takes the item by ref as an object, so each path is boxed first.
-            _itemFileCollection.Add(ref obj, 0);
+            itemFileCollection.Add(ref boxedFile, 0);
           }
 
           CommonDialog commonDialog = new CommonDialogClass();
-          object obj2 = _itemFileCollection;
-          commonDialog.ShowPhotoPrintingWizard(ref obj2);
+          object boxedFiles = itemFileCollection;
+          commonDialog.ShowPhotoPrintingWizard(ref boxedFiles);
         }
         _isPrinting = false;
       }
