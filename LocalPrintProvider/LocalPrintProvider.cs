@@ -42,7 +42,7 @@ namespace LocalPrintProvider
     }
 
     /// <summary>
-    /// The PicMeFramework InterfaceFramework used to interface with the framework.
+    /// The PicMeFramework IFramework used to interface with the framework.
     /// </summary>
     IFramework ICommandProvider.Framework
     {
