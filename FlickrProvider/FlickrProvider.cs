@@ -254,7 +254,7 @@ namespace FlickrProvider
 						}
 					}
 
-					collection.Items = (ViewCollectionItem[]) items.ToArray();
+					collection.Items = items.ToArray();
 
 					group.AddCollection(collection);
 				}
@@ -744,7 +744,7 @@ namespace FlickrProvider
 			// drag from the view to the source
 			if(item is FlickrCollectionItem)
 			{
-				DataObject dObj = new DataObject(((FlickrCollectionItem) item));
+				DataObject dObj = new DataObject(item);
 				return dObj;
 			}
 
@@ -974,7 +974,7 @@ namespace FlickrProvider
 
 		public override string ToString()
 		{				
-			return ((IContentProvider) this).Name;
+			return Name;
 		}
 
 		#endregion
