@@ -146,8 +146,7 @@ namespace FlickrProvider
 
 				if(node.Tag is FlickrNet.Contact)
 				{
-					FlickrNet.Contact contact = (FlickrNet.Contact) node.Tag;
-					userId = contact.UserId;
+					userId = ((FlickrNet.Contact) node.Tag).UserId;
 				}
 				
 				FlickrViewGroup group = new FlickrViewGroup();
@@ -192,9 +191,7 @@ namespace FlickrProvider
 					view.AddGroup(group);
 				}
 
-				FlickrNet.Photosets photosets = _f.PhotosetsGetList(userId);
-
-				FlickrNet.Photoset[] setColl = photosets.PhotosetCollection;
+				FlickrNet.Photoset[] setColl = _f.PhotosetsGetList(userId).PhotosetCollection;
 
 				FlickrNet.Photos photosNoSet = null;
 				// Photos outside any set are only listed for the signed-in user, not for contacts.
@@ -271,11 +268,9 @@ namespace FlickrProvider
 				// the current token.
 				if(_f == null)
 				{
-					string token = _config.Token;
-
 					_f = new FlickrNet.Flickr(Resource1.FlickrApiKey, 
 						Resource1.FlickrSharedSecret, 
-						token);
+						_config.Token);
 				}
 			}
 			catch(FlickrNet.FlickrException fEx)
@@ -487,8 +482,7 @@ namespace FlickrProvider
 					{
 						foreach(PicMeViewGroup group in view.Groups)
 						{
-							FlickrViewGroup fGroup = (FlickrViewGroup) group;
-							fGroup.ItemRemoved(item);
+							((FlickrViewGroup) group).ItemRemoved(item);
 						}
 					}					
 				}
@@ -507,16 +501,14 @@ namespace FlickrProvider
 					// remove all items
 					foreach(ViewCollectionItem vcItem in collection.Items)
 					{
-						FlickrCollectionItem item = (FlickrCollectionItem) vcItem;
-						RemoveItem(item);
+						RemoveItem((FlickrCollectionItem) vcItem);
 					}									
 
 					foreach(PicMeView view in _views)
 					{
 						foreach(PicMeViewGroup group in view.Groups)
 						{
-							FlickrViewGroup fGroup = (FlickrViewGroup) group;
-							fGroup.CollectionRemoved(collection);
+							((FlickrViewGroup) group).CollectionRemoved(collection);
 						}
 					}
 				}
@@ -578,9 +570,7 @@ namespace FlickrProvider
 
 			try
 			{
-				Stream thumbStream = _f.DownloadPicture(flickrUrl);
-					
-				img = System.Drawing.Image.FromStream(thumbStream, false);
+				img = System.Drawing.Image.FromStream(_f.DownloadPicture(flickrUrl), false);
 			}
 			catch(Exception ex)
 			{
@@ -744,8 +734,7 @@ namespace FlickrProvider
 			// drag from the view to the source
 			if(item is FlickrCollectionItem)
 			{
-				DataObject dObj = new DataObject(item);
-				return dObj;
+				return new DataObject(item);
 			}
 
 			return null;
@@ -852,8 +841,7 @@ namespace FlickrProvider
 			{
 				if(_sendingThread == null || _sendingThread.IsAlive == false)
 				{
-					ThreadStart thrStart = new ThreadStart(SendThread);
-					_sendingThread = new Thread(thrStart);
+					_sendingThread = new Thread(new ThreadStart(SendThread));
 					_sendingThread.Name = "Flickr Plugin Sending Thread";
 					_sendingThread.Start();
 				}
