@@ -230,7 +230,7 @@ namespace FlickrProvider
 					// The first call only learns the page count; each page from 1 to that count is
 					// then fetched and a failed page is skipped.
 					int pageCount = (int) photosNoSet.TotalPages;
-					int ii = 0;
+					int photoIdx = 0;
 					for(int pageNum = 1; pageNum <= pageCount; ++pageNum)
 					{
 						try
@@ -246,7 +246,7 @@ namespace FlickrProvider
 						{
 							foreach(FlickrNet.Photo photo in photosNoSet.PhotoCollection)
 							{
-								items.Add(new FlickrCollectionItem(photo, "Photo From Flickr", ++ii));
+								items.Add(new FlickrCollectionItem(photo, "Photo From Flickr", ++photoIdx));
 							}
 						}
 					}
