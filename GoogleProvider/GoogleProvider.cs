@@ -155,8 +155,7 @@ namespace GoogleProvider
             _menuStrip = menuStrip;
 
             // Load the saved XML files
-            string configPath = framework.ConfigPath + Path.DirectorySeparatorChar + "picasaWeb.xml";
-            _config = GoogleConfig.OpenFrom(configPath);
+            _config = GoogleConfig.OpenFrom(framework.ConfigPath + Path.DirectorySeparatorChar + "picasaWeb.xml");
 
             // A saved token is applied only when a user is saved too, matching the signed-in check
             // used elsewhere.
@@ -173,8 +172,7 @@ namespace GoogleProvider
                     return;
             }
             PicMeView view = new PicMeView(_framework.Viewer, ViewMode.CollectionBrowse, node);
-            GoogleViewGroup grp = new GoogleViewGroup();
-            view.AddGroup(grp);
+            view.AddGroup(new GoogleViewGroup());
             _framework.Viewer.ShowView(view);
             // Albums are fetched on a worker thread so the view is shown at once and then filled
             // in as results arrive.
@@ -237,8 +235,7 @@ namespace GoogleProvider
 
         void locate_Click(object sender, EventArgs e)
         {
-            ToolStripMenuItem item = (ToolStripMenuItem)sender;
-            PicasaCollectionItem colItem = item.Tag as PicasaCollectionItem;
+            PicasaCollectionItem colItem = ((ToolStripMenuItem)sender).Tag as PicasaCollectionItem;
             if (null == colItem)
                 return;
             System.Diagnostics.Process.Start(colItem.Entry.AlternateUri.ToString());
@@ -281,10 +278,7 @@ namespace GoogleProvider
                 {
                     // Thumbnails are fetched through the service so the current authentication
                     // token is used.
-                    Stream stream = _service.Query(new Uri(thumbString));
-                    Bitmap ret = new Bitmap(stream);
-
-                    return ret;
+                    return new Bitmap(_service.Query(new Uri(thumbString)));
                 }
             }
             catch (Exception e)
@@ -312,10 +306,7 @@ namespace GoogleProvider
                 if (null == url)
                     return null;
 
-                Stream stream = _service.Query(new Uri(url));
-
-                Bitmap ret = new Bitmap(stream);
-                return ret;
+                return new Bitmap(_service.Query(new Uri(url)));
             }
             catch (Exception e)
             {
@@ -665,10 +656,7 @@ namespace GoogleProvider
                     // Each dequeued item gets its own new public album with comments on. Single
                     // photos all share the same fixed title.
                     PicasaEntry entry = _service.Insert(_albumFeed, newAlbum) as PicasaEntry;
-                    string albumURI = entry.FeedUri;
-
-                    PhotoQuery query = new PhotoQuery(albumURI);
-                    PicasaFeed feed = Query(query);
+                    PicasaFeed feed = Query(new PhotoQuery(entry.FeedUri));
                     postUri = new Uri(feed.Post);
                 }
                 catch (Exception e)
@@ -690,7 +678,7 @@ namespace GoogleProvider
                             // like a skipped one.
                             try
                             {
-                                PicasaEntry photo = _service.Insert(postUri, stream, "image/jpeg", innerItem.Name) as PicasaEntry;
+                                _service.Insert(postUri, stream, "image/jpeg", innerItem.Name);
                             }
                             catch (Exception e)
                             {
