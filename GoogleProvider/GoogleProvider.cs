@@ -49,27 +49,27 @@ namespace GoogleProvider
 
         private bool Login()
         {
-            Control c = Control.FromHandle(_framework.MainWindowHandle);
-            if(c.InvokeRequired)
+            Control mainWindow = Control.FromHandle(_framework.MainWindowHandle);
+            if(mainWindow.InvokeRequired)
             {
                 // Login shows a modal dialog, so it must run on the thread owning the main window;
                 // calls from worker threads such as the share thread are marshalled there and
                 // block until the dialog closes.
-                return (bool)c.Invoke(new LoginDelegate(Login));
+                return (bool)mainWindow.Invoke(new LoginDelegate(Login));
             }
-            Login l = new Login();
-            if (DialogResult.OK == l.ShowDialog(c))
+            Login login = new Login();
+            if (DialogResult.OK == login.ShowDialog(mainWindow))
             {
                 try
                 {
-                    _service.setUserCredentials(l.Username, l.Password);
+                    _service.setUserCredentials(login.Username, login.Password);
                     // The token is stored in the config before it is checked. Only a non-null
                     // token also stores the user and saves, so a null token leaves the user signed
                     // out.
                     _config.Token = _service.QueryAuthenticationToken();
                     if (_config.Token != null)
                     {
-                        _config.User = l.Username;
+                        _config.User = login.Username;
                         _config.Save();
                         _service.SetAuthenticationToken(_config.Token);
                         return true;
@@ -225,12 +225,12 @@ namespace GoogleProvider
             if ((item as PicasaCollectionItem) == null)
                 return null;
 
-            ToolStripMenuItem t = new ToolStripMenuItem("Locate this photo on Google Picasa");
+            ToolStripMenuItem locate = new ToolStripMenuItem("Locate this photo on Google Picasa");
 
-            t.Click += new EventHandler(locate_Click);
-            t.Tag = item;
+            locate.Click += new EventHandler(locate_Click);
+            locate.Tag = item;
 
-            return new ToolStripMenuItem[] { t };
+            return new ToolStripMenuItem[] { locate };
         }
 
         void locate_Click(object sender, EventArgs e)
