@@ -16,13 +16,13 @@ namespace PicMeViewer
         internal struct GDICacheItem
         {
             internal ViewCollectionItem _item;
-            internal Image _handle;
+            internal Image _image;
             internal Size _size;
 
-            internal GDICacheItem(ViewCollectionItem item, Image handle, Size size)
+            internal GDICacheItem(ViewCollectionItem item, Image image, Size size)
             {
                 _item = item;
-                _handle = handle;
+                _image = image;
                 _size = size;
             }
         }
@@ -46,7 +46,7 @@ namespace PicMeViewer
         /// On a hit, the node moves to the front of the list. On a miss, a thumbnail is requested
         /// once per item and null is returned until it arrives.
         /// </summary>
-        internal Image GetThumbnailHandle(ViewCollectionItem item, ref Size imageSize)
+        internal Image GetThumbnail(ViewCollectionItem item, ref Size imageSize)
         {
             LinkedListNode<GDICacheItem> ret = null;
             // The cache threads add entries through ThumbnailAvailable, so the list is read and
@@ -59,7 +59,7 @@ namespace PicMeViewer
                     _accessedItemList.AddFirst(ret);
 
                     imageSize = ret.Value._size;
-                    return ret.Value._handle;
+                    return ret.Value._image;
                 }
             }
             if (item.GetRequested() == false)
@@ -121,7 +121,7 @@ namespace PicMeViewer
         }
 
         /// <summary>
-        /// Dropping the entry and clearing the requested flag makes the next GetThumbnailHandle
+        /// Dropping the entry and clearing the requested flag makes the next GetThumbnail
         /// request a fresh thumbnail.
         /// </summary>
         public void ItemChanged(ViewCollectionItem item)

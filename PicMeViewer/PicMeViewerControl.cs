@@ -990,7 +990,7 @@ namespace PicMeViewer
                             Size thumbSize = new Size();
 
                             ViewCollectionItem item = col.Items[levelIdx];
-                            Image hBmp = _gdiCache.GetThumbnailHandle(item, ref thumbSize);
+                            Image thumbnail = _gdiCache.GetThumbnail(item, ref thumbSize);
 
                             // Small (order fly-out) images are centered in their space
                             // The other methods do this too, but they also resize the space
@@ -1005,10 +1005,10 @@ namespace PicMeViewer
                             {
                                 if (_selectedCollection == col)
                                 {
-                                    if (hBmp != null)
+                                    if (thumbnail != null)
                                     {
                                         // The selected collection is drawn where the animation has moved its items
-                                        g.DrawImage(hBmp, item.Rect);
+                                        g.DrawImage(thumbnail, item.Rect);
                                         continue;
                                     }
                                     PaintMissingItem(item.Rect, g);
@@ -1023,7 +1023,7 @@ namespace PicMeViewer
 
                             Rectangle r = GetItemStackedRect(rect, levelIdx);
 
-                            if (hBmp == null)
+                            if (thumbnail == null)
                             {
                                 PaintMissingItem(r, g);
                             }
@@ -1037,7 +1037,7 @@ namespace PicMeViewer
                                 r.Y += (r.Height - imgSize.Height) / 2;
                                 r.Size = imgSize;
 
-                                g.DrawImage(hBmp, r);
+                                g.DrawImage(thumbnail, r);
                             }
 
                             if (_hitItem != null && _hitItem.GetHashCode() == item.GetHashCode())
@@ -1064,8 +1064,8 @@ namespace PicMeViewer
 
                     Size thumbSize = new Size();
 
-                    Image hBmp = _gdiCache.GetThumbnailHandle(item, ref thumbSize);
-                    if (hBmp == null)
+                    Image thumbnail = _gdiCache.GetThumbnail(item, ref thumbSize);
+                    if (thumbnail == null)
                     {
                         rect = ApplyScale(ApplyOffset(item.Rect));
                         PaintMissingItem(rect, g);
@@ -1083,7 +1083,7 @@ namespace PicMeViewer
                         }
                         rect = ApplyScale(ApplyOffset(item.Rect));
 
-                        g.DrawImage(hBmp, rect);
+                        g.DrawImage(thumbnail, rect);
                     }
 
                     if (_hitItem != null && _hitItem.GetHashCode() == item.GetHashCode())
@@ -1164,10 +1164,10 @@ namespace PicMeViewer
                     // it for order mode.
                     if (_currentAlpha < 255)
                     {
-                        System.Drawing.Imaging.ColorMatrix bf = new System.Drawing.Imaging.ColorMatrix();
-                        bf.Matrix33 = _currentAlpha / 255f;
+                        System.Drawing.Imaging.ColorMatrix colorMatrix = new System.Drawing.Imaging.ColorMatrix();
+                        colorMatrix.Matrix33 = _currentAlpha / 255f;
                         System.Drawing.Imaging.ImageAttributes ia = new System.Drawing.Imaging.ImageAttributes();
-                        ia.SetColorMatrix(bf);
+                        ia.SetColorMatrix(colorMatrix);
                         g.DrawImage(_currentImage, rect, 0, 0, _currentImage.Width, _currentImage.Height, GraphicsUnit.Pixel, ia);
                         ia.Dispose();
                     }
@@ -1945,8 +1945,8 @@ namespace PicMeViewer
                 ViewCollectionItem item = SharedCollection.Items[i];
                 Rectangle r = GetItemStackedRect(rect, i);
                 Size size = new Size();
-                Image hBmp = _gdiCache.GetThumbnailHandle(item, ref size);
-                if (hBmp != null)
+                Image thumbnail = _gdiCache.GetThumbnail(item, ref size);
+                if (thumbnail != null)
                 {
                     size = ImageUtils.CompatibleSize(size, r.Size);
                     r.X += (r.Width - size.Width) / 2;
@@ -1989,7 +1989,7 @@ namespace PicMeViewer
                 }
 
                 Size size = _config.ItemSmallSize;
-                Image hBmp = null;
+                Image thumbnail = null;
                 Rectangle visibleViewPort = new Rectangle();
 
                 visibleViewPort.X = 0;
@@ -2010,13 +2010,13 @@ namespace PicMeViewer
 
                 if (rect.IntersectsWith(visibleViewPort))
                 {
-                    hBmp = _gdiCache.GetThumbnailHandle(item, ref size);
+                    thumbnail = _gdiCache.GetThumbnail(item, ref size);
 
                     size = ImageUtils.CompatibleSize(size, _config.ItemSmallSize);
                     rect = new Rectangle(new Point(x, y), size);
                 }
 
-                if (hBmp != null)
+                if (thumbnail != null)
                 {
                     rect.X += (_config.ItemSmallSize.Width - rect.Width) / 2;
                     if (_animatingToMode != ViewMode.Order)
@@ -2041,9 +2041,9 @@ namespace PicMeViewer
         /// </summary>
         private void PaintMissingItem(Rectangle rect, Graphics g)
         {
-            SolidBrush hBrush = new SolidBrush(Color.FromArgb(34, 255, 255, 255));
-            g.FillRectangle(hBrush, rect);
-            hBrush.Dispose();
+            SolidBrush brush = new SolidBrush(Color.FromArgb(34, 255, 255, 255));
+            g.FillRectangle(brush, rect);
+            brush.Dispose();
         }
 
         /// <summary>
@@ -2111,9 +2111,9 @@ namespace PicMeViewer
                             ViewCollectionItem item = col.Items[level];
 
                             Size size = new Size();
-                            Image hBmp = _gdiCache.GetThumbnailHandle(item, ref size);
+                            Image thumbnail = _gdiCache.GetThumbnail(item, ref size);
 
-                            if (hBmp != null)
+                            if (thumbnail != null)
                             {
                                 size = ImageUtils.CompatibleSize(size, r.Size);
                                 r.X += (r.Width - size.Width) / 2;
@@ -2263,25 +2263,25 @@ namespace PicMeViewer
 
             // Each frame is composed in a memory bitmap the size of the control and copied to the
             // screen in one draw.
-            Bitmap hBmp = new Bitmap(Width, Height);
-            Graphics hdcPaint = Graphics.FromImage(hBmp);
+            Bitmap memoryImage = new Bitmap(Width, Height);
+            Graphics memoryGraphics = Graphics.FromImage(memoryImage);
             // Nearest neighbour drops rows and columns when shrinking: fast, with no smoothing.
-            hdcPaint.InterpolationMode = InterpolationMode.NearestNeighbor;
+            memoryGraphics.InterpolationMode = InterpolationMode.NearestNeighbor;
 
             // Fill the background
-            hdcPaint.Clear(Color.Black);
+            memoryGraphics.Clear(Color.Black);
 
-            PaintView(hdcPaint, e.ClipRectangle);
+            PaintView(memoryGraphics, e.ClipRectangle);
 
             if (_showFPS)
             {
-                hdcPaint.DrawString("FPS: " + _currentFPS.ToString(), this.Font, Brushes.White, 0, 0);
+                memoryGraphics.DrawString("FPS: " + _currentFPS.ToString(), this.Font, Brushes.White, 0, 0);
             }
 
-            e.Graphics.DrawImageUnscaled(hBmp, 0, 0);
+            e.Graphics.DrawImageUnscaled(memoryImage, 0, 0);
 
-            hdcPaint.Dispose();
-            hBmp.Dispose();
+            memoryGraphics.Dispose();
+            memoryImage.Dispose();
 
             // Counted for the FPS overlay, which is reset every second.
             _frameCounter++;

@@ -48,7 +48,7 @@ namespace PicMe.Tests
       Assert.True(Until(() => turned(48, new Point(0, 1))));
       // once the folder watcher has seen the change, the strip shows the turned thumbnail and the caption stays
       object strip = form.Viewer.GetType().GetField("_gdiCache", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form.Viewer);
-      Func<Image> thumbnail = () => On(form, () => (Image)strip.GetType().GetMethod("GetThumbnailHandle", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(strip, new object[] { photo, Size.Empty }));
+      Func<Image> thumbnail = () => On(form, () => (Image)strip.GetType().GetMethod("GetThumbnail", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(strip, new object[] { photo, Size.Empty }));
       Assert.True(Until(() => thumbnail() != null && thumbnail().Width < thumbnail().Height));
       Assert.Equal("Beach", new PicMeUtils.ImageUtil().GetCaption(path));
       form.Invoke(new MethodInvoker(Menu("&Tools", "Flip &Right").PerformClick));
