@@ -871,7 +871,7 @@ namespace PicMeViewer
         /// Rotates each collection's items in place by one. [a, b, c] up becomes [b, c, a], and
         /// down becomes [c, a, b]. Collections of 0 or 1 items are left alone.
         /// </summary>
-        private void ScrollCollection(bool bUp, ViewCollection SharedCollection)
+        private void ScrollCollection(bool bUp, ViewCollection onlyCollection)
         {
             if (_currentView == null)
             {
@@ -879,9 +879,9 @@ namespace PicMeViewer
             }
 
             ViewCollection[] ary = null;
-            if (SharedCollection != null)
+            if (onlyCollection != null)
             {
-                ary = new ViewCollection[] {SharedCollection};
+                ary = new ViewCollection[] {onlyCollection};
             }
             else
             {
@@ -1054,9 +1054,9 @@ namespace PicMeViewer
             }
         }
 
-        private void PaintCollection(Graphics g, ViewCollection SharedCollection)
+        private void PaintCollection(Graphics g, ViewCollection collection)
         {
-            foreach (ViewCollectionItem item in SharedCollection.Items)
+            foreach (ViewCollectionItem item in collection.Items)
             {
                 if (_bufferRect.Contains(item.Rect))
                 {
@@ -1937,12 +1937,12 @@ namespace PicMeViewer
         /// Stacked screen rectangles at the given offset, already offset and scaled. Only the first
         /// MaxDepth items are set; deeper items keep their rectangles.
         /// </summary>
-        private void PositionItemsInStack(ViewCollection SharedCollection, bool target, int offset)
+        private void PositionItemsInStack(ViewCollection collection, bool target, int offset)
         {
-            Rectangle rect = ApplyScale(ApplyOffset(SharedCollection.Rect, offset));
-            for (int i = 0; i < _config.MaxDepth && i < SharedCollection.Items.Length; i++)
+            Rectangle rect = ApplyScale(ApplyOffset(collection.Rect, offset));
+            for (int i = 0; i < _config.MaxDepth && i < collection.Items.Length; i++)
             {
-                ViewCollectionItem item = SharedCollection.Items[i];
+                ViewCollectionItem item = collection.Items[i];
                 Rectangle r = GetItemStackedRect(rect, i);
                 Size size = new Size();
                 Image thumbnail = _gdiCache.GetThumbnail(item, ref size);
@@ -1969,13 +1969,13 @@ namespace PicMeViewer
         /// with margin 10 gives x = width - 5 - 100 and y = i * 110. Thumbnails are fetched only
         /// for slots that intersect the view; the rest keep the full slot size.
         /// </summary>
-        private void PositionCollection(ViewCollection SharedCollection, bool target)
+        private void PositionCollection(ViewCollection collection, bool target)
         {
-            for (int i = 0; i < SharedCollection.Items.Length; i++)
+            for (int i = 0; i < collection.Items.Length; i++)
             {
                 int x = 0;
                 int y = 0;
-                ViewCollectionItem item = SharedCollection.Items[i];
+                ViewCollectionItem item = collection.Items[i];
 
                 // Order mode keeps the items' current vertical positions
                 if (_animatingToMode != ViewMode.Order)
