@@ -177,7 +177,7 @@ namespace PicMeViewer
 			//Set the form size to be the size of the target screen
 			Bounds = _screen.Bounds;
 
-			_ctrlRect = new Rectangle(0, Height - _ctrlHeight, Width, 50);
+			_ctrlRect = new Rectangle(0, Height - _ctrlHeight, Width, _ctrlHeight);
 			_ctrlBrush = new SolidBrush(Color.FromArgb(128, 255, 255, 255));
 			// On a 1920x1080 screen the bar is y 1030 to 1080 and its centre is (960, 1055).
 			_ctrlCenterPoint = new Point(Width/2, Height - _ctrlHeight/2);

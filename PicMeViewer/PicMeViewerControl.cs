@@ -1162,7 +1162,7 @@ namespace PicMeViewer
                 {
                     // Below full alpha the image is blended over the black background, which dims
                     // it for order mode.
-                    if (_currentAlpha < 255)
+                    if (_currentAlpha < _maxAlpha)
                     {
                         System.Drawing.Imaging.ColorMatrix colorMatrix = new System.Drawing.Imaging.ColorMatrix();
                         colorMatrix.Matrix33 = _currentAlpha / 255f;

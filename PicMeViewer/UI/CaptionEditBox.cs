@@ -23,11 +23,11 @@ namespace PicMeViewer.UI
 		{
 			switch ((int)e.KeyChar)
 			{
-				case 13:  //enter
+				case (int)Keys.Enter:  //enter
 					_viewer.FinishCaptionEdit(true);
 					break;
 
-				case 27:  //esc
+				case (int)Keys.Escape:  //esc
 					_viewer.FinishCaptionEdit(false);
 					break;
 
