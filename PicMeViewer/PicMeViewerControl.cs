@@ -118,8 +118,7 @@ namespace PicMeViewer
             SetStyle(ControlStyles.AllPaintingInWmPaint, true);
             SetStyle(ControlStyles.UserPaint, true);
 
-            int x = Reg.GetAppRegInt("FPSDisplay");
-            if (x > 0)
+            if (Reg.GetAppRegInt("FPSDisplay") > 0)
             {
                 _showFPS = true;
             }
@@ -475,8 +474,7 @@ namespace PicMeViewer
                 return;
             }
 
-            Size size = _config.ItemRegSize;
-            int imageWidth = size.Width + _config.ItemRegMargin;
+            int imageWidth = _config.ItemRegSize.Width + _config.ItemRegMargin;
             int free = Width - vScrollBar1.Width;
             // Example: tile width 150 plus margin 20 gives 170 per column. Width 680 minus the 17
             // px scroll bar leaves 663, which fits 3 columns. With MinimumColumns 4 the layout
@@ -607,11 +605,9 @@ namespace PicMeViewer
             externalGfx.Flush();
             externalGfx.Dispose();
 
-            IntPtr internalIntPtr = internalCursorImage.GetHicon();
-            this._dragDropCursor = new Cursor(internalIntPtr);
+            this._dragDropCursor = new Cursor(internalCursorImage.GetHicon());
 
-            IntPtr externalIntPtr = externalCursorImage.GetHicon();
-            this._dragDropCursorExtern = new Cursor(externalIntPtr);
+            this._dragDropCursorExtern = new Cursor(externalCursorImage.GetHicon());
         }
 
         /// <summary>
@@ -761,8 +757,7 @@ namespace PicMeViewer
 
         private void PositionStacks(ViewCollection[] collections, int startingY)
         {
-            Size size = _config.ItemRegSize;
-            int height = size.Height;
+            int height = _config.ItemRegSize.Height;
             int width = _config.ItemRegSize.Width;
             int margin = _config.ItemRegMargin;
 

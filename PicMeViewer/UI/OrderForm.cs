@@ -181,8 +181,7 @@ namespace PicMeViewer.UI
 			// before touching controls.
 			if (InvokeRequired)
 			{
-				ThumbnailAvailableDelegate d = new ThumbnailAvailableDelegate(this.ThumbnailAvailable);
-				this.Invoke(d, new object[] {item, img, imageSize});
+				this.Invoke(new ThumbnailAvailableDelegate(this.ThumbnailAvailable), new object[] {item, img, imageSize});
 				return;
 			}
 

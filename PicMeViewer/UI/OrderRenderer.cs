@@ -357,16 +357,14 @@ namespace PicMeViewer.UI
         {
             FontFamily fontFamily = font.FontFamily;
             FontStyle fontStyle = font.Style;
-            float descentHeight = (font.Size * fontFamily.GetCellDescent(fontStyle) / fontFamily.GetEmHeight(fontStyle));
-            return descentHeight;
+            return (font.Size * fontFamily.GetCellDescent(fontStyle) / fontFamily.GetEmHeight(fontStyle));
         }
 
         internal float GetLineHeight(Font font)
         {
             FontFamily fontFamily = font.FontFamily;
             FontStyle fontStyle = font.Style;
-            float lineHeight = (font.Size * fontFamily.GetLineSpacing(fontStyle) / fontFamily.GetEmHeight(fontStyle));
-            return lineHeight;
+            return (font.Size * fontFamily.GetLineSpacing(fontStyle) / fontFamily.GetEmHeight(fontStyle));
         }
 
         internal void PaintOrder(Graphics g, int offset, int xPos, ViewCollectionItem item)
