@@ -2141,11 +2141,11 @@ namespace PicMeViewer
                 return;
             }
 
-            bool bLeftDown = false;
+            bool bButtonDown = false;
             // Any held button starts a drag.
             if (MouseButtons.None != e.Button)
             {
-                bLeftDown = true;
+                bButtonDown = true;
             }
 
             // mouse wheel happens without focus in WinXP..
@@ -2167,7 +2167,7 @@ namespace PicMeViewer
                     }
                 }
 
-                if (bLeftDown && hitThumbnail != null)
+                if (bButtonDown && hitThumbnail != null)
                 {
                     CreateCursorsFromItem(_hitItem);
                     DataObject data = _framework.GetContentProvider(_hitItem.ProviderID).GetDataObject(_hitItem);

@@ -232,8 +232,8 @@ namespace PicMeViewer.UI
                 if (res.Type == OrderRendererHitType.None)
                 {
                     SizeF moreProductsSize = g.MeasureString(_strMoreProdcuts, _underlineFont);
-                    RectangleF moreProductsRect2 = new RectangleF(keyXPos, adjustedY - 3 - GetAscenderHeight(_underlineFont), moreProductsSize.Width, moreProductsSize.Height);
-                    if (moreProductsRect2.Contains(point))
+                    RectangleF moreProductsRect = new RectangleF(keyXPos, adjustedY - 3 - GetAscenderHeight(_underlineFont), moreProductsSize.Width, moreProductsSize.Height);
+                    if (moreProductsRect.Contains(point))
                     {
                         res.Type = OrderRendererHitType.MoreProducts;
                         res.Item = item;
@@ -472,10 +472,10 @@ namespace PicMeViewer.UI
             // and the subtotal include quantities set through the More Products dialog.
             for (int k = _onscreenProducts; k < products.Count; k++)
             {
-                int quantity2 = 0;
-                string key2 = products.Keys[k];
-                order.ProductQuantities.TryGetValue(key2, out quantity2);
-                remainingSubTotal += (quantity2 * products[key2].Price);
+                int otherQuantity = 0;
+                string otherKey = products.Keys[k];
+                order.ProductQuantities.TryGetValue(otherKey, out otherQuantity);
+                remainingSubTotal += (otherQuantity * products[otherKey].Price);
             }
             subTotal += remainingSubTotal;
 
