@@ -118,8 +118,7 @@ namespace PicMeViewer
             SetStyle(ControlStyles.AllPaintingInWmPaint, true);
             SetStyle(ControlStyles.UserPaint, true);
 
-            int x = Reg.GetAppRegInt("FPSDisplay");
-            if (x > 0)
+            if (Reg.GetAppRegInt("FPSDisplay") > 0)
             {
                 _showFPS = true;
             }
@@ -475,8 +474,7 @@ namespace PicMeViewer
                 return;
             }
 
-            Size size = _config.ItemRegSize;
-            int imageWidth = size.Width + _config.ItemRegMargin;
+            int imageWidth = _config.ItemRegSize.Width + _config.ItemRegMargin;
             int free = Width - vScrollBar1.Width;
             // Example: tile width 150 plus margin 20 gives 170 per column. Width 680 minus the 17
             // px scroll bar leaves 663, which fits 3 columns. With MinimumColumns 4 the layout
@@ -607,11 +605,9 @@ namespace PicMeViewer
             externalGfx.Flush();
             externalGfx.Dispose();
 
-            IntPtr internalIntPtr = internalCursorImage.GetHicon();
-            this._dragDropCursor = new Cursor(internalIntPtr);
+            this._dragDropCursor = new Cursor(internalCursorImage.GetHicon());
 
-            IntPtr externalIntPtr = externalCursorImage.GetHicon();
-            this._dragDropCursorExtern = new Cursor(externalIntPtr);
+            this._dragDropCursorExtern = new Cursor(externalCursorImage.GetHicon());
         }
 
         /// <summary>
@@ -761,8 +757,7 @@ namespace PicMeViewer
 
         private void PositionStacks(ViewCollection[] collections, int startingY)
         {
-            Size size = _config.ItemRegSize;
-            int height = size.Height;
+            int height = _config.ItemRegSize.Height;
             int width = _config.ItemRegSize.Width;
             int margin = _config.ItemRegMargin;
 
@@ -871,7 +866,7 @@ namespace PicMeViewer
         /// Rotates each collection's items in place by one. [a, b, c] up becomes [b, c, a], and
         /// down becomes [c, a, b]. Collections of 0 or 1 items are left alone.
         /// </summary>
-        private void ScrollCollection(bool bUp, ViewCollection SharedCollection)
+        private void ScrollCollection(bool bUp, ViewCollection onlyCollection)
         {
             if (_currentView == null)
             {
@@ -879,9 +874,9 @@ namespace PicMeViewer
             }
 
             ViewCollection[] ary = null;
-            if (SharedCollection != null)
+            if (onlyCollection != null)
             {
-                ary = new ViewCollection[] {SharedCollection};
+                ary = new ViewCollection[] {onlyCollection};
             }
             else
             {
@@ -990,7 +985,7 @@ namespace PicMeViewer
                             Size thumbSize = new Size();
 
                             ViewCollectionItem item = col.Items[levelIdx];
-                            Image hBmp = _gdiCache.GetThumbnailHandle(item, ref thumbSize);
+                            Image thumbnail = _gdiCache.GetThumbnail(item, ref thumbSize);
 
                             // Small (order fly-out) images are centered in their space
                             // The other methods do this too, but they also resize the space
@@ -1005,10 +1000,10 @@ namespace PicMeViewer
                             {
                                 if (_selectedCollection == col)
                                 {
-                                    if (hBmp != null)
+                                    if (thumbnail != null)
                                     {
                                         // The selected collection is drawn where the animation has moved its items
-                                        g.DrawImage(hBmp, item.Rect);
+                                        g.DrawImage(thumbnail, item.Rect);
                                         continue;
                                     }
                                     PaintMissingItem(item.Rect, g);
@@ -1023,7 +1018,7 @@ namespace PicMeViewer
 
                             Rectangle r = GetItemStackedRect(rect, levelIdx);
 
-                            if (hBmp == null)
+                            if (thumbnail == null)
                             {
                                 PaintMissingItem(r, g);
                             }
@@ -1037,7 +1032,7 @@ namespace PicMeViewer
                                 r.Y += (r.Height - imgSize.Height) / 2;
                                 r.Size = imgSize;
 
-                                g.DrawImage(hBmp, r);
+                                g.DrawImage(thumbnail, r);
                             }
 
                             if (_hitItem != null && _hitItem.GetHashCode() == item.GetHashCode())
@@ -1054,9 +1049,9 @@ namespace PicMeViewer
             }
         }
 
-        private void PaintCollection(Graphics g, ViewCollection SharedCollection)
+        private void PaintCollection(Graphics g, ViewCollection collection)
         {
-            foreach (ViewCollectionItem item in SharedCollection.Items)
+            foreach (ViewCollectionItem item in collection.Items)
             {
                 if (_bufferRect.Contains(item.Rect))
                 {
@@ -1064,8 +1059,8 @@ namespace PicMeViewer
 
                     Size thumbSize = new Size();
 
-                    Image hBmp = _gdiCache.GetThumbnailHandle(item, ref thumbSize);
-                    if (hBmp == null)
+                    Image thumbnail = _gdiCache.GetThumbnail(item, ref thumbSize);
+                    if (thumbnail == null)
                     {
                         rect = ApplyScale(ApplyOffset(item.Rect));
                         PaintMissingItem(rect, g);
@@ -1083,7 +1078,7 @@ namespace PicMeViewer
                         }
                         rect = ApplyScale(ApplyOffset(item.Rect));
 
-                        g.DrawImage(hBmp, rect);
+                        g.DrawImage(thumbnail, rect);
                     }
 
                     if (_hitItem != null && _hitItem.GetHashCode() == item.GetHashCode())
@@ -1162,12 +1157,12 @@ namespace PicMeViewer
                 {
                     // Below full alpha the image is blended over the black background, which dims
                     // it for order mode.
-                    if (_currentAlpha < 255)
+                    if (_currentAlpha < _maxAlpha)
                     {
-                        System.Drawing.Imaging.ColorMatrix bf = new System.Drawing.Imaging.ColorMatrix();
-                        bf.Matrix33 = _currentAlpha / 255f;
+                        System.Drawing.Imaging.ColorMatrix colorMatrix = new System.Drawing.Imaging.ColorMatrix();
+                        colorMatrix.Matrix33 = _currentAlpha / 255f;
                         System.Drawing.Imaging.ImageAttributes ia = new System.Drawing.Imaging.ImageAttributes();
-                        ia.SetColorMatrix(bf);
+                        ia.SetColorMatrix(colorMatrix);
                         g.DrawImage(_currentImage, rect, 0, 0, _currentImage.Width, _currentImage.Height, GraphicsUnit.Pixel, ia);
                         ia.Dispose();
                     }
@@ -1937,16 +1932,16 @@ namespace PicMeViewer
         /// Stacked screen rectangles at the given offset, already offset and scaled. Only the first
         /// MaxDepth items are set; deeper items keep their rectangles.
         /// </summary>
-        private void PositionItemsInStack(ViewCollection SharedCollection, bool target, int offset)
+        private void PositionItemsInStack(ViewCollection collection, bool target, int offset)
         {
-            Rectangle rect = ApplyScale(ApplyOffset(SharedCollection.Rect, offset));
-            for (int i = 0; i < _config.MaxDepth && i < SharedCollection.Items.Length; i++)
+            Rectangle rect = ApplyScale(ApplyOffset(collection.Rect, offset));
+            for (int i = 0; i < _config.MaxDepth && i < collection.Items.Length; i++)
             {
-                ViewCollectionItem item = SharedCollection.Items[i];
+                ViewCollectionItem item = collection.Items[i];
                 Rectangle r = GetItemStackedRect(rect, i);
                 Size size = new Size();
-                Image hBmp = _gdiCache.GetThumbnailHandle(item, ref size);
-                if (hBmp != null)
+                Image thumbnail = _gdiCache.GetThumbnail(item, ref size);
+                if (thumbnail != null)
                 {
                     size = ImageUtils.CompatibleSize(size, r.Size);
                     r.X += (r.Width - size.Width) / 2;
@@ -1969,13 +1964,13 @@ namespace PicMeViewer
         /// with margin 10 gives x = width - 5 - 100 and y = i * 110. Thumbnails are fetched only
         /// for slots that intersect the view; the rest keep the full slot size.
         /// </summary>
-        private void PositionCollection(ViewCollection SharedCollection, bool target)
+        private void PositionCollection(ViewCollection collection, bool target)
         {
-            for (int i = 0; i < SharedCollection.Items.Length; i++)
+            for (int i = 0; i < collection.Items.Length; i++)
             {
                 int x = 0;
                 int y = 0;
-                ViewCollectionItem item = SharedCollection.Items[i];
+                ViewCollectionItem item = collection.Items[i];
 
                 // Order mode keeps the items' current vertical positions
                 if (_animatingToMode != ViewMode.Order)
@@ -1989,7 +1984,7 @@ namespace PicMeViewer
                 }
 
                 Size size = _config.ItemSmallSize;
-                Image hBmp = null;
+                Image thumbnail = null;
                 Rectangle visibleViewPort = new Rectangle();
 
                 visibleViewPort.X = 0;
@@ -2010,13 +2005,13 @@ namespace PicMeViewer
 
                 if (rect.IntersectsWith(visibleViewPort))
                 {
-                    hBmp = _gdiCache.GetThumbnailHandle(item, ref size);
+                    thumbnail = _gdiCache.GetThumbnail(item, ref size);
 
                     size = ImageUtils.CompatibleSize(size, _config.ItemSmallSize);
                     rect = new Rectangle(new Point(x, y), size);
                 }
 
-                if (hBmp != null)
+                if (thumbnail != null)
                 {
                     rect.X += (_config.ItemSmallSize.Width - rect.Width) / 2;
                     if (_animatingToMode != ViewMode.Order)
@@ -2041,9 +2036,9 @@ namespace PicMeViewer
         /// </summary>
         private void PaintMissingItem(Rectangle rect, Graphics g)
         {
-            SolidBrush hBrush = new SolidBrush(Color.FromArgb(34, 255, 255, 255));
-            g.FillRectangle(hBrush, rect);
-            hBrush.Dispose();
+            SolidBrush brush = new SolidBrush(Color.FromArgb(34, 255, 255, 255));
+            g.FillRectangle(brush, rect);
+            brush.Dispose();
         }
 
         /// <summary>
@@ -2111,9 +2106,9 @@ namespace PicMeViewer
                             ViewCollectionItem item = col.Items[level];
 
                             Size size = new Size();
-                            Image hBmp = _gdiCache.GetThumbnailHandle(item, ref size);
+                            Image thumbnail = _gdiCache.GetThumbnail(item, ref size);
 
-                            if (hBmp != null)
+                            if (thumbnail != null)
                             {
                                 size = ImageUtils.CompatibleSize(size, r.Size);
                                 r.X += (r.Width - size.Width) / 2;
@@ -2146,11 +2141,11 @@ namespace PicMeViewer
                 return;
             }
 
-            bool bLeftDown = false;
+            bool bButtonDown = false;
             // Any held button starts a drag.
             if (MouseButtons.None != e.Button)
             {
-                bLeftDown = true;
+                bButtonDown = true;
             }
 
             // mouse wheel happens without focus in WinXP..
@@ -2172,7 +2167,7 @@ namespace PicMeViewer
                     }
                 }
 
-                if (bLeftDown && hitThumbnail != null)
+                if (bButtonDown && hitThumbnail != null)
                 {
                     CreateCursorsFromItem(_hitItem);
                     DataObject data = _framework.GetContentProvider(_hitItem.ProviderID).GetDataObject(_hitItem);
@@ -2263,25 +2258,25 @@ namespace PicMeViewer
 
             // Each frame is composed in a memory bitmap the size of the control and copied to the
             // screen in one draw.
-            Bitmap hBmp = new Bitmap(Width, Height);
-            Graphics hdcPaint = Graphics.FromImage(hBmp);
+            Bitmap memoryImage = new Bitmap(Width, Height);
+            Graphics memoryGraphics = Graphics.FromImage(memoryImage);
             // Nearest neighbour drops rows and columns when shrinking: fast, with no smoothing.
-            hdcPaint.InterpolationMode = InterpolationMode.NearestNeighbor;
+            memoryGraphics.InterpolationMode = InterpolationMode.NearestNeighbor;
 
             // Fill the background
-            hdcPaint.Clear(Color.Black);
+            memoryGraphics.Clear(Color.Black);
 
-            PaintView(hdcPaint, e.ClipRectangle);
+            PaintView(memoryGraphics, e.ClipRectangle);
 
             if (_showFPS)
             {
-                hdcPaint.DrawString("FPS: " + _currentFPS.ToString(), this.Font, Brushes.White, 0, 0);
+                memoryGraphics.DrawString("FPS: " + _currentFPS.ToString(), this.Font, Brushes.White, 0, 0);
             }
 
-            e.Graphics.DrawImageUnscaled(hBmp, 0, 0);
+            e.Graphics.DrawImageUnscaled(memoryImage, 0, 0);
 
-            hdcPaint.Dispose();
-            hBmp.Dispose();
+            memoryGraphics.Dispose();
+            memoryImage.Dispose();
 
             // Counted for the FPS overlay, which is reset every second.
             _frameCounter++;

@@ -232,8 +232,8 @@ namespace PicMeViewer.UI
                 if (res.Type == OrderRendererHitType.None)
                 {
                     SizeF moreProductsSize = g.MeasureString(_strMoreProdcuts, _underlineFont);
-                    RectangleF moreProductsRect2 = new RectangleF(keyXPos, adjustedY - 3 - GetAscenderHeight(_underlineFont), moreProductsSize.Width, moreProductsSize.Height);
-                    if (moreProductsRect2.Contains(point))
+                    RectangleF moreProductsRect = new RectangleF(keyXPos, adjustedY - 3 - GetAscenderHeight(_underlineFont), moreProductsSize.Width, moreProductsSize.Height);
+                    if (moreProductsRect.Contains(point))
                     {
                         res.Type = OrderRendererHitType.MoreProducts;
                         res.Item = item;
@@ -357,16 +357,14 @@ namespace PicMeViewer.UI
         {
             FontFamily fontFamily = font.FontFamily;
             FontStyle fontStyle = font.Style;
-            float descentHeight = (font.Size * fontFamily.GetCellDescent(fontStyle) / fontFamily.GetEmHeight(fontStyle));
-            return descentHeight;
+            return (font.Size * fontFamily.GetCellDescent(fontStyle) / fontFamily.GetEmHeight(fontStyle));
         }
 
         internal float GetLineHeight(Font font)
         {
             FontFamily fontFamily = font.FontFamily;
             FontStyle fontStyle = font.Style;
-            float lineHeight = (font.Size * fontFamily.GetLineSpacing(fontStyle) / fontFamily.GetEmHeight(fontStyle));
-            return lineHeight;
+            return (font.Size * fontFamily.GetLineSpacing(fontStyle) / fontFamily.GetEmHeight(fontStyle));
         }
 
         internal void PaintOrder(Graphics g, int offset, int xPos, ViewCollectionItem item)
@@ -474,10 +472,10 @@ namespace PicMeViewer.UI
             // and the subtotal include quantities set through the More Products dialog.
             for (int k = _onscreenProducts; k < products.Count; k++)
             {
-                int quantity2 = 0;
-                string key2 = products.Keys[k];
-                order.ProductQuantities.TryGetValue(key2, out quantity2);
-                remainingSubTotal += (quantity2 * products[key2].Price);
+                int otherQuantity = 0;
+                string otherKey = products.Keys[k];
+                order.ProductQuantities.TryGetValue(otherKey, out otherQuantity);
+                remainingSubTotal += (otherQuantity * products[otherKey].Price);
             }
             subTotal += remainingSubTotal;
 
