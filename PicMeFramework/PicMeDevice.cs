@@ -121,8 +121,7 @@ namespace PicMeFramework
           // entities or documents.
           settings.DtdProcessing = DtdProcessing.Prohibit;
           settings.XmlResolver = null;
-          PicMeDevice dev = (PicMeDevice)s.Deserialize(XmlReader.Create(f, settings));
-          return dev;
+          return (PicMeDevice)s.Deserialize(XmlReader.Create(f, settings));
         }
       }
       catch (Exception) {
