@@ -1,8 +1,8 @@
 namespace Valdazo.Skins
 {
 	/// <summary>
-	/// Values start at 1. Controls cast them to image indices, and 4 and 5 are also used directly
-	/// for disabled and focused.
+	/// Values start at 1, because controls cast them to image indices. A focused button is drawn
+	/// with the Default image.
 	/// </summary>
 	public enum State
 	{

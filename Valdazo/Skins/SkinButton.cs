@@ -88,9 +88,9 @@ namespace Valdazo.Skins
         // pressed, and disabled (4) is checked last so it wins.
         int i = (int) this._state;
         if(this.Focused && this._state != State.MouseDown)
-          i = 5;
+          i = (int) State.Default;
         if(!this.Enabled)
-          i = 4;
+          i = (int) State.Disable;
         Rectangle r = this.ClientRectangle;
         Graphics gr = e.Graphics;
         // The background is painted first so that transparent parts of the skin show what lies

@@ -67,7 +67,7 @@ namespace Valdazo.Skins
         // indeterminate adds 8, giving 1-12; hover plus checked is 6.
         int i = (int) this._state;
         if(!this.Enabled)
-          i = 4;
+          i = (int) State.Disable;
         if(this.CheckState == CheckState.Checked)
           i += 4;
         if(this.CheckState == CheckState.Indeterminate)

@@ -64,7 +64,7 @@ namespace Valdazo.Skins
         // is 1-8.
         int i = (int) this.state;
         if(!this.Enabled)
-          i = 4;
+          i = (int) State.Disable;
         if(this.Checked == true)
           i += 4;
         Rectangle r = this.ClientRectangle;
