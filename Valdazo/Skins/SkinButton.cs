@@ -119,8 +119,7 @@ namespace Valdazo.Skins
           // This uses the same prefix handling as the DrawString call below, so the measured size
           // matches the drawn text.
           format.HotkeyPrefix = HotkeyPrefix.Show;
-          SizeF str = gr.MeasureString(this.Text, this.Font, new SizeF((float) r.Width, (float) r.Height), format);
-          text = Size.Ceiling(str);
+          text = Size.Ceiling(gr.MeasureString(this.Text, this.Font, new SizeF((float) r.Width, (float) r.Height), format));
         }
 
         // This insets the content from the skin border: a 75x23 client area gives a 65x15 box at

@@ -73,7 +73,6 @@ namespace Valdazo.Skins
         if(this.CheckState == CheckState.Indeterminate)
           i += 8;
         Rectangle r = this.ClientRectangle;
-        Rectangle r2 = r;
         Graphics gr = e.Graphics;
         // Standard drawing goes first, and the skin glyph then covers the check area.
         base.OnPaint(e);
@@ -81,10 +80,10 @@ namespace Valdazo.Skins
         // The glyph is centred vertically: a height of 17 with size 13 gives top 2 and bottom 15.
         // Any alignment other than MiddleLeft puts it at the right edge.
         if(this.CheckAlign == ContentAlignment.MiddleLeft)
-          r2 = Rectangle.FromLTRB(0, (r2.Height-size)/2, size, (r2.Height+size)/2);
+          r = Rectangle.FromLTRB(0, (r.Height-size)/2, size, (r.Height+size)/2);
         else
-          r2 = Rectangle.FromLTRB(r2.Right-size-1, (r2.Height-size)/2, r2.Right, (r2.Height+size)/2);
-        SkinDraw.DrawRect1(gr, SkinImage.checkbox, r2, i);
+          r = Rectangle.FromLTRB(r.Right-size-1, (r.Height-size)/2, r.Right, (r.Height+size)/2);
+        SkinDraw.DrawRect1(gr, SkinImage.checkbox, r, i);
       #region Exception Guard
       }
       catch(Exception exception)

@@ -68,7 +68,6 @@ namespace Valdazo.Skins
         if(this.Checked == true)
           i += 4;
         Rectangle r = this.ClientRectangle;
-        Rectangle r2 = r;
         Graphics gr = e.Graphics;
         // Standard drawing goes first, and the skin glyph below covers its check area.
         base.OnPaint(e);
@@ -76,10 +75,10 @@ namespace Valdazo.Skins
         // The glyph is centred vertically on MenuCheckSize. Every alignment except MiddleLeft
         // places it at the right edge.
         if(this.CheckAlign == ContentAlignment.MiddleLeft)
-          r2 = Rectangle.FromLTRB(0, (r2.Height-size)/2, size, (r2.Height+size)/2);
+          r = Rectangle.FromLTRB(0, (r.Height-size)/2, size, (r.Height+size)/2);
         else
-          r2 = Rectangle.FromLTRB(r2.Right-size-1, (r2.Height-size)/2, r2.Right, (r2.Height+size)/2);
-        SkinDraw.DrawRect1(gr, SkinImage.radiobutton, r2, i);
+          r = Rectangle.FromLTRB(r.Right-size-1, (r.Height-size)/2, r.Right, (r.Height+size)/2);
+        SkinDraw.DrawRect1(gr, SkinImage.radiobutton, r, i);
       #region Exception Guard
       }
       catch(Exception exception)
