@@ -96,7 +96,7 @@ namespace Valdazo.Skins
         // The background is painted first so that transparent parts of the skin show what lies
         // behind.
         this.InvokePaintBackground(this, new PaintEventArgs(e.Graphics, this.ClientRectangle));
-        SkinDraw.DrawRect2(gr, SkinImage.button, r, i);
+        SkinDraw.DrawKeepingEdges(gr, SkinImage.button, r, i);
 
         // Find the image, if possible
         Image img = null;

@@ -83,7 +83,7 @@ namespace Valdazo.Skins
           r = Rectangle.FromLTRB(0, (r.Height-size)/2, size, (r.Height+size)/2);
         else
           r = Rectangle.FromLTRB(r.Right-size-1, (r.Height-size)/2, r.Right, (r.Height+size)/2);
-        SkinDraw.DrawRect1(gr, SkinImage.checkbox, r, i);
+        SkinDraw.DrawScaled(gr, SkinImage.checkbox, r, i);
       #region Exception Guard
       }
       catch(Exception exception)

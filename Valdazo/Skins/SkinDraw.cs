@@ -16,7 +16,7 @@ namespace Valdazo.Skins
     /// <summary>
     /// Draws frame number frame of the strip scaled into r.
     /// </summary>
-    public static void DrawRect1(Graphics gr, SkinImage skin, Rectangle r, int frame)
+    public static void DrawScaled(Graphics gr, SkinImage skin, Rectangle r, int frame)
     {
       gr.DrawImage(skin.img, r, Frame(skin, frame), GraphicsUnit.Pixel);
     }
@@ -25,7 +25,7 @@ namespace Valdazo.Skins
     /// Draws frame number frame of the strip into r, keeping its corners and stretching its
     /// edges and middle.
     /// </summary>
-    public static void DrawRect2(Graphics gr, SkinImage skin, Rectangle r, int frame)
+    public static void DrawKeepingEdges(Graphics gr, SkinImage skin, Rectangle r, int frame)
     {
       Rectangle src = Frame(skin, frame);
       int e = skin.edge;

@@ -78,7 +78,7 @@ namespace Valdazo.Skins
           r = Rectangle.FromLTRB(0, (r.Height-size)/2, size, (r.Height+size)/2);
         else
           r = Rectangle.FromLTRB(r.Right-size-1, (r.Height-size)/2, r.Right, (r.Height+size)/2);
-        SkinDraw.DrawRect1(gr, SkinImage.radiobutton, r, i);
+        SkinDraw.DrawScaled(gr, SkinImage.radiobutton, r, i);
       #region Exception Guard
       }
       catch(Exception exception)
