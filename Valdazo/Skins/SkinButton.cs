@@ -88,15 +88,15 @@ namespace Valdazo.Skins
         // pressed, and disabled (4) is checked last so it wins.
         int i = (int) this._state;
         if(this.Focused && this._state != State.MouseDown)
-          i = 5;
+          i = (int) State.Default;
         if(!this.Enabled)
-          i = 4;
+          i = (int) State.Disable;
         Rectangle r = this.ClientRectangle;
         Graphics gr = e.Graphics;
         // The background is painted first so that transparent parts of the skin show what lies
         // behind.
         this.InvokePaintBackground(this, new PaintEventArgs(e.Graphics, this.ClientRectangle));
-        SkinDraw.DrawRect2(gr, SkinImage.button, r, i);
+        SkinDraw.DrawKeepingEdges(gr, SkinImage.button, r, i);
 
         // Find the image, if possible
         Image img = null;
@@ -119,8 +119,7 @@ namespace Valdazo.Skins
           // This uses the same prefix handling as the DrawString call below, so the measured size
           // matches the drawn text.
           format.HotkeyPrefix = HotkeyPrefix.Show;
-          SizeF str = gr.MeasureString(this.Text, this.Font, new SizeF((float) r.Width, (float) r.Height), format);
-          text = Size.Ceiling(str);
+          text = Size.Ceiling(gr.MeasureString(this.Text, this.Font, new SizeF((float) r.Width, (float) r.Height), format));
         }
 
         // This insets the content from the skin border: a 75x23 client area gives a 65x15 box at
